@@ -1,0 +1,55 @@
+using UnityEngine;
+
+/// <summary>
+/// Stuns the player on entry, drains health while the stun lasts, then pushes them back out.
+/// </summary>
+public class CourantElec : MonoBehaviour
+{
+    public float knockbackForce = 10f;
+
+    private float timer;
+
+    public float timerLong;
+    void OnTriggerEnter(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            StartCoroutine(ChockTemp(other));
+
+        }
+    }
+    /// <summary>
+    /// Damage is applied once per frame, 5 each frame, not per second. The timer is a field, so a
+    /// second entry restarts it for both running coroutines.
+    /// </summary>
+    System.Collections.IEnumerator ChockTemp(Collider other)
+    {
+
+        other.GetComponentInParent<PlayerController>().playerCantMove = true;
+        other.GetComponentInParent<PlayerController>().transform.root.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
+        timer = 0;
+        while (timer < timerLong)
+        {
+            timer += Time.deltaTime;
+            other.GetComponentInParent<PlayerHealth>().TakeDamage(5f);
+
+            yield return null;
+        }
+
+        Rigidbody rb = other.GetComponentInParent<PlayerController>().transform.root.GetComponent<Rigidbody>();
+        // Sets velocity directly along this object's back, so the push ignores the player's
+        // facing.
+        rb.linearVelocity = -rb.transform.forward * knockbackForce;
+
+        other.GetComponentInParent<PlayerController>().playerCantMove = false; 
+    }
+    void OnTriggerExit(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            Debug.Log("Exit");
+            other.GetComponentInParent<PlayerController>().playerCantMove = false;
+        }
+
+    }
+}

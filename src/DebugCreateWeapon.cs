@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class DebugCreateWeapon : MonoBehaviour
+{
+    [SerializeField] Sprite sprite;
+    [SerializeField] Inventory inventory;
+
+
+    void Update()
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+/// <summary>
+/// Moves the system cursor with the gamepad stick in menus.
+/// </summary>
+public class GamepadCursor : MonoBehaviour
+{
+   [SerializeField] private float cursorSpeed = 1000f;
+   
+   private Vector2 cursorPosition;
+   private InputAction cursorMoveAction;
+
+   private void Start()
+   {
+      cursorPosition = new Vector2(Screen.width / 2f, Screen.height / 2f);
+      cursorMoveAction = InputSystem.actions.FindAction("GamepadMove");
+   }
+
+   private void Update()
+   {
+      // Works only while the cursor is unlocked and a gamepad is connected.
+      if(Cursor.lockState != CursorLockMode.None || Gamepad.current == null) 
+         return;
+      
+      HandleCursorPosition();
+   }
+   
+   
+   private void HandleCursorPosition()
+   {
+      if (cursorMoveAction.IsPressed())
+      {
+         // Unscaled time keeps the cursor moving while time scale is 0. Full stick moves
+         // cursorSpeed pixels per second.
+         cursorPosition += cursorMoveAction.ReadValue<Vector2>() * cursorSpeed * Time.unscaledDeltaTime;
+         Mouse.current.WarpCursorPosition(cursorPosition);
+      }
+   }
+}
