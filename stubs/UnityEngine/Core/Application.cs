@@ -1,0 +1,41 @@
+// Plain stand-in for Unity's Application, Screen, Cursor and QualitySettings: values the game reads and sets; nothing is shown.
+namespace UnityEngine
+{
+    public static class Application
+    {
+        static string dataPath;
+        public static bool isPlaying => true;
+        public static bool quitRequested { get; private set; }
+        public static string persistentDataPath
+        {
+            get => dataPath ??= System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-persistent");
+            internal set => dataPath = value;
+        }
+        public static void Quit() => quitRequested = true;
+        public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IndexOf(levelName) >= 0;
+    }
+
+    public enum CursorLockMode { None, Locked, Confined }
+
+    public static class Cursor
+    {
+        public static CursorLockMode lockState { get; set; }
+        public static bool visible { get; set; } = true;
+    }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static bool fullScreen { get; set; } = true;
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+    }
+
+    public static class QualitySettings
+    {
+        static int level = 2;
+        public static string[] names { get; } = { "Low", "Medium", "High" };
+        public static int GetQualityLevel() => level;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Mathf.Clamp(index, 0, names.Length - 1);
+    }
+}
