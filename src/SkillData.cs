@@ -7,6 +7,8 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "NewSkill", menuName = "SkillData")]
 public class SkillData : ScriptableObject
 {
+    public enum Type { MoveSpeed, Jump, SlideDuration, EagleVision, Wallrun, Gun, Melee, AimAssist, Berserk, Swim, Default, Data }
+
     public SkillType type;
     public float modifierValue;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using Animation;
 using System.Collections;
 
 namespace Ennemis

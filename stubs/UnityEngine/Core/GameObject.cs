@@ -57,11 +57,26 @@ namespace UnityEngine
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
+            if (componentType == typeof(RectTransform)) return transformComponent as RectTransform ?? SwapToRectTransform();
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.owner = this;
             components.Add(c);
             if (activeInHierarchy) PlayerLoop.Awaken(c);
             return c;
+        }
+
+        // As the engine does, a RectTransform takes the place of the plain Transform, keeping its pose, parent and children.
+        RectTransform SwapToRectTransform()
+        {
+            Transform old = transformComponent;
+            var rt = new RectTransform { owner = this, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
+            rt.parentTransform = old.parentTransform;
+            if (rt.parentTransform != null) rt.parentTransform.children[rt.parentTransform.children.IndexOf(old)] = rt;
+            foreach (Transform child in old.children) { child.parentTransform = rt; rt.children.Add(child); }
+            components[components.IndexOf(old)] = rt;
+            transformComponent = rt;
+            old.destroyed = true;
+            return rt;
         }
 
         public T GetComponent<T>() => transformComponent.GetComponent<T>();

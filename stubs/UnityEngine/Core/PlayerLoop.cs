@@ -143,6 +143,7 @@ namespace UnityEngine
             Time.deltaTime = frameDelta;
             RunStarts();
             Broadcast("Update");
+            AI.NavMeshAgentDriver.StepAll(Time.deltaTime);
             Resume(CoroutineWait.Frame);
             RunInvokes();
             Broadcast("LateUpdate");

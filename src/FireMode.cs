@@ -1,0 +1,6 @@
+public enum FireMode
+{
+    Single,
+    Burst,
+    Auto
+}
