@@ -11,11 +11,14 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
+        // Each exception is kept for the host; one thrown again from the same place is printed once.
         public static void LogException(Exception exception)
         {
             StandIn.Exceptions.Add(exception);
-            Console.Error.WriteLine("Exception: " + exception);
+            if (printed.Add(exception.GetType() + exception.Message + exception.StackTrace?.Split('\n')[0]))
+                Console.Error.WriteLine("Exception: " + exception);
         }
+        static readonly System.Collections.Generic.HashSet<string> printed = new System.Collections.Generic.HashSet<string>();
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }

@@ -59,6 +59,7 @@ namespace UnityEngine
                     if (t != null && GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
             if (componentType == typeof(RectTransform)) return transformComponent as RectTransform ?? SwapToRectTransform();
             var c = (Component)Activator.CreateInstance(componentType, true);
+            ObjectCloner.InitSerialized(c);
             c.owner = this;
             components.Add(c);
             if (activeInHierarchy) PlayerLoop.Awaken(c);

@@ -22,6 +22,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            ObjectCloner.InitSerialized(so);
             so.name = "";
             return so;
         }
