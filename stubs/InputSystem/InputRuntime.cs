@@ -37,8 +37,11 @@ namespace UnityEngine.InputSystem
             }
         }
 
+        // The game's build ships the file beside its assembly; else it is looked for in src/ above the working folder.
         static string FindActionsFile()
         {
+            string shipped = Path.Combine(AppContext.BaseDirectory, "InputSystem_Actions.inputactions");
+            if (File.Exists(shipped)) return shipped;
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
                 for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
