@@ -202,7 +202,7 @@ public class BankInventory : MonoBehaviour, Iinteractable
             if (playerInventory.IsFull()) return;
         
             ItemData item = bankInventory.RemoveItem(slotIndex);
-            playerInventory.AddItem(item, -1);
+            if (item != null) playerInventory.AddItem(item, -1);
 
             uiInfoWeapon.HideInfo();
             // Clearing the selection stops the clicked button from keeping its selected look.
@@ -213,7 +213,7 @@ public class BankInventory : MonoBehaviour, Iinteractable
             if (bankInventory.IsFull()) return;
         
             ItemData item = playerInventory.RemoveItem(slotIndex);
-            bankInventory.AddItem(item, -1);
+            if (item != null) bankInventory.AddItem(item, -1);
 
             uiInfoWeapon.HideInfo();
             EventSystem.current.SetSelectedGameObject(null);

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Explodes when health reaches zero, damaging and pushing everything in range and setting off
 /// nearby barrels.
 /// </summary>
-public class BarrelHealth : MonoBehaviour
+public class BarrelHealth : MonoBehaviour, IDamageable
 {
     [Header("Système de Vie")]
     [SerializeField] private float maxHealth = 50f;

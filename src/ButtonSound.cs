@@ -9,9 +9,8 @@ public class ButtonSound : MonoBehaviour
 
     public void PlayButtonSound()
     {
-        // Nothing plays while buttonAudioClip is unset; the sound heard is the clip set on
-        // buttonAudioSource.
+        // Nothing plays while buttonAudioClip is unset.
         if (buttonAudioClip != null)
-            buttonAudioSource.Play();
+            buttonAudioSource.PlayOneShot(buttonAudioClip);
     }
 }

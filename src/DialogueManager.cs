@@ -231,9 +231,9 @@ public class DialogueManager : MonoBehaviour
             Deactivate();
         }
 
-        // At index -1 the dialogue closes only outside the zone. Inside the zone it stays open
-        // with nothing shown.
-        if (index <= -1 && !IsPlayerInZone)
+        // At index -1 the dialogue closes outside the zone, or at once when it froze the player
+        // (who could not leave the zone). Otherwise it stays open inside the zone.
+        if (index <= -1 && (!IsPlayerInZone || isPlayerStopped))
         {
             Deactivate();
         }
@@ -472,6 +472,7 @@ public class DialogueManager : MonoBehaviour
         }
 
         index = 0;
+        futureIndex = 0;
         dialogueHasStarted = false;
         choicesAreDisplayed = false;
         isTextFullyDisplayed = false;

@@ -20,7 +20,8 @@ public class DropdownHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Resolution applies immediately in fullscreen and is not written to LauncherData.
+    /// Resolution applies immediately in fullscreen and is written to LauncherData, which StartGame
+    /// applies.
     /// </summary>
     public void OnResolutionDropdownChanged(int index)
     {
@@ -32,6 +33,10 @@ public class DropdownHandler : MonoBehaviour
             case 1:
                 Screen.SetResolution(2560, 1440, true);
                 break;
+            default:
+                return;
         }
+        LauncherData.resolutionWidth = Screen.width;
+        LauncherData.resolutionHeight = Screen.height;
     }
 }

@@ -292,8 +292,9 @@ public class FragmentOnImpact : MonoBehaviour
         Collider collider = GetComponent<Collider>();
         if (collider != null) collider.enabled = false;
 
-        // The fragments are a separate instance, so they outlive this object.
-        Destroy(gameObject);
+        // The fragments are a separate instance, so they outlive this object. A box that drops loot
+        // stays hidden until its LootBox has thrown its items out (at most 5, from 1 s, every 0.5 s).
+        Destroy(gameObject, dropLoot ? 4f : 0f);
     }
 
     private void OnDrawGizmosSelected()

@@ -434,14 +434,17 @@ public class Gun : Weapon
         GameObject impact;
 
         // Unused slots are handed out in order first. After that the oldest mark is recycled in
-        // turn: with 50 slots, the 51st impact reuses slot 0.
+        // turn: with 50 slots, the 51st impact reuses slot 0. BulletImpact destroys its object after
+        // its lifetime (or at once with no surface), so a destroyed mark is made again in its slot.
         if (activeImpactCount < impactPoolSize)
         {
+            if (impactPool[activeImpactCount] == null) impactPool[activeImpactCount] = Instantiate(bulletImpactPrefab);
             impact = impactPool[activeImpactCount];
             activeImpactCount++;
         }
         else
         {
+            if (impactPool[currentImpactIndex] == null) impactPool[currentImpactIndex] = Instantiate(bulletImpactPrefab);
             impact = impactPool[currentImpactIndex];
             currentImpactIndex = (currentImpactIndex + 1) % impactPoolSize;
         }

@@ -29,6 +29,7 @@ public class Inventory : MonoBehaviour
        // OnDestroy writes it again.
        items = new System.Collections.Generic.List<ItemData>(_persistedItems);
        capacity = _persistedCapacity;
+       currentSlotUse = items.FindAll(item => item != null).Count;
      }
      else
      {

@@ -16,7 +16,11 @@ public class MolotovEffect : MonoBehaviour, IGrenadeEffect
 
     public void OnDetonate(Vector3 position)
     {
-        StartCoroutine(ApplyFireDamage(position));
+        // La grenade est détruite en fin de frame : le feu brûle sur son propre objet, le temps de l'effet
+        MolotovEffect fire = new GameObject("MolotovFire").AddComponent<MolotovEffect>();
+        fire.transform.position = position;
+        fire.StartCoroutine(ApplyFireDamage(position));
+        Destroy(fire.gameObject, fireDuration);
     }
 
     private IEnumerator ApplyFireDamage(Vector3 position)

@@ -34,7 +34,7 @@ public class OpenDoor : MonoBehaviour, Iinteractable
     {
         Debug.Log("Interacted with door");
 
-        if (isOpen == false)
+        if (isOpen == false && canBeOpen)
         {
             StartCoroutine(openDoorRoutine());
         }

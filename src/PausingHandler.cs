@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.Rendering.HighDefinition;
 
 /// <summary>
-/// Toggles pause on the "Pause" action. Every frame it applies the paused or running state and
+/// Toggles pause on the "Pause" action. It applies the paused or running state when it changes and
 /// drives "_UIBlur" on the fullscreen pass material.
 /// </summary>
 public class PausingHandler : MonoBehaviour
@@ -22,6 +22,8 @@ public class PausingHandler : MonoBehaviour
     public bool theGameIsPaused;
     public float amountBlur;
     public float speedBlur = 0.4f;
+    // L'etat deja applique : vrai au depart pour que la premiere frame applique la reprise.
+    private bool pauseApplied = true;
     void Start()
     {
         instance = this;
@@ -49,6 +51,8 @@ public class PausingHandler : MonoBehaviour
 
     private void HandlePauseMenuDisplay()
     {
+        if (theGameIsPaused == pauseApplied) return;
+        pauseApplied = theGameIsPaused;
         if (theGameIsPaused) Pause();
         else Unpause();
     }

@@ -431,10 +431,11 @@ public class PlayerController : MonoBehaviour
         bool grappling = grapple != null && grapple.IsGrappling;
 
         
-        if (!IsGrounded() && !wallRunning && !grappling && !isClimbing)
+        if (!IsGrounded() && !wallRunning && !grappling && !isClimbing && rb.useGravity)
         {
-            // Adds (gravityMultiplier - 1) times gravity on top of the Rigidbody's own. With the
-            // default 3 and gravity enabled on the body, falls run at three times normal gravity.
+            // Adds (gravityMultiplier - 1) times gravity on top of the Rigidbody's own, so never
+            // to a body whose gravity is off (a zipline ride). With the default 3, falls run at
+            // three times normal gravity.
             rb.AddForce(Physics.gravity * (gravityMultiplier - 1), ForceMode.Acceleration);
         }
 
@@ -659,8 +660,9 @@ public class PlayerController : MonoBehaviour
 
         if (playerCantMove)
         {
-            // Only horizontal speed is zeroed, so the body keeps falling while input is locked.
-            rb.linearVelocity = new Vector3(0f, rb.linearVelocity.y, 0f);
+            // Only horizontal speed is zeroed, and only on the ground, so the body keeps falling
+            // and an airborne one keeps its momentum (a vine swing) while input is locked.
+            if (IsGrounded()) rb.linearVelocity = new Vector3(0f, rb.linearVelocity.y, 0f);
             return;
         }
 

@@ -32,6 +32,7 @@ public class PlayerRespawnHandler : MonoBehaviour
         instance = this;
         
         lastPosition = transform.position;
+        lastRotation = transform.rotation;
         playerRigidbody = GetComponent<Rigidbody>();
     }
 

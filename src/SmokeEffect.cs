@@ -11,6 +11,12 @@ public class SmokeEffect : MonoBehaviour, IGrenadeEffect
 
     public void OnDetonate(Vector3 position)
     {
+        // Le nuage a son propre objet (la grenade est détruite en fin de frame), de la taille du rayon, le temps de l'effet
+        GameObject smoke = new GameObject("Smoke");
+        smoke.transform.position = position;
+        smoke.transform.localScale = Vector3.one * smokeRadius;
+        smoke.AddComponent<ParticleSystem>().Play();
+        Destroy(smoke, smokeDuration);
     }
 
     /// <summary>

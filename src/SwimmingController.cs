@@ -421,6 +421,18 @@ public class SwimmingController : MonoBehaviour
     // ------------------------------------------------------------------
     void ApplyBuoyancy()
     {
+        // À la surface seulement : tête sous l'eau, on coule, et seul le saut fait remonter
+        // (HandleSwimMovement).
+        if (IsUnderwater) return;
+
+        // Below the floating height (surface - floatOffset) gravity is cancelled and a spring of
+        // buoyancyForce per metre of depth lifts the body, with surfaceDamping braking its
+        // vertical speed; above it gravity brings the body back down.
+        float depth = (waterSurfaceY - floatOffset) - transform.position.y;
+        if (depth <= 0f) return;
+
+        float lift = depth * buoyancyForce - rb.linearVelocity.y * surfaceDamping;
+        rb.AddForce(-Physics.gravity + Vector3.up * lift, ForceMode.Acceleration);
     }
 
     // ------------------------------------------------------------------

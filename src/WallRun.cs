@@ -100,11 +100,13 @@ public class WallRun : MonoBehaviour
         // Démarre le wall run s'il y a un mur
         if ((wallLeft || wallRight))
         {
-            if (CanWallRun() && !isWallRunning)
+            // A run whose time is used up starts again only once the wall has been left.
+            if (CanWallRun() && !isWallRunning && wallRunTimer > 0f)
             {
                 StartWallRun();
             }
         }
+        else wallRunTimer = maxWallRunTime;
 
         // ✅ On NE stoppe PAS le wall run si le joueur est au sol
         // Il doit pouvoir continuer à éviter les murs en touchant le sol
@@ -212,6 +214,8 @@ public class WallRun : MonoBehaviour
     void WallJump()
     {
         StopWallRun();
+        // Spent, so the wall still in reach does not restart a run that would zero the jump's rise.
+        wallRunTimer = 0f;
 
         // Uses the hit from this frame's CheckWall; a run only exists while one of the casts hits.
         Vector3 wallNormal = wallRight ? rightWallHit.normal : leftWallHit.normal;

@@ -102,9 +102,9 @@ public abstract class Weapon : MonoBehaviour
         }
         if (WeaponInventory.Instance.currentEnemyInMeleeCollider != null)
         {
-            // GetIncreasedDamage already adds 1, so base 20 with a 0.5 melee bonus deals 20 + 1.5
-            // = 21.5.
-            float damage = itemData.meleeData.meleeDamage + WeaponInventory.Instance.GetIncreasedDamage(IncreaseType.MeleeDamage);
+            // GetIncreasedDamage is a multiplier (1 + bonus), as Gun uses it: base 20 with a 0.5 melee
+            // bonus deals 20 x 1.5 = 30.
+            float damage = itemData.meleeData.meleeDamage * WeaponInventory.Instance.GetIncreasedDamage(IncreaseType.MeleeDamage);
             EnemyBase enemy = WeaponInventory.Instance.currentEnemyInMeleeCollider;
             Debug.Log($"Applying melee damage: {damage} to enemy: {enemy.name}");
             enemy.TakeDamage(damage);

@@ -140,7 +140,8 @@ public class XPOrb : MonoBehaviour
     private void OnDisable()
     {
         
-        // Resets follow state and physics so the next SpawnXP starts the orb from rest.
+        // Resets follow state, emission and physics so the next SpawnXP starts the orb from rest.
+        if (isFollowing && orbMaterial != null) orbMaterial.SetColor(emissionColorName, orbMaterial.GetColor(emissionColorName) / emissionIntensityMultiplier);
         isFollowing = false;
         target = null;
         currentSpeed = initialSpeed;

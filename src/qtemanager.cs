@@ -77,11 +77,11 @@ public class qtemanager : MonoBehaviour
             {
                 if (playerController != null)
                 {
-                    playerController.ResumeActions();
+                    playerController.StopQTE();
                 }
                 if (playerController != null)
                 {
-                    playerController.StopQTE();
+                    playerController.ResumeActions();
                 }
                 
                 CleanupQTE(true);

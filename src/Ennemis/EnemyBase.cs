@@ -8,7 +8,7 @@ namespace Ennemis
     /// Classe de base abstraite pour tous les ennemis.
     /// Gère la santé, les dégâts et la désactivation du système d'animation.
     /// </summary>
-    public abstract class EnemyBase : MonoBehaviour
+    public abstract class EnemyBase : MonoBehaviour, IDamageable
     {
         [SerializeField] protected InfectedCadaverData enemyData;
         
@@ -44,6 +44,7 @@ namespace Ennemis
 
         // Coroutines
         private Coroutine stunCoroutine;
+        private float stunnedSpeed;
 
         /// <summary>
         /// Override cette méthode pour fournir la vie max spécifique au type d'ennemi
@@ -215,9 +216,10 @@ namespace Ennemis
             // Ralentir le mouvement de l'agent
             if (cachedNavMeshAgent != null && cachedNavMeshAgent.isActiveAndEnabled)
             {
-                // OnStunEnd divides by the same factor, e.g. 3.5 → 1.75 → 3.5. An override that
-                // changes one must change the other.
+                // OnStunEnd divides by the same factor, e.g. 3.5 → 1.75 → 3.5, unless a state set
+                // its own speed meanwhile. An override that changes one must change the other.
                 cachedNavMeshAgent.speed *= 0.5f;
+                stunnedSpeed = cachedNavMeshAgent.speed;
             }
             
         }
@@ -228,7 +230,7 @@ namespace Ennemis
         protected virtual void OnStunEnd()
         {
             // Restaurer le mouvement de l'agent
-            if (cachedNavMeshAgent != null && cachedNavMeshAgent.isActiveAndEnabled)
+            if (cachedNavMeshAgent != null && cachedNavMeshAgent.isActiveAndEnabled && cachedNavMeshAgent.speed == stunnedSpeed)
             {
                 cachedNavMeshAgent.speed /= 0.5f;
             }

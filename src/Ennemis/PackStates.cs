@@ -597,4 +597,366 @@ namespace Ennemis
             hasReachedAllies = false;
         }
     }
+    /// <summary>
+    /// Investigate state for Pack enemy - walk to a heard sound, look around, then patrol again
+    /// </summary>
+    public class PackInvestigateState : IAIState
+    {
+        private PackStateManager stateManager;
+        private Transform ownerTransform;
+        private PackAIData data;
+        private PackDetection detection;
+        private PackMovement movement;
+        private PackAIController controller;
+
+        private Vector3 investigationPoint;
+        private float investigationTimer;
+        private float lookAroundTimer;
+        private bool hasReachedPoint;
+        private float lookRotation;
+
+        public PackInvestigateState(PackStateManager manager, Transform owner, PackAIData packData,
+                                    PackDetection detect, PackMovement move, PackAIController packController)
+        {
+            stateManager = manager;
+            ownerTransform = owner;
+            data = packData;
+            detection = detect;
+            movement = move;
+            controller = packController;
+        }
+
+        public void SetInvestigationPoint(Vector3 point)
+        {
+            // Doit etre donne avant le changement d'etat : EnterState y envoie l'agent.
+            investigationPoint = point;
+        }
+
+        public void EnterState()
+        {
+            movement.SetSpeed(data.investigateSpeed);
+            investigationTimer = 0f;
+            lookAroundTimer = 0f;
+            hasReachedPoint = false;
+            lookRotation = ownerTransform.eulerAngles.y;
+
+            // Aller vers le point du son
+            movement.SetDestination(investigationPoint);
+        }
+
+        public void UpdateState()
+        {
+            // Compte depuis l'entree, trajet compris
+            investigationTimer += Time.deltaTime;
+
+            // Priorite 1: le joueur vu pendant l'investigation, passage en chasse comme en patrouille
+            Transform playerTransform = detection.DetectPlayer();
+            if (playerTransform != null)
+            {
+                if (PackCoordinator.Instance != null)
+                {
+                    PackCoordinator.Instance.AlertNearbyPacks(controller, playerTransform, data.packDetectionRadius);
+                    PackCoordinator.Instance.SharePlayerPosition(playerTransform, playerTransform.position);
+                }
+
+                controller.SetLastKnownPlayer(playerTransform);
+
+                PackChaseState chaseState = stateManager.GetChaseState();
+                chaseState.SetTarget(playerTransform);
+                stateManager.ChangeState(chaseState);
+                return;
+            }
+
+            // Priorite 2: aller vers le point d'investigation
+            if (!hasReachedPoint)
+            {
+                if (movement.IsAtDestination() ||
+                    Vector3.Distance(ownerTransform.position, investigationPoint) < 2f)
+                {
+                    hasReachedPoint = true;
+                    movement.Stop();
+                    lookAroundTimer = 0f;
+                }
+            }
+            else
+            {
+                // Regarder autour
+                lookAroundTimer += Time.deltaTime;
+                lookRotation += Time.deltaTime * 90f;
+                Quaternion targetRotation = Quaternion.Euler(0, lookRotation, 0);
+                ownerTransform.rotation = Quaternion.Slerp(ownerTransform.rotation, targetRotation, Time.deltaTime * 2f);
+
+                // Fin de l'investigation
+                if (lookAroundTimer >= data.lookAroundTime)
+                {
+                    stateManager.ChangeState(stateManager.GetPatrolState());
+                    return;
+                }
+            }
+
+            // Timeout general
+            if (investigationTimer >= data.investigationTime)
+            {
+                stateManager.ChangeState(stateManager.GetPatrolState());
+                return;
+            }
+        }
+
+        public void ExitState()
+        {
+            investigationTimer = 0f;
+            lookAroundTimer = 0f;
+            hasReachedPoint = false;
+        }
+    }
+
+    /// <summary>
+    /// Encirclement state for Pack enemy - hold a place on the circle around the player, facing
+    /// it, and take turns rushing in. A rush grabs the player into the QTE one time in chanceQTE,
+    /// otherwise it is a plain hit; the pack then returns to its place.
+    /// </summary>
+    public class PackEncirclementState : IAIState
+    {
+        private enum Phase { Circling, Rushing, Grabbing, Returning }
+
+        private PackStateManager stateManager;
+        private Transform ownerTransform;
+        private Transform targetTransform;
+        private PackAIData data;
+        private PackDetection detection;
+        private PackMovement movement;
+        private PackAttack attack;
+        private PackAIController controller;
+        private EnemySoundController soundController;
+
+        private Phase phase;
+        private float attackDelayTimer;
+        private float losePlayerTimer;
+        private float returnTimer;
+        private float reactionTimer;
+        private int reactionsLaunched;
+        private bool qteRolled;
+
+        public PackEncirclementState(PackStateManager manager, Transform owner, PackAIData packData,
+                                     PackDetection detect, PackMovement move, PackAttack packAttack,
+                                     PackAIController packController, EnemySoundController sounds = null)
+        {
+            stateManager = manager;
+            ownerTransform = owner;
+            data = packData;
+            detection = detect;
+            movement = move;
+            attack = packAttack;
+            controller = packController;
+            soundController = sounds;
+        }
+
+        public void SetTarget(Transform target)
+        {
+            targetTransform = target;
+            attack.SetTarget(target);
+            if (target != null)
+            {
+                controller.SetLastKnownPlayer(target);
+            }
+        }
+
+        public void EnterState()
+        {
+            movement.SetSpeed(data.encirclementMoveSpeed);
+            phase = Phase.Circling;
+            attackDelayTimer = 0f;
+            losePlayerTimer = 0f;
+        }
+
+        public void UpdateState()
+        {
+            if (targetTransform == null || PackCoordinator.Instance == null)
+            {
+                BackToChase();
+                return;
+            }
+
+            // Pendant le QTE le joueur est au sol sans collisions : la vue et le nombre ne comptent pas.
+            if (phase == Phase.Grabbing)
+            {
+                UpdateGrab();
+                return;
+            }
+
+            // Cible perdue de vue trop longtemps, ou pas assez de packs dans le cercle : retour en chasse
+            if (detection.DetectPlayer() != null)
+            {
+                losePlayerTimer = 0f;
+                PackCoordinator.Instance.SharePlayerPosition(targetTransform, targetTransform.position);
+            }
+            else
+            {
+                losePlayerTimer += Time.deltaTime;
+            }
+
+            if (losePlayerTimer >= data.losePlayerTime ||
+                PackCoordinator.Instance.GetPackCountTargeting(targetTransform) < data.minPackSizeForEncirclement)
+            {
+                BackToChase();
+                return;
+            }
+
+            switch (phase)
+            {
+                case Phase.Circling:
+                    UpdateCircling();
+                    break;
+                case Phase.Rushing:
+                    UpdateRush();
+                    break;
+                case Phase.Returning:
+                    UpdateReturn();
+                    break;
+            }
+        }
+
+        private void UpdateCircling()
+        {
+            Vector3 place = PackCoordinator.Instance.GetEncirclementPosition(controller, targetTransform, data.encirclementRadius, Time.time);
+            movement.MoveToEncirclementPosition(place);
+            movement.SmoothLookAt(targetTransform.position);
+
+            attackDelayTimer += Time.deltaTime;
+            if (attackDelayTimer < data.encirclementAttackDelay || !IsAtPlace())
+                return;
+
+            // Personne ne fonce tant que le cercle n'est pas forme
+            float ringReach = data.encirclementRadius + data.minDistanceBetweenMembers;
+            if (PackCoordinator.Instance.GetPackMembersTargeting(targetTransform, targetTransform.position, ringReach).Count < data.minPackSizeForEncirclement)
+                return;
+
+            // Chacun son tour : hors de la file, on demande ; le premier de la file fonce
+            if (PackCoordinator.Instance.GetRushQueuePosition(controller, targetTransform) == -1)
+            {
+                PackCoordinator.Instance.RequestRushAttack(controller, targetTransform);
+            }
+
+            if (PackCoordinator.Instance.IsCurrentRusher(controller, targetTransform))
+            {
+                phase = Phase.Rushing;
+                qteRolled = false;
+                movement.ExitEncirclementMode();
+                movement.SetSpeed(data.rushSpeed);
+            }
+        }
+
+        private void UpdateRush()
+        {
+            movement.SetDestination(targetTransform.position);
+            movement.SmoothLookAt(targetTransform.position);
+
+            if (!attack.IsInAttackRange())
+                return;
+
+            // Une chance sur chanceQTE que la ruee plaque le joueur au sol
+            if (!qteRolled)
+            {
+                qteRolled = true;
+                if (Random.Range(0, data.chanceQTE) == 0 && attack.LaunchQTE())
+                {
+                    phase = Phase.Grabbing;
+                    attack.ResetDodgesCount();
+                    reactionsLaunched = 0;
+                    reactionTimer = 0f;
+                    return;
+                }
+            }
+
+            // Sinon un coup, quand le coordinateur le permet, puis le retour
+            if (attack.TryAttack())
+            {
+                StartReturn();
+            }
+        }
+
+        private void UpdateGrab()
+        {
+            reactionTimer -= Time.deltaTime;
+            if (reactionTimer > 0f)
+                return;
+            reactionTimer = data.QTETimeBetweenReaction;
+
+            PlayerHealth health = targetTransform.root.GetComponent<PlayerHealth>();
+            // En boucle, les reactions continuent jusqu'a QTEattackNumber esquives ; sinon QTEattackNumber reactions
+            bool done = data.QTEloop
+                ? attack.GetSuccessfulDodgesCount() >= data.QTEattackNumber
+                : reactionsLaunched >= data.QTEattackNumber;
+
+            if (done || (health != null && health.IsDead))
+            {
+                attack.StopQTE();
+                attack.ResetDodgesCount();
+                StartReturn();
+                return;
+            }
+
+            attack.LaunchAttackQTE();
+            reactionsLaunched++;
+        }
+
+        private void StartReturn()
+        {
+            PackCoordinator.Instance.NotifyRushComplete(controller, targetTransform);
+            phase = Phase.Returning;
+            returnTimer = 0f;
+            movement.Stop();
+        }
+
+        private void UpdateReturn()
+        {
+            returnTimer += Time.deltaTime;
+            if (returnTimer < data.returnDelay)
+                return;
+
+            movement.SetSpeed(data.returnSpeed);
+            Vector3 place = PackCoordinator.Instance.GetEncirclementPosition(controller, targetTransform, data.encirclementRadius, Time.time);
+            movement.MoveToEncirclementPosition(place);
+
+            if (IsAtPlace())
+            {
+                phase = Phase.Circling;
+                attackDelayTimer = 0f;
+                movement.SetSpeed(data.encirclementMoveSpeed);
+            }
+        }
+
+        // L'agent s'arrete a sa distance d'arret (0.8 x attackRange) d'une place qui tourne, a hauteur du joueur.
+        private bool IsAtPlace()
+        {
+            return movement.HasPath() && movement.GetDistanceToDestination() <= data.attackRange + data.minDistanceBetweenMembers;
+        }
+
+        private void BackToChase()
+        {
+            PackChaseState chaseState = stateManager.GetChaseState();
+            chaseState.SetTarget(targetTransform);
+            stateManager.ChangeState(chaseState);
+        }
+
+        public void ExitState()
+        {
+            if (phase == Phase.Grabbing)
+            {
+                attack.StopQTE();
+            }
+
+            // Rend sa place de rusher pour que le suivant puisse foncer
+            if (PackCoordinator.Instance != null && PackCoordinator.Instance.GetCurrentRusher(targetTransform) == controller)
+            {
+                PackCoordinator.Instance.NotifyRushComplete(controller, targetTransform);
+            }
+
+            if (movement.IsEncircling())
+            {
+                movement.ExitEncirclementMode();
+            }
+            phase = Phase.Circling;
+        }
+    }
 }

@@ -1,4 +1,4 @@
-// Plain stand-in for Unity's NavMeshAgent (UnityEngine AI module): its settings, and a walk straight to the destination that NavMeshAgentDriver steps each frame.
+// Plain stand-in for Unity's NavMeshAgent (UnityEngine AI module): its settings, and a walk straight to the destination (through an off-mesh link when it lies on another baked face) that NavMeshAgentDriver steps each frame.
 using System;
 
 namespace UnityEngine.AI
@@ -17,12 +17,14 @@ namespace UnityEngine.AI
         [NonSerialized] internal Vector3 target;
         [NonSerialized] internal bool pathSet;
         [NonSerialized] internal Vector3 currentVelocity;
+        [NonSerialized] internal bool onLink;
+        [NonSerialized] internal OffMeshLinkData linkData;
 
         public Vector3 velocity => currentVelocity;
         public bool hasPath => pathSet;
         public bool pathPending => false;
-        public bool isOnOffMeshLink => false;
-        public OffMeshLinkData currentOffMeshLinkData => default;
+        public bool isOnOffMeshLink => onLink && isActiveAndEnabled;
+        public OffMeshLinkData currentOffMeshLinkData => onLink ? linkData : default;
 
         // The world is flat: the path is the straight line on the agent's own level, so only the horizontal distance counts.
         public float remainingDistance => pathSet ? NavMeshAgentDriver.Flat(target - transform.position).magnitude : 0f;
@@ -39,6 +41,6 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public void CompleteOffMeshLink() { }
+        public void CompleteOffMeshLink() => onLink = false;
     }
 }

@@ -14,6 +14,8 @@ namespace UnityEngine.AI
 
     public struct OffMeshLinkData
     {
+        internal OffMeshLinkData(Vector3 start, Vector3 end) { startPos = start; endPos = end; }
+        public Vector3 startPos { get; }
         public Vector3 endPos { get; }
     }
 }

@@ -5,5 +5,8 @@ namespace Unity.VisualScripting
     {
         public static UnityEngine.GameObject GameObject(this UnityEngine.Object uo) =>
             uo is UnityEngine.GameObject go ? go : uo is UnityEngine.Component c ? c.gameObject : null;
+
+        public static T AddComponent<T>(this UnityEngine.Object uo) where T : UnityEngine.Component =>
+            uo.GameObject().AddComponent<T>();
     }
 }

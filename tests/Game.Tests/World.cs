@@ -15,6 +15,14 @@ static class World
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         StandIn.SetPersistentDataPath(folder);
         SetStatic(typeof(WeaponInventory), "_hasPersistedWeaponData", false);
+        SetStatic(typeof(SeekerBullet), "_waitingForBlend", false);
+        SetStatic(typeof(IndicatorInstancier), "instance", null);
+        SetStatic(typeof(LauncherData), "language", "en");
+        ZoneDialogue.ResetAllPlayedDialogues();
+        Gun.leGunPasEstActifAttentionLesFilles = false;
+        PlayerRespawnHandler.isRespawning = false;
+        SetStatic(typeof(ZoomWatch), "isZoomed", false);
+        SetStatic(typeof(Inventory), "_persistedItems", null);
     }
 
     /// <summary>The floor, the GameManager and the player with a gun, as the example builds them; runs the first frames.</summary>

@@ -8,10 +8,22 @@ namespace UnityEngine
         public static bool quitRequested { get; private set; }
         public static string persistentDataPath
         {
-            get => dataPath ??= System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-persistent");
+            // As the engine, the folder exists once asked for.
+            get => System.IO.Directory.CreateDirectory(dataPath ??= System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-persistent")).FullName;
             internal set => dataPath = value;
         }
-        public static void Quit() => quitRequested = true;
+        // As the engine, the preferences are written to disk on quitting.
+        public static void Quit() { quitRequested = true; PlayerPrefs.Save(); }
+        // A new run: not quitting, the cursor, screen, quality level and listener volume at their start values.
+        internal static void Reset()
+        {
+            quitRequested = false;
+            Cursor.lockState = CursorLockMode.None;
+            Cursor.visible = true;
+            Screen.SetResolution(1920, 1080, true);
+            QualitySettings.SetQualityLevel(2, false);
+            AudioListener.volume = 1f;
+        }
         public static bool CanStreamedLevelBeLoaded(string levelName) => SceneManagement.SceneManager.IndexOf(levelName) >= 0;
     }
 

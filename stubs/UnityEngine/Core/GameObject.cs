@@ -12,6 +12,7 @@ namespace UnityEngine
         [NonSerialized] internal Transform transformComponent;
         [NonSerialized] internal bool active = true;
         [NonSerialized] internal bool keptOnLoad;
+        [NonSerialized] internal bool isAsset;
         [NonSerialized] internal Scene sceneOwner;
         [NonSerialized] string tagName = "Untagged";
         [NonSerialized] int layerIndex;
@@ -36,7 +37,7 @@ namespace UnityEngine
         public Transform transform => transformComponent;
         public GameObject gameObject => this;
         public bool activeSelf => active;
-        public bool activeInHierarchy => active && !destroyed && (transformComponent.parent == null || transformComponent.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => active && !destroyed && (transformComponent.parent == null ? !isAsset : transformComponent.parent.gameObject.activeInHierarchy);
         public string tag { get => tagName; set => tagName = value; }
         public int layer { get => layerIndex; set => layerIndex = value; }
         public Scene scene => keptOnLoad ? SceneManager.DontDestroyScene : sceneOwner;

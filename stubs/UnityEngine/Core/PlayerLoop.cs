@@ -18,11 +18,11 @@ namespace UnityEngine
         sealed class InvokeCall { public MonoBehaviour target; public string method; public float time, repeat; }
 
         internal static void Register(GameObject go) => objects.Add(go);
-        internal static GameObject[] AllObjects() => objects.Where(o => !o.destroyed).ToArray();
+        internal static GameObject[] AllObjects() => objects.Where(o => !o.destroyed && !o.transform.root.gameObject.isAsset).ToArray();
 
         internal static void Reset()
         {
-            foreach (GameObject go in AllObjects().Where(g => g.transform.parent == null)) DestroyNow(go);
+            foreach (GameObject go in objects.Where(g => !g.destroyed && g.transform.parent == null).ToArray()) DestroyNow(go);
             objects.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroys.Clear();
         }
 
@@ -118,6 +118,13 @@ namespace UnityEngine
                 if (b.started && b.isActiveAndEnabled) Call(b, message);
         }
 
+        // The animation update's IK pass (base layer): an enabled Animator calls OnAnimatorIK on the behaviours of its object.
+        static void AnimatorIK()
+        {
+            foreach (MonoBehaviour b in Running())
+                if (b.started && b.isActiveAndEnabled && b.GetComponent<Animator>() is Animator a && a.isActiveAndEnabled) CallMessage(b, "OnAnimatorIK", 0);
+        }
+
         // The frame
         internal static void Step(float dt)
         {
@@ -146,7 +153,10 @@ namespace UnityEngine
             AI.NavMeshAgentDriver.StepAll(Time.deltaTime);
             Resume(CoroutineWait.Frame);
             RunInvokes();
+            AnimatorIK();
             Broadcast("LateUpdate");
+            GUI.labels.Clear();
+            Broadcast("OnGUI");
             Resume(CoroutineWait.EndOfFrame);
             RunDestroys();
         }

@@ -24,6 +24,7 @@ namespace UnityEngine
         {
             PlayerLoop.Reset();
             Time.Reset();
+            Application.Reset();
             Exceptions.Clear();
             SceneManagement.SceneManager.Reset();
             Resources.Reset();
@@ -35,6 +36,14 @@ namespace UnityEngine
 
         /// <summary>Gives the scene list of the build (index = buildIndex) and makes the first one active.</summary>
         public static void SetScenes(params string[] sceneNames) => SceneManagement.SceneManager.SetScenes(sceneNames);
+
+        /// <summary>A prefab asset: an active GameObject outside the world (no messages, not found, kept across scene loads)
+        /// whose Instantiate clones are live. Add its components and children (parented at once) after this call.</summary>
+        public static GameObject Prefab(string name)
+        {
+            var go = new GameObject(name) { isAsset = true };
+            return go;
+        }
 
         /// <summary>Makes Resources.Load(path) return the asset.</summary>
         public static void RegisterResource(string path, Object asset) => Resources.Register(path, asset);

@@ -144,10 +144,16 @@ namespace UnityEngine
         }
     }
 
-    // Plain stand-in for Unity's RectTransform (UI layout is not computed): it holds the values the UI code sets.
+    // Plain stand-in for Unity's RectTransform (UI layout is not computed): it holds the values the UI code sets; the anchors
+    // sit at the parent's pivot, so the anchored position is the local position's x and y.
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get; set; }
+        public Vector2 anchoredPosition
+        {
+            get => new Vector2(localPosition.x, localPosition.y);
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
         public Vector2 sizeDelta { get; set; }
         public Vector2 anchorMin { get; set; }
         public Vector2 anchorMax { get; set; }

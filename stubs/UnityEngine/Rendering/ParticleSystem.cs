@@ -1,4 +1,4 @@
-// Plain stand-in for Unity's ParticleSystem: Play/Stop state (a non-looping system plays for duration + start lifetime), emitted particles that live for the start lifetime, and module structs that read and write through to the system; nothing is simulated or drawn.
+// Plain stand-in for Unity's ParticleSystem: Play/Stop state (a non-looping system plays for duration + start lifetime), emitted particles that live for the start lifetime, collision events the host reports, and module structs that read and write through to the system; nothing is simulated or drawn.
 using System;
 using System.Collections.Generic;
 
@@ -10,11 +10,24 @@ namespace UnityEngine
 
     public static class ParticlePhysicsExtensions
     {
-        // No particle collides with anything here.
+        // The collisions the host reported for this system against go (StandIn.ParticleCollision), while its message runs.
         public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
             collisionEvents.Clear();
-            return 0;
+            if (ps != null && ps.collisionTarget == go) collisionEvents.Add(new ParticleCollisionEvent());
+            return collisionEvents.Count;
+        }
+    }
+
+    public static partial class StandIn
+    {
+        /// <summary>A particle of ps hits other (the simulation is the host's part): OnParticleCollision(other) is sent to
+        /// ps's GameObject, as the engine does, and GetCollisionEvents reports that collision while it runs.</summary>
+        public static void ParticleCollision(ParticleSystem ps, GameObject other)
+        {
+            ps.collisionTarget = other;
+            ps.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+            ps.collisionTarget = null;
         }
     }
 
@@ -26,6 +39,7 @@ namespace UnityEngine
         [NonSerialized] bool playing;
         [NonSerialized] float playTime;
         [NonSerialized] readonly List<Particle> particles = new List<Particle>();
+        [NonSerialized] internal GameObject collisionTarget;
 
         [Serializable]
         public struct MinMaxCurve
