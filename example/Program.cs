@@ -32,8 +32,9 @@ public static class Program
         Console.WriteLine($"Exceptions in the game's scripts: {StandIn.Exceptions.Count}");
     }
 
-    /// <summary>What the game's scene holds for its core: the floor, the GameManager and the player with a gun. Returns the gun.</summary>
-    public static Gun BuildCore()
+    /// <summary>What the game's scene holds for its core: the floor, the GameManager and the player with a gun. Returns the gun.
+    /// A caller may add what its scene holds beside it before the player wakes.</summary>
+    public static Gun BuildCore(Action<Gun> beforeWaking = null)
     {
         StandIn.SetScenes("Game");
         UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
@@ -90,6 +91,7 @@ public static class Program
         Set(inventory, "weaponMovement", movement);
         Set(inventory, "handIk", Child("Hands", camera).gameObject.AddComponent<FPSHandsIK>());
 
+        beforeWaking?.Invoke(gun);
         player.SetActive(true);
         return gun;
     }

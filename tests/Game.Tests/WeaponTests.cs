@@ -791,65 +791,18 @@ public class WeaponTests
     // The core scene as the example builds it (Program.BuildCore), with what the game's scene holds beside it before the
     // player wakes: the player's SwimmingController, the inventory's weapon store (a scene load restores the kept weapons
     // into it) and the hands' rig.
-    private static Gun Scene()
+    private static Gun Scene() => Program.BuildCore(gun =>
     {
-        StandIn.SetScenes("Game");
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
-        var floor = new GameObject("Floor") { layer = LayerMask.NameToLayer("Ground") };
-        floor.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
-        floor.transform.position = new Vector3(0f, -0.5f, 0f);
-        new GameObject("GameManager").AddComponent<GameManager>();
-
-        var player = new GameObject("Player") { tag = "Player" };
-        player.SetActive(false);
-        player.transform.position = new Vector3(0f, 1f, 0f);
-        player.AddComponent<CapsuleCollider>().height = 2f;
-        var controller = player.AddComponent<PlayerController>();
-        controller.ground = LayerMask.GetMask("Ground");
-        controller.collisionStandup = Program.Child("CollisionStandup", player.transform).gameObject;
-        controller.collisionCrouch = Program.Child("CollisionCrouch", player.transform).gameObject;
-        controller.vcamTarget = Program.Child("CameraTarget", player.transform);
-        controller.vcamTarget.localPosition = new Vector3(0f, 0.7f, 0f);
-        Transform camera = Program.Child("Main Camera", controller.vcamTarget);
-        camera.gameObject.AddComponent<Camera>();
-        camera.gameObject.tag = "MainCamera";
-        controller.cameraTransform = camera;
-        controller.vCam = Program.Child("CinemachineCamera", player.transform).gameObject.AddComponent<Unity.Cinemachine.CinemachineCamera>();
-        player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
-        var steps = new[] { AudioClip.Create("Step", 11025, 1, 44100, false) };
-        World.Set(player.AddComponent<PlayerAudio>(), "defaultSurface", new PlayerAudio.SurfaceAudio { walkClips = steps, sprintClips = steps, landClips = steps });
-        World.Set(player.AddComponent<EmitWaterParticle>(), "ripple", Program.Child("Ripples", player.transform).gameObject.AddComponent<ParticleSystem>());
-        player.AddComponent<PlayerHealth>();
-        player.AddComponent<WallRun>();
-        player.AddComponent<CameraDetection>();
-        player.AddComponent<TargetingSystem>();
+        GameObject player = gun.GetComponentInParent<PlayerController>(true).gameObject;
+        Transform holder = gun.transform.parent;
+        holder.name = "Weapons";
+        var inventory = holder.GetComponent<WeaponInventory>();
         player.AddComponent<SwimmingController>().anim = player.AddComponent<Animator>();
-
-        Transform holder = Program.Child("Weapons", camera);
-        var inventory = holder.gameObject.AddComponent<WeaponInventory>();
-        var movement = holder.gameObject.AddComponent<WeaponMovement>();
-        movement.player = controller;
-        movement.weaponParent = holder;
-        holder.gameObject.AddComponent<GunSoundManager>();
-        var gunObject = Program.Child("Gun", holder).gameObject;
-        Program.Child("Point Light", Program.Child("FirePoint", gunObject.transform)).gameObject.AddComponent<Light>();
-        var gun = gunObject.AddComponent<Gun>();
-        gun.itemData = ScriptableObject.CreateInstance<ItemData>();
-        gun.itemData.weaponType = WeaponType.Rifle;
-        gun.itemData.gunData = new GunData(10f, FireMode.Single, new BurstSettings(), 1.5f, 0.1f, 30);
-        gun.itemData.gunData.ammoShot = 1;
-        inventory.weapons[0] = gun;
-        World.Set(inventory, "go_Weapons", new[] { gunObject, null, null });
-        World.Set(inventory, "weaponMovement", movement);
-        World.Set(inventory, "handIk", Program.Child("Hands", camera).gameObject.AddComponent<FPSHandsIK>());
         World.Set(inventory, "laOuYaLesArmesDeStocker", holder.gameObject);
         Hands(inventory);
         inventory.ammoInfos = Reserve();
-        Seeker(player, camera, gunObject.transform);
-
-        player.SetActive(true);
-        return gun;
-    }
+        Seeker(player, holder.parent, gun.transform);
+    });
 
     // The aim assist: the zoom camera beside the player's camera, the brain, and the seeker bullet fired from the camera,
     // which hides the hands and copies the held weapon's torch.
