@@ -76,7 +76,6 @@ namespace UnityEngine
         public bool isDone => finished;
         public float progress => finished ? 1f : (allowSceneActivation ? 0f : 0.9f);
         public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
-        internal void Finish() { finished = true; onFinish?.Invoke(); completed?.Invoke(this); }
+        internal void Finish() { finished = true; onFinish?.Invoke(); }
     }
 }

@@ -91,7 +91,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => transformComponent.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transformComponent.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => transformComponent.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>() => transformComponent.GetComponentsInParent<T>();
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => transformComponent.SendMessage(methodName, value, options);
         public void SendMessage(string methodName, SendMessageOptions options) => transformComponent.SendMessage(methodName, null, options);

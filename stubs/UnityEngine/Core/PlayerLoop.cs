@@ -239,8 +239,6 @@ namespace UnityEngine
             invokes.Add(new InvokeCall { target = target, method = method, time = Time.time + time, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour target, string method) =>
             invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
 
         static void RunInvokes()
         {

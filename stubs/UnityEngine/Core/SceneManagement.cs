@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
         internal int index;
         public string name => sceneName;
         public int buildIndex => index;
-        public bool IsValid() => sceneName != null;
     }
 
     public static class SceneManager
