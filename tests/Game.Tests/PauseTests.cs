@@ -1,37 +1,18 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 // Issue: menus, options and input — the pause menu, its buttons and sounds, and the gamepad cursor.
 public class PauseTests
 {
-    // The pause menu of a level: its canvas, the blur pass on a custom pass volume, and PausingHandler driving them.
-    public static PausingHandler BuildPause(PlayerController player, out Canvas canvas, out Material blur)
-    {
-        var handler = new GameObject("PauseHandler");
-        handler.SetActive(false);
-        var pausing = handler.AddComponent<PausingHandler>();
-        canvas = Program.Child("PauseMenu", handler.transform).gameObject.AddComponent<Canvas>();
-        var volume = handler.AddComponent<CustomPassVolume>();
-        blur = new Material(Shader.Find("FullScreen/Blur"));
-        volume.customPasses.Add(new FullScreenCustomPass { fullscreenPassMaterial = blur });
-        World.Set(pausing, "pauseMenuCanvas", canvas);
-        World.Set(pausing, "playerControllerComponent", player);
-        World.Set(pausing, "volume", volume);
-        handler.SetActive(true);
-        StandIn.Step();
-        return pausing;
-    }
-
     [Fact]
     public void PauseStopsTheGameWithBlurAndContinueOrQuitLeaveIt()
     {
         World.Reset();
         PlayerController player = World.Player(out Gun gun);
         StandIn.SetScenes("Game", "MenuRescale");
-        PausingHandler pausing = BuildPause(player, out Canvas canvas, out Material blur);
+        PausingHandler pausing = World.BuildPause(player, out Canvas canvas, out Material blur);
         var buttons = canvas.gameObject.AddComponent<PauseButtonHandler>();
         AudioSource click = canvas.gameObject.AddComponent<AudioSource>();
         click.clip = AudioClip.Create("Click", 4410, 1, 44100, false);

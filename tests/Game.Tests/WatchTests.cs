@@ -31,7 +31,7 @@ public class WatchTests
         CrossHair crossHair = Program.Child("CrossHair", hud.transform).gameObject.AddComponent<CrossHair>();
         World.Set(crossHair, "canvaGroup", crossHair.gameObject.AddComponent<CanvasGroup>());
         w.crossHair = crossHair.gameObject;
-        PauseTests.BuildPause(w.player, out _, out _);
+        World.BuildPause(w.player, out _, out _);
 
         w.manager = player.AddComponent<WatchManager>();
         Transform hands = w.player.cameraTransform.Find("Hands");
