@@ -31,17 +31,29 @@ namespace UnityEngine.AI
         internal static void Bake()
         {
             surfaces.Clear();
-            foreach (GameObject go in PlayerLoop.AllObjects())
-                foreach (Collider c in go.GetComponents<Collider>())
-                    if (c.enabled && !c.isTrigger && go.activeInHierarchy && c.attachedRigidbody == null)
-                    {
-                        Bounds b = c.bounds;
-                        surfaces.Add((c, new Bounds(new Vector3(b.center.x, b.max.y, b.center.z), new Vector3(b.size.x, 0f, b.size.z))));
-                    }
+            foreach (Collider c in Object.FindAll<Collider>(false))
+                if (c.enabled && !c.isTrigger && c.attachedRigidbody == null)
+                {
+                    Bounds b = c.bounds;
+                    surfaces.Add((c, new Bounds(new Vector3(b.center.x, b.max.y, b.center.z), new Vector3(b.size.x, 0f, b.size.z))));
+                }
         }
 
         internal static Vector3 ClosestOn(Bounds top, Vector3 p) =>
             new Vector3(Mathf.Clamp(p.x, top.min.x, top.max.x), top.max.y, Mathf.Clamp(p.z, top.min.z, top.max.z));
+
+        // The face whose closest point is nearest to p; -1 when nothing is baked.
+        static int Nearest(List<Bounds> tops, Vector3 p)
+        {
+            int best = -1;
+            float nearest = float.MaxValue;
+            for (int i = 0; i < tops.Count; i++)
+            {
+                float d = (ClosestOn(tops[i], p) - p).sqrMagnitude;
+                if (d < nearest) { nearest = d; best = i; }
+            }
+            return best;
+        }
 
         // The face a point stands on: the highest face under it (up to 0.1 above), else the nearest face; -1 when nothing is baked.
         internal static int SurfaceOf(Vector3 p)
@@ -54,14 +66,7 @@ namespace UnityEngine.AI
                 bool under = p.x >= t.min.x - 0.05f && p.x <= t.max.x + 0.05f && p.z >= t.min.z - 0.05f && p.z <= t.max.z + 0.05f && t.max.y <= p.y + 0.1f;
                 if (under && (best < 0 || t.max.y > tops[best].max.y)) best = i;
             }
-            if (best >= 0) return best;
-            float nearest = float.MaxValue;
-            for (int i = 0; i < tops.Count; i++)
-            {
-                float d = (ClosestOn(tops[i], p) - p).sqrMagnitude;
-                if (d < nearest) { nearest = d; best = i; }
-            }
-            return best;
+            return best >= 0 ? best : Nearest(tops, p);
         }
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
@@ -72,16 +77,9 @@ namespace UnityEngine.AI
                 hit = new NavMeshHit { position = sourcePosition };
                 return true;
             }
-            Vector3 best = sourcePosition;
-            float bestDistance = float.MaxValue;
-            foreach (Bounds top in tops)
-            {
-                Vector3 q = ClosestOn(top, sourcePosition);
-                float d = Vector3.Distance(q, sourcePosition);
-                if (d < bestDistance) { bestDistance = d; best = q; }
-            }
+            Vector3 best = ClosestOn(tops[Nearest(tops, sourcePosition)], sourcePosition);
             hit = new NavMeshHit { position = best };
-            return bestDistance <= maxDistance;
+            return Vector3.Distance(best, sourcePosition) <= maxDistance;
         }
 
         // Two triangles a face, sharing their diagonal (so only the face's outline is a border edge).
@@ -110,17 +108,16 @@ namespace UnityEngine.AI
             int a = SurfaceOf(from), b = SurfaceOf(to);
             if (a < 0 || a == b) return false;
             float best = float.MaxValue;
-            foreach (GameObject go in PlayerLoop.AllObjects())
-                foreach (OffMeshLink link in go.GetComponents<OffMeshLink>())
-                {
-                    if (!link.isActiveAndEnabled || !link.activated || link.startTransform == null || link.endTransform == null) continue;
-                    Vector3 s = link.startTransform.position, e = link.endTransform.position;
-                    int ls = SurfaceOf(s), le = SurfaceOf(e);
-                    if (!(ls == a && le == b) && link.biDirectional && ls == b && le == a) (s, e) = (e, s);
-                    else if (!(ls == a && le == b)) continue;
-                    float cost = Vector3.Distance(from, s) + Vector3.Distance(e, to);
-                    if (cost < best) { best = cost; start = s; end = e; }
-                }
+            foreach (OffMeshLink link in Object.FindAll<OffMeshLink>(false))
+            {
+                if (!link.enabled || !link.activated || link.startTransform == null || link.endTransform == null) continue;
+                Vector3 s = link.startTransform.position, e = link.endTransform.position;
+                int ls = SurfaceOf(s), le = SurfaceOf(e);
+                if (!(ls == a && le == b) && link.biDirectional && ls == b && le == a) (s, e) = (e, s);
+                else if (!(ls == a && le == b)) continue;
+                float cost = Vector3.Distance(from, s) + Vector3.Distance(e, to);
+                if (cost < best) { best = cost; start = s; end = e; }
+            }
             return best < float.MaxValue;
         }
     }

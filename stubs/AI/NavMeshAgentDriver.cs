@@ -11,9 +11,8 @@ namespace UnityEngine.AI
 
         internal static void StepAll(float dt)
         {
-            foreach (GameObject go in PlayerLoop.AllObjects())
-                foreach (NavMeshAgent agent in go.components.OfType<NavMeshAgent>().ToArray())
-                    if (Object.Alive(agent)) Step(agent, dt);
+            foreach (NavMeshAgent agent in Object.FindAll<NavMeshAgent>(true).ToArray())
+                if (Object.Alive(agent)) Step(agent, dt);
         }
 
         static void Step(NavMeshAgent agent, float dt)

@@ -1,6 +1,7 @@
 // Plain stand-in for Unity's event system (UnityEngine.EventSystems): UIBehaviour, the selection, pointer data, the pointer handlers and EventTrigger's entries.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
@@ -11,15 +12,7 @@ namespace UnityEngine.EventSystems
     {
         [NonSerialized] GameObject selected;
 
-        public static EventSystem current
-        {
-            get
-            {
-                foreach (GameObject go in PlayerLoop.AllObjects())
-                    if (go.activeInHierarchy && go.GetComponent<EventSystem>() is EventSystem es && es.enabled) return es;
-                return null;
-            }
-        }
+        public static EventSystem current => FindAll<EventSystem>(false).FirstOrDefault(es => es.enabled);
         public GameObject currentSelectedGameObject => selected;
         public void SetSelectedGameObject(GameObject selected) => this.selected = selected;
     }
