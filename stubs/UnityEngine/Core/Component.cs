@@ -96,7 +96,6 @@ namespace UnityEngine
             }
             return PlayerLoop.StartCoroutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)PlayerLoop.Find(GetType(), methodName, 0).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutine(this, routine, null);
         public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutine(this, null, routine);
         public void StopAllCoroutines() => PlayerLoop.StopCoroutine(this, null, null);

@@ -57,7 +57,6 @@ namespace UnityEngine
         static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldSpace)
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is ScriptableObject so) return ObjectCloner.CloneAsset(so);
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             if (source == null) return ObjectCloner.CloneAsset(original);
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -69,11 +68,7 @@ namespace UnityEngine
                 t.position = position.Value;
                 t.rotation = rotation.Value;
             }
-            else if (parent != null)
-            {
-                if (worldSpace) { t.SetParent(parent, true); }
-                else t.SetParent(parent, false);
-            }
+            else if (parent != null) t.SetParent(parent, worldSpace);
             copy.name = source.name + "(Clone)";
             PlayerLoop.Activate(copy);
             return original is Component c ? (Object)map[c] : copy;
