@@ -103,9 +103,18 @@ public static class Program
         return t;
     }
 
-    // A scene sets the serialized private fields; here reflection does.
-    public static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    // A scene sets the serialized private fields, a base class's too; here reflection does.
+    public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
+
+    public static FieldInfo Field(Type type, string name)
+    {
+        for (; type != null; type = type.BaseType)
+        {
+            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (field != null) return field;
+        }
+        return null;
+    }
 
     static void Report(string when, PlayerController player, Gun gun) =>
         Console.WriteLine($"{when}: position {player.transform.position}, grounded {player.IsGrounded()}, magazine {gun.AmmoMagazineCurrent}/{gun.itemData.gunData.ammoMagazineMax}");

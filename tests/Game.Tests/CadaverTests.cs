@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Ennemis;
 using UnityEngine;
 using UnityEngine.AI;
@@ -248,16 +247,16 @@ public class CadaverTests
         capsule.center = new Vector3(0f, 1f, 0f);
         capsule.height = 2f;
         capsule.radius = 0.4f;
-        SetBase(cadaver, "enemyData", data ?? Data());
-        SetBase(cadaver, "mainCollider", capsule);
-        SetBase(cadaver, "audioSource", go.AddComponent<AudioSource>());
-        SetBase(cadaver, "head", Program.Child("Head", go.transform));
+        World.Set(cadaver, "enemyData", data ?? Data());
+        World.Set(cadaver, "mainCollider", capsule);
+        World.Set(cadaver, "audioSource", go.AddComponent<AudioSource>());
+        World.Set(cadaver, "head", Program.Child("Head", go.transform));
         go.GetComponent<Rigidbody>();
         if (withBone)
         {
             // Un os du ragdoll sous le modele
             Transform model = Program.Child("Model", go.transform);
-            SetBase(cadaver, "skeletonRoot", model);
+            World.Set(cadaver, "skeletonRoot", model);
             Transform bone = Program.Child("Spine", model);
             bone.gameObject.AddComponent<Rigidbody>();
             bone.gameObject.AddComponent<SphereCollider>();
@@ -290,6 +289,4 @@ public class CadaverTests
     static IAIState State(InfectedCadaverController cadaver) =>
         World.Get<StateManager>(cadaver, "stateManager").GetCurrentState();
 
-    static void SetBase(EnemyBase enemy, string field, object value) =>
-        typeof(EnemyBase).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(enemy, value);
 }

@@ -23,7 +23,7 @@ public class DialogueTests
         ZoneDialogue zone = Zone(manager, "Intro", out GameObject watch);
         GameManager.Instance.hasWatch = false;
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         StandIn.Run(0.1f);
         Assert.False(player.enabled);
         Assert.True(manager.paroleAudioSource.isPlaying);
@@ -63,7 +63,7 @@ public class DialogueTests
 
         for (int visit = 0; visit < 2; visit++)
         {
-            Enter(player, zone);
+            World.Enter(player, zone);
             StandIn.Run(1.5f);
             Click();
             StandIn.Run(0.2f);
@@ -74,7 +74,7 @@ public class DialogueTests
             StandIn.Step();
             Assert.False(manager.gameObject.activeSelf);
             Assert.True(player.enabled);
-            Leave(player);
+            World.Leave(player);
         }
         Assert.Empty(StandIn.Exceptions);
     }
@@ -87,17 +87,17 @@ public class DialogueTests
         DialogueManager manager = Manager(player, out _, out _);
         ZoneDialogue zone = Zone(manager, "Once", out GameObject watch, loop: false);
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         StandIn.Run(0.2f);
         Assert.True(manager.gameObject.activeSelf);
         StandIn.Press("SkipDialogue");
         StandIn.Step();
         Assert.False(manager.gameObject.activeSelf);
         Assert.True(player.enabled);
-        Leave(player);
+        World.Leave(player);
         watch.SetActive(false);
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         StandIn.Run(0.2f);
         Assert.False(manager.gameObject.activeSelf);
         Assert.True(watch.activeSelf);
@@ -112,10 +112,10 @@ public class DialogueTests
         DialogueManager manager = Manager(player, out _, out TextMeshProUGUI text);
         ZoneDialogue zone = Zone(manager, "Walk", out _, stopsPlayer: false);
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         StandIn.Run(0.1f);
         Assert.True(player.enabled);
-        Leave(player);
+        World.Leave(player);
         Assert.False(zone.isPlayerInZone);
         StandIn.Run(0.5f);
         Assert.True(manager.gameObject.activeSelf);
@@ -134,7 +134,7 @@ public class DialogueTests
         ZoneDialogue zone = Zone(manager, "Locked", out _);
         World.Set(zone, "unlockCursor", false);
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         StandIn.Run(0.1f);
         Click();
@@ -149,18 +149,6 @@ public class DialogueTests
     {
         StandIn.Press("Click");
         StandIn.Step();
-    }
-
-    static void Enter(PlayerController player, Component zone)
-    {
-        player.transform.position = zone.transform.position;
-        StandIn.Run(0.04f);
-    }
-
-    static void Leave(PlayerController player)
-    {
-        player.transform.position = Vector3.up;
-        StandIn.Run(0.04f);
     }
 
     static ZoneDialogue Zone(DialogueManager manager, string name, out GameObject watch, bool loop = true, bool stopsPlayer = true)

@@ -297,9 +297,9 @@ public class EnemyZoneTests
         capsule.center = new Vector3(0f, 1f, 0f);
         var data = ScriptableObject.CreateInstance<InfectedCadaverData>();
         data.detectionDistance = 5f;
-        SetBase(cadaver, "enemyData", data);
-        SetBase(cadaver, "mainCollider", capsule);
-        SetBase(cadaver, "audioSource", prefab.AddComponent<AudioSource>());
+        World.Set(cadaver, "enemyData", data);
+        World.Set(cadaver, "mainCollider", capsule);
+        World.Set(cadaver, "audioSource", prefab.AddComponent<AudioSource>());
         return prefab;
     }
 
@@ -347,6 +347,4 @@ public class EnemyZoneTests
         return (alarm, spawner, ladder);
     }
 
-    static void SetBase(EnemyBase enemy, string field, object value) =>
-        typeof(EnemyBase).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(enemy, value);
 }

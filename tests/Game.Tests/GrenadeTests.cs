@@ -280,14 +280,11 @@ public class GrenadeTests
         go.SetActive(false);
         go.transform.position = at;
         var enemy = go.AddComponent<InfectedCadaverController>();
-        SetEnemy(enemy, "mainCollider", go.GetComponent<CapsuleCollider>());
-        SetEnemy(enemy, "skeletonRoot", Program.Child("Armature", go.transform));
+        World.Set(enemy, "mainCollider", go.GetComponent<CapsuleCollider>());
+        World.Set(enemy, "skeletonRoot", Program.Child("Armature", go.transform));
         go.SetActive(true);
         return enemy;
     }
-
-    private static void SetEnemy(EnemyBase enemy, string field, object value) =>
-        typeof(EnemyBase).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(enemy, value);
 
     private static float Health(EnemyBase enemy) => World.Get<float>(enemy, "currentHealth");
 }

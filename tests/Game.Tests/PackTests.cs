@@ -372,11 +372,11 @@ public class PackTests
         capsule.height = 2f;
         capsule.radius = 0.4f;
         World.Set(pack, "packData", data);
-        SetBase(pack, "mainCollider", capsule);
-        SetBase(pack, "audioSource", go.AddComponent<AudioSource>());
+        World.Set(pack, "mainCollider", capsule);
+        World.Set(pack, "audioSource", go.AddComponent<AudioSource>());
         Transform head = Program.Child("Head", go.transform);
         head.localPosition = new Vector3(0f, 1.6f, 0f);
-        SetBase(pack, "head", head);
+        World.Set(pack, "head", head);
         go.SetActive(true);
         return pack;
     }
@@ -415,6 +415,4 @@ public class PackTests
 
     static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
 
-    static void SetBase(EnemyBase enemy, string field, object value) =>
-        typeof(EnemyBase).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(enemy, value);
 }

@@ -146,9 +146,8 @@ public class StoryTests
     static Ennemis.InfectedCadaverController Enemy()
     {
         var enemy = new GameObject("Infected").AddComponent<Ennemis.InfectedCadaverController>();
-        var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-        typeof(Ennemis.EnemyBase).GetField("mainCollider", flags).SetValue(enemy, enemy.GetComponent<CapsuleCollider>());
-        typeof(Ennemis.EnemyBase).GetField("skeletonRoot", flags).SetValue(enemy, Program.Child("Skeleton", enemy.transform));
+        World.Set(enemy, "mainCollider", enemy.GetComponent<CapsuleCollider>());
+        World.Set(enemy, "skeletonRoot", Program.Child("Skeleton", enemy.transform));
         return enemy;
     }
 

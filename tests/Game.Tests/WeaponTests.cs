@@ -858,10 +858,10 @@ public class WeaponTests
         torso.transform.localPosition = new Vector3(0f, 1f, 0f);
         World.Set(torso.AddComponent<BodyPartHealth>(), "partType", BodyPartType.Torso);
         go.AddComponent<AutoHighlight>();
-        SetBase(enemy, "skeletonRoot", skeleton);
-        SetBase(enemy, "head", headObject.transform);
-        SetBase(enemy, "body", torso.transform);
-        SetBase(enemy, "mainCollider", go.GetComponent<CapsuleCollider>());
+        World.Set(enemy, "skeletonRoot", skeleton);
+        World.Set(enemy, "head", headObject.transform);
+        World.Set(enemy, "body", torso.transform);
+        World.Set(enemy, "mainCollider", go.GetComponent<CapsuleCollider>());
         go.SetActive(true);
         return enemy;
     }
@@ -1015,7 +1015,4 @@ public class WeaponTests
     private static List<GameObject> Objects(string name) =>
         Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Select(t => t.gameObject).Where(o => o.name == name).ToList();
 
-    // A serialized private field that the enemy's base class declares.
-    private static void SetBase(object target, string field, object value) =>
-        typeof(EnemyBase).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 }

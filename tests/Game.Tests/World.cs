@@ -37,11 +37,25 @@ static class World
 
     public static void Set(object target, string field, object value) => Program.Set(target, field, value);
 
-    public static T Get<T>(object target, string field) =>
-        (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+    public static T Get<T>(object target, string field) => (T)Program.Field(target.GetType(), field).GetValue(target);
 
     static void SetStatic(System.Type type, string field, object value) =>
         type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+
+    // The player walks into a trigger zone (or out, back to the start), and the zone's trigger messages run.
+    public static void Enter(PlayerController player, Component zone) => Enter(player, zone.gameObject);
+
+    public static void Enter(PlayerController player, GameObject zone)
+    {
+        player.transform.position = zone.transform.position;
+        StandIn.Run(0.04f);
+    }
+
+    public static void Leave(PlayerController player)
+    {
+        player.transform.position = Vector3.up;
+        StandIn.Run(0.04f);
+    }
 
     // The pause menu of a level: its canvas, the blur pass on a custom pass volume, and PausingHandler driving them.
     public static PausingHandler BuildPause(PlayerController player, out Canvas canvas, out Material blur)

@@ -14,8 +14,7 @@ public class XPTests
         PlayerController player = Player(5f, out XPManager manager, out TextMeshProUGUI toast);
         var enemy = new GameObject("Enemy");
         enemy.transform.position = new Vector3(0f, 0f, 12f);
-        typeof(Ennemis.EnemyBase).GetField("mainCollider", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .SetValue(enemy.AddComponent<Dead>(), enemy.AddComponent<CapsuleCollider>());
+        World.Set(enemy.AddComponent<Dead>(), "mainCollider", enemy.AddComponent<CapsuleCollider>());
 
         enemy.GetComponent<Dead>().TakeDamage(500f);
         XPOrb[] orbs = Orbs(manager).Where(o => o.gameObject.activeSelf).ToArray();

@@ -18,14 +18,14 @@ public class ZoneTests
         zone.SetActive(true);
         AudioSource source = zone.GetComponent<AudioSource>();
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         StandIn.Run(0.75f);
         Assert.True(source.isPlaying && source.loop);
         Assert.InRange(source.volume, 0.4f, 0.6f);
         StandIn.Run(1f);
         Assert.Equal(1f, source.volume);
 
-        Leave(player);
+        World.Leave(player);
         StandIn.Run(0.75f);
         Assert.InRange(source.volume, 0.4f, 0.6f);
         Assert.True(source.isPlaying);
@@ -46,10 +46,10 @@ public class ZoneTests
         zone.SetActive(true);
         AudioSource source = zone.GetComponent<AudioSource>();
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         StandIn.Run(0.75f);
         float halfway = source.volume;
-        Leave(player);
+        World.Leave(player);
         Assert.InRange(source.volume, halfway - 0.05f, halfway);
         StandIn.Run(0.75f);
         Assert.InRange(source.volume, halfway * 0.4f, halfway * 0.6f);
@@ -67,7 +67,7 @@ public class ZoneTests
         World.Set(zone.GetComponent<LevelZoneTrigger>(), "hudManager", hud);
         zone.SetActive(true);
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         Transform banner = container.GetChild(0);
         Assert.Equal("SALLE DES MACHINES", banner.Find("LevelNameText").GetComponent<TextMeshProUGUI>().text);
         Assert.False(banner.Find("SubText").gameObject.activeSelf);
@@ -86,8 +86,8 @@ public class ZoneTests
         Assert.Equal(0, container.childCount);
         Assert.True(crosshair.activeSelf);
 
-        Leave(player);
-        Enter(player, zone);
+        World.Leave(player);
+        World.Enter(player, zone);
         Assert.Equal(0, container.childCount);
         Assert.Empty(StandIn.Exceptions);
     }
@@ -132,7 +132,7 @@ public class ZoneTests
         var health = player.GetComponent<PlayerHealth>();
         float full = health.currentHealth;
 
-        Enter(player, radiation.gameObject);
+        World.Enter(player, radiation.gameObject);
         Assert.True(warning.activeSelf);
         Assert.InRange(Flashes(overlay, 0.96f), 3, 4);
         Assert.Equal("1.0 s", timer.text);
@@ -155,14 +155,14 @@ public class ZoneTests
         PlayerController player = World.Player(out _);
         ZoneTrigger radiation = Radiation(out GameObject warning, out TextMeshProUGUI timer, out Image overlay);
 
-        Enter(player, radiation.gameObject);
+        World.Enter(player, radiation.gameObject);
         StandIn.Run(1.5f);
-        Leave(player);
+        World.Leave(player);
         Assert.False(warning.activeSelf);
         Assert.Equal(Color.clear, overlay.color);
 
         radiation.levelRadiation = 2;
-        Enter(player, radiation.gameObject);
+        World.Enter(player, radiation.gameObject);
         Assert.InRange(Flashes(overlay, 0.96f), 8, 9);
         Assert.Equal("1.0 s", timer.text);
         Assert.Empty(StandIn.Exceptions);
@@ -187,15 +187,15 @@ public class ZoneTests
         radiation.endCinematic = cinematic;
         float full = player.GetComponent<PlayerHealth>().currentHealth;
 
-        Enter(player, radiation.gameObject);
+        World.Enter(player, radiation.gameObject);
         StandIn.Step();
         Assert.False(warning.activeSelf);
         Assert.True(credits.activeSelf);
         Assert.True(player.playerCantMove);
         StandIn.Run(1f);
         Assert.Equal(full, player.GetComponent<PlayerHealth>().currentHealth);
-        Leave(player);
-        Enter(player, radiation.gameObject);
+        World.Leave(player);
+        World.Enter(player, radiation.gameObject);
         StandIn.Run(1.5f);
         Assert.True(loading.isLoading);
         StandIn.Run(6f);
@@ -274,10 +274,10 @@ public class ZoneTests
         zone.AddComponent<SwitchFog>().objects = new[] { fog, clear };
         zone.SetActive(true);
 
-        Enter(player, zone);
+        World.Enter(player, zone);
         Assert.False(fog.activeSelf);
         Assert.True(clear.activeSelf);
-        Leave(player);
+        World.Leave(player);
         Assert.True(fog.activeSelf);
         Assert.False(clear.activeSelf);
         Assert.Empty(StandIn.Exceptions);
@@ -294,18 +294,6 @@ public class ZoneTests
             if (overlay.color.a > before) count++;
         }
         return count;
-    }
-
-    static void Enter(PlayerController player, GameObject zone)
-    {
-        player.transform.position = zone.transform.position;
-        StandIn.Run(0.04f);
-    }
-
-    static void Leave(PlayerController player)
-    {
-        player.transform.position = Vector3.up;
-        StandIn.Run(0.04f);
     }
 
     // A trigger volume away from the player's start, built inactive as a scene object whose fields are set before it wakes.
