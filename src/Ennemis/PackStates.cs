@@ -720,14 +720,12 @@ namespace Ennemis
         private enum Phase { Circling, Rushing, Grabbing, Returning }
 
         private PackStateManager stateManager;
-        private Transform ownerTransform;
         private Transform targetTransform;
         private PackAIData data;
         private PackDetection detection;
         private PackMovement movement;
         private PackAttack attack;
         private PackAIController controller;
-        private EnemySoundController soundController;
 
         private Phase phase;
         private float attackDelayTimer;
@@ -742,13 +740,11 @@ namespace Ennemis
                                      PackAIController packController, EnemySoundController sounds = null)
         {
             stateManager = manager;
-            ownerTransform = owner;
             data = packData;
             detection = detect;
             movement = move;
             attack = packAttack;
             controller = packController;
-            soundController = sounds;
         }
 
         public void SetTarget(Transform target)
