@@ -255,6 +255,7 @@ public class WeaponInventory : MonoBehaviour
             if (weapons[i] != null)
             {
                 weapons[i].gameObject.SetActive(false);
+                if (weapons[i] is Gun gun) gun.CancelReload();
             }
         }
     }

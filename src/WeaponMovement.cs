@@ -72,11 +72,7 @@ public class WeaponMovement : MonoBehaviour
             return;
 
         // --- Aim state (toggle/hold) & lock ---
-        if (canAim)
-        {
-            // When canAim is false, isAiming keeps its last value.
-            isAiming = !forceStopAim && aimAction != null && aimAction.IsPressed();
-        }
+        isAiming = canAim && !forceStopAim && aimAction != null && aimAction.IsPressed();
 
         HandleWeaponMovement();
         HandleRecoilRecovery();

@@ -369,6 +369,54 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    // Diving, a grab or the workshop hide the weapons mid-reload: the reload is not done, and the gun comes back usable.
+    [Fact]
+    public void AGunHiddenMidReloadComesBackAbleToFireAndReload()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        WeaponInventory inventory = WeaponInventory.Instance;
+        inventory.ammoInfos = Reserve(rifle: 50);
+        gun.ammoMagazineCurrent = 10;
+        StandIn.Run(0.1f);
+
+        StandIn.Press("Player/Reload");
+        StandIn.Run(0.5f);
+        inventory.DisableAllWeapon();
+        StandIn.Run(2f);
+        inventory.EnableCurrentWeapon();
+        StandIn.Step();
+        Assert.Equal(10, gun.AmmoMagazineCurrent);
+
+        StandIn.Press("Player/Attack");
+        StandIn.Run(0.2f);
+        Assert.Equal(9, gun.AmmoMagazineCurrent);
+        StandIn.Press("Player/Reload");
+        StandIn.Run(2f);
+        Assert.Equal(30, gun.AmmoMagazineCurrent);
+    }
+
+    // With a melee weapon in hand the player does not aim, even if Aim was held when the gun went away.
+    [Fact]
+    public void SwitchingToAMeleeWeaponWhileAimingEndsTheAim()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        WeaponInventory inventory = WeaponInventory.Instance;
+        Knife(inventory, 1);
+        Hud(out _, out _);
+        WeaponMovement movement = inventory.GetComponent<WeaponMovement>();
+        StandIn.Hold("Player/Aim");
+        StandIn.Run(0.2f);
+        Assert.True(movement.isAiming);
+
+        StandIn.Press("Player/SwitchWeapon", new Vector2(0f, 1f));
+        StandIn.Step();
+        StandIn.Release("Player/Aim");
+        StandIn.Run(0.2f);
+        Assert.False(movement.isAiming);
+    }
+
     [Fact]
     public void WeaponsAndReserveSurviveASceneLoad()
     {
