@@ -25,7 +25,7 @@ public class BerserkerManager : MonoBehaviour
 
     private PlayerHealth health;
     private PlayerController controller;
-    private float baseMoveSpeed;
+    private float speedBonus; // bonus déjà ajouté à moveSpeed
     private ColorAdjustments colorAdjustments;
     void Awake()
     {
@@ -33,8 +33,6 @@ public class BerserkerManager : MonoBehaviour
         health = GetComponent<PlayerHealth>();
         controller = GetComponent<PlayerController>();
 
-        if (controller != null)
-            baseMoveSpeed = controller.moveSpeed;
         // An object with this name overrides the volume assigned in the inspector.
         var global = GameObject.Find("Sky and Fog Volume");
         if(global != null)
@@ -52,8 +50,8 @@ public class BerserkerManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Move speed is rewritten every frame, both here and in ResetVisuals, so any other change to
-    /// moveSpeed is overwritten.
+    /// Adds to move speed only the bonus for the missing health, so the skills' gains stay; ResetVisuals
+    /// takes it back.
     /// </summary>
     void Update()
     {
@@ -70,7 +68,8 @@ public class BerserkerManager : MonoBehaviour
         if (controller != null)
         {
             // With maxSpeedBonus 4 and a factor of 0.75, speed becomes base + 3.
-            controller.moveSpeed = baseMoveSpeed + (maxSpeedBonus * berserkerFactor);
+            controller.moveSpeed += maxSpeedBonus * berserkerFactor - speedBonus;
+            speedBonus = maxSpeedBonus * berserkerFactor;
         }
 
         // --- 2. EFFET VISUEL (ROUGE & FLASH) ---
@@ -89,7 +88,7 @@ public class BerserkerManager : MonoBehaviour
     /// </summary>
     public float GetCurrentDamageMultiplier()
     {
-        if (!isBerserkerActive || health == null) return 1f;
+        if (!isBerserkerActive || !enabled || health == null) return 1f;
 
         // On inverse : plus la vie est basse, plus l'agression est forte
         float berserkerFactor = 1f - (health.currentHealth / health.maxHealth);
@@ -101,7 +100,8 @@ public class BerserkerManager : MonoBehaviour
 
     void ResetVisuals()
     {
-        if (controller != null) controller.moveSpeed = baseMoveSpeed;
+        if (controller != null) controller.moveSpeed -= speedBonus;
+        speedBonus = 0f;
         if (colorAdjustments != null)
         {
             colorAdjustments.colorFilter.Override(Color.white);

@@ -129,6 +129,47 @@ public class SkillTreeTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    // Before the Berserk skill the berserker adds nothing to the damage; once it is bought, the low-health bonus applies.
+    [Fact]
+    public void BerserkerDamageBonusWaitsForItsSkill()
+    {
+        World.Reset();
+        PlayerController player = Player();
+        player.GetComponent<PlayerHealth>().currentHealth = 40f;
+        IconSkill berserk = Icon(Skill("Berserk", SkillData.Type.Berserk, 0f, cost: 1));
+        GameManager.Instance.currentXP = 1;
+        StandIn.Step();
+        Assert.Equal(1f, BerserkerManager.Instance.GetCurrentDamageMultiplier());
+
+        berserk.GetComponent<Button>().onClick.Invoke();
+        StandIn.Step();
+        Assert.Equal(1f + 1.5f * 0.6f, BerserkerManager.Instance.GetCurrentDamageMultiplier(), 3);
+    }
+
+    // MoveSpeed and Berserk bought, then replayed in a new scene: the berserker's bonus adds to the skill-raised speed.
+    [Fact]
+    public void BerserkerSpeedAddsToTheMoveSpeedSkillAfterASceneLoad()
+    {
+        World.Reset();
+        PlayerController player = Player();
+        float speed = player.moveSpeed;
+        IconSkill[] icons = { Icon(Skill("Sprint", SkillData.Type.MoveSpeed, 1.5f, cost: 1)), Icon(Skill("Berserk", SkillData.Type.Berserk, 0f, cost: 1)) };
+        GameManager.Instance.currentXP = 2;
+        StandIn.Step();
+        foreach (IconSkill icon in icons) icon.GetComponent<Button>().onClick.Invoke();
+
+        WeaponInventory.Instance = null; // the next scene's player without the weapons carried over (not this test's part)
+        player = Player();
+        PlayerHealth health = player.GetComponent<PlayerHealth>();
+        Assert.Equal(speed + 1.5f, player.moveSpeed, 3);
+        health.currentHealth = 40f;
+        StandIn.Step();
+        Assert.Equal(speed + 1.5f + 4f * 0.6f, player.moveSpeed, 3);
+        health.currentHealth = 0f;
+        StandIn.Step();
+        Assert.Equal(speed + 1.5f, player.moveSpeed, 3);
+    }
+
     [Fact]
     public void HoverSelectsOnlyRealSkillsAndLeavingClearsOnlyItsOwn()
     {
