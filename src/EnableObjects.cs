@@ -27,7 +27,7 @@ public class EnableObjects : MonoBehaviour
         {
         foreach (GameObject obj in objetActiver)
             {
-                obj.SetActive(!(obj.activeSelf));
+                obj.SetActive(true);
             }
     }
 }

@@ -56,8 +56,8 @@ public class Inventory : MonoBehaviour
      //test si l'inventaire est plein
      public bool IsFull()
      {
-         // currentSlotUse changes only in the first-free-slot path of AddItem and in the
-         // RemoveItem overloads; explicit-slot writes, swaps and RemplaceItem leave it as is.
+         // currentSlotUse changes in the first-free-slot path of AddItem, in the RemoveItem
+         // overloads and in RemplaceItem; explicit-slot writes and swaps leave it as is.
          return currentSlotUse >= capacity;
      }
 
@@ -166,6 +166,7 @@ public class Inventory : MonoBehaviour
       }
       ItemData itemToRemove = items[numeroSlot];
       items[numeroSlot] = itemData;
+      currentSlotUse += (itemData != null ? 1 : 0) - (itemToRemove != null ? 1 : 0);
       OnSlotItemChanged?.Invoke(numeroSlot);
 
       return itemToRemove;

@@ -101,6 +101,31 @@ public class InventoryTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    // A weapon moved into the backpack's last free slot fills it; moved back out, the slot is free again.
+    [Fact]
+    public void MovesBetweenTheGridsKeepTheBackpackCountRight()
+    {
+        World.Reset();
+        PlayerController player = World.Player(out Gun gun);
+        Inventory inventory = player.gameObject.AddComponent<Inventory>();
+        for (int i = 0; i < inventory.GetCapacity(); i++) inventory.AddItem(ItemsScene.Item("Stone"));
+        inventory.RemoveItem(2);
+        Screen(inventory, out Button[] slots, out Button[] weaponSlots);
+        WeaponInventory weapons = WeaponInventory.Instance;
+        ItemData pistol = ItemsScene.Weapon("Pistol", 20f);
+        pistol.model = WeaponModel();
+        World.Set(weapons, "laOuYaLesArmesDeStocker", weapons.gameObject);
+        weapons.SwapWeaponInInventory(pistol, 1);
+        StandIn.Step();
+
+        weaponSlots[1].onClick.Invoke();
+        slots[2].onClick.Invoke();
+        Assert.True(inventory.IsFull());
+        slots[2].onClick.Invoke();
+        weaponSlots[1].onClick.Invoke();
+        Assert.False(inventory.IsFull());
+    }
+
     [Fact]
     public void TheBackpackSurvivesASceneLoad()
     {

@@ -155,7 +155,9 @@ public class PuzzleTests
         new GameObject("GameManager").AddComponent<GameManager>();
         GameManager.Instance.finishedTuto = true;
         var objects = new[] { new GameObject("Bridge"), new GameObject("Door") };
-        foreach (GameObject o in objects) o.SetActive(false);
+        objects[0].SetActive(false);
+        // Already active, or listed twice: still active.
+        new GameObject("EnableObjects").AddComponent<EnableObjects>().objetActiver = objects;
         new GameObject("EnableObjects").AddComponent<EnableObjects>().objetActiver = objects;
         StandIn.Step();
         Assert.All(objects, o => Assert.True(o.activeSelf));
