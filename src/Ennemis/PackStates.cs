@@ -501,6 +501,8 @@ namespace Ennemis
             if (hasReachedAllies || fleeTimer >= data.minFleeTime)
             {
                 CheckForGroupAttack();
+                if (stateManager.GetCurrentState() != this)
+                    return;
             }
             
             // Once the player is no longer armed, this returns to chase regardless of distance or
@@ -780,7 +782,8 @@ namespace Ennemis
                 return;
             }
 
-            // Cible perdue de vue trop longtemps, ou pas assez de packs dans le cercle : retour en chasse
+            // Cible perdue de vue trop longtemps : comme la chasse, vers sa derniere position connue puis
+            // abandon a losePlayerTime x 3 ; pas assez de packs dans le cercle : retour en chasse
             if (detection.DetectPlayer() != null)
             {
                 losePlayerTimer = 0f;
@@ -791,8 +794,19 @@ namespace Ennemis
                 losePlayerTimer += Time.deltaTime;
             }
 
-            if (losePlayerTimer >= data.losePlayerTime ||
-                PackCoordinator.Instance.GetPackCountTargeting(targetTransform) < data.minPackSizeForEncirclement)
+            if (losePlayerTimer >= data.losePlayerTime * 3f)
+            {
+                PackCoordinator.Instance.NotifyStoppedTargeting(controller, targetTransform);
+                stateManager.ChangeState(stateManager.GetPatrolState());
+                return;
+            }
+            if (losePlayerTimer >= data.losePlayerTime)
+            {
+                movement.SetDestination(PackCoordinator.Instance.GetLastKnownPlayerPosition(targetTransform).Value);
+                return;
+            }
+
+            if (PackCoordinator.Instance.GetPackCountTargeting(targetTransform) < data.minPackSizeForEncirclement)
             {
                 BackToChase();
                 return;

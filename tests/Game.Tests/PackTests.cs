@@ -345,6 +345,48 @@ public class PackTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void FleeingPackThatReachesItsAllyEncirclesThePlayerWithIt()
+    {
+        World.Reset();
+        World.Player(out _);
+        PackAIData data = Data();
+        PackAIController fleeing = Pack(new Vector3(0f, 0f, 10f), data);
+        PackAIController ally = Pack(new Vector3(0f, 0f, 40f), data);
+        StandIn.Run(1.4f);
+        Assert.Equal(PackStateType.Flee, fleeing.GetCurrentStateType());
+
+        // Pres de son allie hors de vue, il l'appelle : les deux encerclent le joueur arme
+        StandIn.Run(4f);
+        Assert.Equal(PackStateType.Encirclement, fleeing.GetCurrentStateType());
+        Assert.Equal(PackStateType.Encirclement, ally.GetCurrentStateType());
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void PacksThatLoseSightOfThePlayerGiveUpAsAChaseDoes()
+    {
+        World.Reset();
+        PlayerController player = World.Player(out Gun gun);
+        gun.ammoMagazineCurrent = 0;
+        PackAIData data = Data();
+        data.chanceQTE = int.MaxValue;
+        var packs = new[] { Pack(new Vector3(-8f, 0f, 8f), data), Pack(new Vector3(8f, 0f, 8f), data), Pack(new Vector3(0f, 0f, -10f), data) };
+        StandIn.Run(1.6f);
+        Assert.All(packs, p => Assert.Equal(PackStateType.Encirclement, p.GetCurrentStateType()));
+
+        // Le joueur s'eloigne hors de vue : au bout du temps d'abandon de la chasse, ils patrouillent sans l'avoir touche
+        player.transform.position = new Vector3(40f, 1f, -40f);
+        PlayerHealth health = player.GetComponent<PlayerHealth>();
+        float before = health.currentHealth;
+        StandIn.Run(data.losePlayerTime * 3f + 0.5f);
+        Assert.All(packs, p => Assert.Equal(PackStateType.Patrol, p.GetCurrentStateType()));
+        Assert.Equal(0, PackCoordinator.Instance.GetPackCountTargeting(player.transform));
+        StandIn.Run(8f);
+        Assert.Equal(before, health.currentHealth);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // ---- Mise en place, comme une scene les tient ----
 
     static PackAIData Data()
