@@ -15,8 +15,8 @@ public class DialogueManager : MonoBehaviour
     private string dialogueFileName;
 
     [Header("Events")]
-    public Action OnDialogueStarted;
-    public Action OnDialogueFinished;
+    public static Action OnDialogueStarted;
+    public static Action OnDialogueFinished;
 
     [Header("UI References")]
     [SerializeField]
@@ -125,7 +125,7 @@ public class DialogueManager : MonoBehaviour
             HandleControllerChoices();
 
         // Leaving the zone closes the dialogue only after every voice and the typing sound have
-        // stopped and the line is fully shown, so no line is cut off.
+        // stopped and the line is fully shown (or the choices show), so no line is cut off.
         if (playerLeftZone)
         {
             bool allAudioStopped =
@@ -133,7 +133,7 @@ public class DialogueManager : MonoBehaviour
                 && !repondAudioSource.isPlaying
                 && !textAudioSource.isPlaying;
 
-            bool textReady = isTextFullyDisplayed;
+            bool textReady = isTextFullyDisplayed || (choicesAreDisplayed && !isPlayerDialogue);
 
             if (allAudioStopped && textReady)
             {

@@ -19,25 +19,16 @@ public class PlayerUI : MonoBehaviour
         instance = this;
     }
 
-    /// <summary>
-    /// Subscribes only if DialogueManager exists at enable time.
-    /// </summary>
     private void OnEnable()
     {
-        if (DialogueManager.instance != null)
-        {
-            DialogueManager.instance.OnDialogueStarted += OnDialogueStarted;
-            DialogueManager.instance.OnDialogueFinished += OnDialogueFinished;
-        }
+        DialogueManager.OnDialogueStarted += OnDialogueStarted;
+        DialogueManager.OnDialogueFinished += OnDialogueFinished;
     }
     
     private void OnDisable()
     {
-        if (DialogueManager.instance != null)
-        {
-            DialogueManager.instance.OnDialogueStarted -= OnDialogueStarted;
-            DialogueManager.instance.OnDialogueFinished -= OnDialogueFinished;
-        }
+        DialogueManager.OnDialogueStarted -= OnDialogueStarted;
+        DialogueManager.OnDialogueFinished -= OnDialogueFinished;
     }
 
     /// <summary>

@@ -126,6 +126,45 @@ public class DialogueTests
     }
 
     [Fact]
+    public void TheHudHidesDuringAConversationAndShowsAfterItInEachLevel()
+    {
+        // Each level is loaded anew (BuildCore loads the scene), with the manager inactive and the last level's one gone.
+        for (int level = 0; level < 2; level++)
+        {
+            World.Reset();
+            PlayerController player = World.Player(out _);
+            PlayerUI hud = ItemsScene.Hud();
+            ZoneDialogue zone = Zone(Manager(player, out _, out _), "Intro", out _);
+
+            World.Enter(player, zone);
+            Assert.All(hud.UIElements, e => Assert.False(e.activeSelf));
+            StandIn.Press("SkipDialogue");
+            StandIn.Step();
+            Assert.True(hud.UIElements[0].activeSelf && hud.UIElements[2].activeSelf);
+        }
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void LeavingTheZoneWhileTheChoicesShowClosesTheDialogueOnceItsSoundsStop()
+    {
+        World.Reset();
+        PlayerController player = World.Player(out _);
+        DialogueManager manager = Manager(player, out Button[] buttons, out _);
+        ZoneDialogue zone = Zone(manager, "Walk", out _, stopsPlayer: false);
+
+        World.Enter(player, zone);
+        StandIn.Run(1.5f);
+        Click();
+        Assert.True(buttons[0].gameObject.activeSelf);
+        World.Leave(player);
+        StandIn.Run(1.5f);
+        Assert.False(manager.gameObject.activeSelf);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void WithoutAnUnlockedCursorClickIsIgnoredAndTheLineStaysUntilTheEnd()
     {
         World.Reset();

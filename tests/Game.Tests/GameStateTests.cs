@@ -74,9 +74,9 @@ public class GameStateTests
 
         hud.setInteractText(false);
         Assert.False(hud.interactText.activeSelf);
-        DialogueManager.instance.OnDialogueStarted();
+        DialogueManager.OnDialogueStarted();
         Assert.All(hud.UIElements, e => Assert.False(e.activeSelf));
-        DialogueManager.instance.OnDialogueFinished();
+        DialogueManager.OnDialogueFinished();
         Assert.Equal(new[] { true, false, true, true }, hud.UIElements.Select(e => e.activeSelf));
 
         hud.HideUIElements();
