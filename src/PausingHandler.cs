@@ -60,6 +60,7 @@ public class PausingHandler : MonoBehaviour
     {
         pauseMenuCanvas.gameObject.SetActive(true);
         Time.timeScale = 0;
+        Cursor.visible = true;
         Cursor.lockState = CursorLockMode.None;
         playerControllerComponent.enabled = false;
         StartBlurTransition(2f, speedBlur);
@@ -69,6 +70,7 @@ public class PausingHandler : MonoBehaviour
     {
         pauseMenuCanvas.gameObject.SetActive(false);
         Time.timeScale = 1;
+        Cursor.visible = false;
         Cursor.lockState = CursorLockMode.Locked;
         playerControllerComponent.enabled = true;
         StartBlurTransition(0f, speedBlur);

@@ -255,6 +255,28 @@ public class MainMenuTests
     }
 
     [Fact]
+    public void AfterNewGameThePauseMenuShowsTheCursorAndContinueHidesIt()
+    {
+        World.Reset();
+        Menu m = AtMenu();
+        World.Set(m.ahead, "m_Action", InteractableObject.MenuAction.NewGame);
+        m.manager.HandleInteraction(m.ahead);
+        StandIn.Run(0.5f);
+        PlayerController player = World.Player(out _);
+        World.BuildPause(player, out Canvas canvas, out _);
+        var buttons = canvas.gameObject.AddComponent<PauseButtonHandler>();
+        canvas.gameObject.AddComponent<AudioSource>();
+
+        StandIn.Press("Player/Pause");
+        StandIn.Run(0.1f);
+        Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
+        buttons.ContinueButton();
+        StandIn.Step();
+        Assert.Equal((CursorLockMode.Locked, false), (Cursor.lockState, Cursor.visible));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void QuitOpensTheDoorZoomsThenQuits()
     {
         World.Reset();
