@@ -27,7 +27,7 @@ public class LineMaterial : MonoBehaviour
 
         // Moves a fixed share of the remaining gap each frame. At speed 2 and 60 fps, about 3.3%
         // of the gap is covered per frame.
-        Color resultat = Color.Lerp(actuelle, couleurCible, Time.deltaTime * vitesseChangement);
+        Color resultat = Color.Lerp(actuelle, couleurCible, Time.unscaledDeltaTime * vitesseChangement);
 
         materiau.SetColor(emissionColorID, resultat);
 

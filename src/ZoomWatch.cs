@@ -55,8 +55,8 @@ public class ZoomWatch : MonoBehaviour
         isMoving = true;
         float time = 0;
         Vector3 initialPos = watch.transform.localPosition;
-        // Unlocking happens before the move because a locked menu sets timeScale to 0.
-        // Time.deltaTime would then stay 0 and the loop below would never advance.
+        // Unlocking happens before the move. The move runs on unscaled time because the raised
+        // watch or a locked menu sets timeScale to 0, and scaled time would never advance it.
         if(target == startPosition && manager != null)
         {
             manager.GetComponent<IMenu>().ToggleMenu(false);
@@ -65,7 +65,7 @@ public class ZoomWatch : MonoBehaviour
         while (time < speed)
         {
             watch.transform.localPosition = Vector3.Lerp(initialPos, target, time / speed);
-            time += Time.deltaTime;
+            time += Time.unscaledDeltaTime;
             yield return null;
         }
 

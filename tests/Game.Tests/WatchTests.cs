@@ -119,11 +119,11 @@ public class WatchTests
         Assert.Empty(StandIn.Exceptions);
     }
 
-    [Fact]
-    public void SkillTreeZoomsTheWatchInAndOpensItsMenuThenBackOut()
+    static readonly Vector3 Rest = new Vector3(0.3f, -0.3f, 0.4f), Zoomed = new Vector3(0.178f, -0.019f, 0.453f);
+
+    // The skill tree's SkillManager, and the watch at rest under the camera with ZoomWatch opening that manager.
+    private static Transform BuildZoom(Watch w)
     {
-        World.Reset();
-        Watch w = BuildWatch();
         var skills = new GameObject("SkillManager");
         skills.SetActive(false);
         var skillManager = skills.AddComponent<SkillManager>();
@@ -131,19 +131,27 @@ public class WatchTests
         World.Set(skillManager, "descriptionBox", Program.Child("Description", skills.transform).gameObject);
         skills.SetActive(true);
         Transform watch = Program.Child("Watch", w.player.cameraTransform);
-        Vector3 rest = new Vector3(0.3f, -0.3f, 0.4f);
-        watch.localPosition = rest;
+        watch.localPosition = Rest;
         var zoom = watch.gameObject.AddComponent<ZoomWatch>();
         World.Set(zoom, "watch", watch);
         zoom.manager = skills;
         StandIn.Step();
+        return watch;
+    }
+
+    [Fact]
+    public void SkillTreeZoomsTheWatchInAndOpensItsMenuThenBackOut()
+    {
+        World.Reset();
+        Watch w = BuildWatch();
+        Transform watch = BuildZoom(w);
 
         StandIn.Press("Player/SkillTree");
         StandIn.Run(0.15f);
         Assert.True(ZoomWatch.isMoving);
         Assert.InRange(watch.localPosition.z, 0.41f, 0.45f);
         StandIn.Run(0.25f);
-        Assert.Equal(new Vector3(0.178f, -0.019f, 0.453f), watch.localPosition);
+        Assert.Equal(Zoomed, watch.localPosition);
         Assert.Equal(0f, Time.timeScale);
         Assert.False(w.player.enabled);
 
@@ -152,7 +160,35 @@ public class WatchTests
         Assert.Equal(1f, Time.timeScale);
         Assert.True(w.player.enabled);
         StandIn.Run(0.4f);
-        Assert.Equal(rest, watch.localPosition);
+        Assert.Equal(Rest, watch.localPosition);
+        Assert.False(ZoomWatch.isZoomed || ZoomWatch.isMoving);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void SkillTreeZoomsInAndOutWithTheWatchRaisedAndTheLinesColourMoves()
+    {
+        World.Reset();
+        Watch w = BuildWatch();
+        Transform watch = BuildZoom(w);
+        var line = new GameObject("Line");
+        line.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("HDRP/Unlit"));
+        line.AddComponent<LineMaterial>();
+        StandIn.Press("Player/StatMenu");
+        StandIn.Run(1f);
+        Assert.Equal(0f, Time.timeScale);
+
+        StandIn.Press("Player/SkillTree");
+        StandIn.Run(0.4f);
+        Assert.Equal(Zoomed, watch.localPosition);
+        Color early = line.GetComponent<Renderer>().material.GetColor("_EmissiveColor");
+        StandIn.Run(0.2f);
+        Assert.NotEqual(early, line.GetComponent<Renderer>().material.GetColor("_EmissiveColor"));
+
+        StandIn.Press("Player/SkillTree");
+        StandIn.Run(0.4f);
+        Assert.Equal(Rest, watch.localPosition);
+        Assert.Equal(1f, Time.timeScale);
         Assert.False(ZoomWatch.isZoomed || ZoomWatch.isMoving);
         Assert.Empty(StandIn.Exceptions);
     }
