@@ -218,25 +218,58 @@ public class WatchTests
         Assert.Empty(StandIn.Exceptions);
     }
 
-    [Fact]
-    public void OneLinePerSkillIconAndTheLinesColourDrifts()
+    // The skill tree's lines: under a canvas, the root icon "CenterSkill" at (100, 100), one icon at each offset from it,
+    // and the LineManager with its line prefab (LineUI, LineMaterial) over those icons.
+    private static Transform BuildLines(params Vector2[] offsets)
     {
-        World.Reset();
         GameObject line = StandIn.Prefab("Line");
         line.AddComponent<RectTransform>();
         line.AddComponent<LineUI>();
         line.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("HDRP/Unlit"));
         line.AddComponent<LineMaterial>();
-        var tree = new GameObject("Lines");
+        var canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        Transform root = Program.Child("CenterSkill", canvas.transform).gameObject.AddComponent<RectTransform>();
+        root.position = new Vector3(100f, 100f, 0f);
+        var tree = Program.Child("Lines", canvas.transform).gameObject;
         tree.SetActive(false);
         tree.AddComponent<RectTransform>();
         var lines = tree.AddComponent<LineManager>();
         World.Set(lines, "linePrefab", line);
-        World.Set(lines, "iconSkills", Enumerable.Range(0, 3).Select(i => new GameObject("Icon" + i)).ToList());
+        World.Set(lines, "iconSkills", offsets.Select((d, i) =>
+        {
+            Transform icon = Program.Child("Icon" + i, canvas.transform).gameObject.AddComponent<RectTransform>();
+            icon.position = root.position + (Vector3)d;
+            return icon.gameObject;
+        }).ToList());
         tree.SetActive(true);
-        Assert.Equal(3, tree.transform.childCount);
+        return tree.transform;
+    }
 
-        Material material = tree.transform.GetChild(0).GetComponent<Renderer>().material;
+    [Fact]
+    public void EachLineRunsFromTheCentreSkillToItsIcon()
+    {
+        World.Reset();
+        var offsets = new[] { new Vector2(300f, 400f), new Vector2(-300f, 400f), new Vector2(-300f, -400f), new Vector2(0f, -200f) };
+        Transform tree = BuildLines(offsets);
+        for (int i = 0; i < offsets.Length; i++)
+        {
+            var line = (RectTransform)tree.GetChild(i);
+            Vector2 d = offsets[i];
+            Assert.Equal(new Vector3(100f + d.x / 2f, 100f + d.y / 2f, 63f), line.anchoredPosition3D);
+            Assert.Equal(Quaternion.Euler(0f, 0f, Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg), line.localRotation);
+            Assert.Equal(new Vector2(d.magnitude, 5f), line.sizeDelta);
+        }
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void OneLinePerSkillIconAndTheLinesColourDrifts()
+    {
+        World.Reset();
+        Transform tree = BuildLines(new Vector2[3]);
+        Assert.Equal(3, tree.childCount);
+
+        Material material = tree.GetChild(0).GetComponent<Renderer>().material;
         StandIn.Run(0.1f);
         Color early = material.GetColor("_EmissiveColor");
         StandIn.Run(0.5f);
