@@ -20,23 +20,21 @@ public class DropdownHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Resolution applies immediately in fullscreen and is written to LauncherData, which StartGame
-    /// applies.
+    /// Resolution applies in fullscreen at the end of the frame, and the size chosen is written to
+    /// LauncherData, which StartGame applies.
     /// </summary>
     public void OnResolutionDropdownChanged(int index)
     {
         switch (index)
         {
             case 0:
-                Screen.SetResolution(1920, 1080, true);
+                Screen.SetResolution(LauncherData.resolutionWidth = 1920, LauncherData.resolutionHeight = 1080, true);
                 break;
             case 1:
-                Screen.SetResolution(2560, 1440, true);
+                Screen.SetResolution(LauncherData.resolutionWidth = 2560, LauncherData.resolutionHeight = 1440, true);
                 break;
             default:
                 return;
         }
-        LauncherData.resolutionWidth = Screen.width;
-        LauncherData.resolutionHeight = Screen.height;
     }
 }

@@ -51,6 +51,27 @@ public class LauncherTests
     }
 
     [Fact]
+    public void PlayAppliesTheResolutionChosenNotTheLaunchersWindow()
+    {
+        World.Reset();
+        StandIn.SetScenes("Launcher", "SplashScreen");
+        var launcher = new GameObject("Launcher");
+        var buttons = launcher.AddComponent<LauncherButtonHandler>();
+        World.Set(buttons, "menuCanvas", new GameObject("MenuCanvas"));
+        World.Set(buttons, "settingsCanvas", new GameObject("SettingsCanvas"));
+        TMP_Dropdown resolution = Dropdown(launcher, "1920x1080", "2560x1440");
+        resolution.onValueChanged.AddListener(launcher.AddComponent<DropdownHandler>().OnResolutionDropdownChanged);
+        StandIn.Step();
+
+        resolution.value = 1;
+        StandIn.Step();
+        buttons.StartGame();
+        StandIn.Step();
+        Assert.Equal((2560, 1440, true), (Screen.width, Screen.height, Screen.fullScreen));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void DropdownIndicesOutsideTheListChangeNothing()
     {
         World.Reset();

@@ -20,7 +20,7 @@ namespace UnityEngine
             quitRequested = false;
             Cursor.lockState = CursorLockMode.None;
             Cursor.visible = true;
-            Screen.SetResolution(1920, 1080, true);
+            Screen.Apply(1920, 1080, true);
             QualitySettings.SetQualityLevel(2, false);
             AudioListener.volume = 1f;
         }
@@ -40,7 +40,11 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+        static System.Action pending;
+        // As the engine, the new resolution takes effect at the end of the frame.
+        public static void SetResolution(int width, int height, bool fullscreen) => pending = () => Apply(width, height, fullscreen);
+        internal static void Apply(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; pending = null; }
+        internal static void EndOfFrame() => pending?.Invoke();
     }
 
     public static class QualitySettings

@@ -158,6 +158,7 @@ namespace UnityEngine
             GUI.labels.Clear();
             Broadcast("OnGUI");
             Resume(CoroutineWait.EndOfFrame);
+            Screen.EndOfFrame();
             RunDestroys();
         }
 
