@@ -71,11 +71,7 @@ public class InventoryTests
         PlayerController player = World.Player(out Gun gun);
         Inventory inventory = player.gameObject.AddComponent<Inventory>();
         InventoryVisual screen = Screen(inventory, out Button[] slots, out Button[] weaponSlots);
-        WeaponInventory weapons = WeaponInventory.Instance;
-        ItemData pistol = ItemsScene.Weapon("Pistol", 20f);
-        pistol.model = WeaponModel();
-        World.Set(weapons, "laOuYaLesArmesDeStocker", weapons.gameObject);
-        weapons.SwapWeaponInInventory(pistol, 1);
+        ItemData pistol = PistolInWeaponSlot1(out WeaponInventory weapons);
         StandIn.Step();
 
         // Weapon slot 1 marked, then item slot 2: the pistol leaves the weapon grid for the backpack.
@@ -111,11 +107,7 @@ public class InventoryTests
         for (int i = 0; i < inventory.GetCapacity(); i++) inventory.AddItem(ItemsScene.Item("Stone"));
         inventory.RemoveItem(2);
         Screen(inventory, out Button[] slots, out Button[] weaponSlots);
-        WeaponInventory weapons = WeaponInventory.Instance;
-        ItemData pistol = ItemsScene.Weapon("Pistol", 20f);
-        pistol.model = WeaponModel();
-        World.Set(weapons, "laOuYaLesArmesDeStocker", weapons.gameObject);
-        weapons.SwapWeaponInInventory(pistol, 1);
+        ItemData pistol = PistolInWeaponSlot1(out WeaponInventory weapons);
         StandIn.Step();
 
         weaponSlots[1].onClick.Invoke();
@@ -246,6 +238,17 @@ public class InventoryTests
         World.Set(screen, "player", inventory.gameObject);
         go.SetActive(true);
         return screen;
+    }
+
+    /// <summary>A pistol with its model, equipped in weapon slot 1 of the player's WeaponInventory.</summary>
+    static ItemData PistolInWeaponSlot1(out WeaponInventory weapons)
+    {
+        weapons = WeaponInventory.Instance;
+        ItemData pistol = ItemsScene.Weapon("Pistol", 20f);
+        pistol.model = WeaponModel();
+        World.Set(weapons, "laOuYaLesArmesDeStocker", weapons.gameObject);
+        weapons.SwapWeaponInInventory(pistol, 1);
+        return pistol;
     }
 
     /// <summary>A weapon pickup prefab: a root with the WeaponPickup on a child.</summary>

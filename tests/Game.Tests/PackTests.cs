@@ -125,13 +125,7 @@ public class PackTests
     public void EnoughPacksEncircleThePlayerAndTakeTurnsRushing()
     {
         World.Reset();
-        PlayerController player = World.Player(out Gun gun);
-        gun.ammoMagazineCurrent = 0;
-        PackAIData data = Data();
-        data.chanceQTE = int.MaxValue;
-        var packs = new[] { Pack(new Vector3(-8f, 0f, 8f), data), Pack(new Vector3(8f, 0f, 8f), data), Pack(new Vector3(0f, 0f, -10f), data) };
-        StandIn.Run(1.6f);
-        Assert.All(packs, p => Assert.Equal(PackStateType.Encirclement, p.GetCurrentStateType()));
+        PackAIController[] packs = Encircling(out PlayerController player, out PackAIData data);
 
         // Ils prennent place sur le cercle autour du joueur, puis foncent chacun son tour et reviennent
         PlayerHealth health = player.GetComponent<PlayerHealth>();
@@ -367,13 +361,7 @@ public class PackTests
     public void PacksThatLoseSightOfThePlayerGiveUpAsAChaseDoes()
     {
         World.Reset();
-        PlayerController player = World.Player(out Gun gun);
-        gun.ammoMagazineCurrent = 0;
-        PackAIData data = Data();
-        data.chanceQTE = int.MaxValue;
-        var packs = new[] { Pack(new Vector3(-8f, 0f, 8f), data), Pack(new Vector3(8f, 0f, 8f), data), Pack(new Vector3(0f, 0f, -10f), data) };
-        StandIn.Run(1.6f);
-        Assert.All(packs, p => Assert.Equal(PackStateType.Encirclement, p.GetCurrentStateType()));
+        PackAIController[] packs = Encircling(out PlayerController player, out PackAIData data);
 
         // Le joueur s'eloigne hors de vue : au bout du temps d'abandon de la chasse, ils patrouillent sans l'avoir touche
         player.transform.position = new Vector3(40f, 1f, -40f);
@@ -453,6 +441,19 @@ public class PackTests
         StandIn.Run(0.2f);
         StandIn.Press("Player/Move", new Vector2((side == "Q") == rightSide ? -1f : 1f, 0f));
         StandIn.Run(0.1f);
+    }
+
+    // Three packs around an unarmed player, without QTE, encircling him.
+    static PackAIController[] Encircling(out PlayerController player, out PackAIData data)
+    {
+        player = World.Player(out Gun gun);
+        gun.ammoMagazineCurrent = 0;
+        data = Data();
+        data.chanceQTE = int.MaxValue;
+        var packs = new[] { Pack(new Vector3(-8f, 0f, 8f), data), Pack(new Vector3(8f, 0f, 8f), data), Pack(new Vector3(0f, 0f, -10f), data) };
+        StandIn.Run(1.6f);
+        Assert.All(packs, p => Assert.Equal(PackStateType.Encirclement, p.GetCurrentStateType()));
+        return packs;
     }
 
     static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
