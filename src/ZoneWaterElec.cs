@@ -5,10 +5,11 @@ using UnityEngine;
 public class ZoneWaterElec : MonoBehaviour
 {
     private float timer;
+    private bool chockRunning;
     public float timerLong;
     void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player"))
+        if (other.CompareTag("Player") && !chockRunning)
         {
             StartCoroutine(ChockTemp(other));
 
@@ -18,6 +19,7 @@ public class ZoneWaterElec : MonoBehaviour
     System.Collections.IEnumerator ChockTemp(Collider other)
     {
 
+        chockRunning = true;
         other.GetComponentInParent<PlayerController>().playerCantMove = true;
         other.GetComponentInParent<PlayerController>().transform.root.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         timer = 0;
@@ -32,6 +34,7 @@ public class ZoneWaterElec : MonoBehaviour
         // Reached only when the whole timer elapses. Leaving the trigger frees movement but does
         // not stop this coroutine.
         other.GetComponentInParent<PlayerHealth>().currentHealth = 0f;
+        chockRunning = false;
     }
     void OnTriggerExit(Collider other)
     {

@@ -45,6 +45,25 @@ public class HazardTests
     }
 
     [Fact]
+    public void ReEnteringElectrifiedWaterKeepsItsFirstDeadline()
+    {
+        World.Reset();
+        PlayerController player = Player();
+        ZoneWaterElec water = Trigger<ZoneWaterElec>(new Vector3(0f, 1f, 5f));
+        water.timerLong = 2f;
+
+        World.Enter(player, water);
+        World.Leave(player);
+        World.Enter(player, water);
+        StandIn.Run(1.5f);
+        Assert.False(player.GetComponent<PlayerHealth>().IsDead);
+
+        StandIn.Run(0.5f);
+        Assert.True(player.GetComponent<PlayerHealth>().IsDead);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void PropellerTurnsHumsKillsOnTouchAndSparksWhereItsTipMeetsSomething()
     {
         World.Reset();
