@@ -8,23 +8,25 @@ public class CourantElec : MonoBehaviour
     public float knockbackForce = 10f;
 
     private float timer;
+    private bool chockRunning;
 
     public float timerLong;
     void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player"))
+        if (other.CompareTag("Player") && !chockRunning)
         {
             StartCoroutine(ChockTemp(other));
 
         }
     }
     /// <summary>
-    /// Damage is applied once per frame, 5 each frame, not per second. The timer is a field, so a
-    /// second entry restarts it for both running coroutines.
+    /// TakeDamage(5) is called every frame; PlayerHealth's invincibility lets one hit land per
+    /// invincibilityDuration. An entry while a stun runs starts no second one.
     /// </summary>
     System.Collections.IEnumerator ChockTemp(Collider other)
     {
 
+        chockRunning = true;
         other.GetComponentInParent<PlayerController>().playerCantMove = true;
         other.GetComponentInParent<PlayerController>().transform.root.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         timer = 0;
@@ -42,6 +44,7 @@ public class CourantElec : MonoBehaviour
         rb.linearVelocity = -rb.transform.forward * knockbackForce;
 
         other.GetComponentInParent<PlayerController>().playerCantMove = false; 
+        chockRunning = false;
     }
     void OnTriggerExit(Collider other)
     {
