@@ -58,9 +58,8 @@ public class PlayerStunEffects : MonoBehaviour
             if (dof)
             {
                 dof.nearMaxBlur = Mathf.Lerp(5f, 0f, t);
-                // Over the stun, near blur falls from 5 to 0 while far blur rises to 50. Halfway
-                // through they are 2.5 and 27.5.
-                dof.farMaxBlur = Mathf.Lerp(5f, 50f, t);
+                // Over the stun, near blur falls from 5 to 0 and far blur from 50 to 0.
+                dof.farMaxBlur = Mathf.Lerp(50f, 0f, t);
             }
             yield return null;
         }
