@@ -22,7 +22,7 @@ public class AudioHelper : MonoBehaviour
         audioSource.outputAudioMixerGroup = mixerGroup;
         audioSource.Play();
         
-        // Lifetime is clip.length plus 0.1 s, whatever the pitch.
-        Destroy(audioGo, clip.length + 0.1f);
+        // Lifetime is the clip's playing time at this pitch plus 0.1 s.
+        Destroy(audioGo, clip.length / Mathf.Abs(pitch) + 0.1f);
     }
 }
