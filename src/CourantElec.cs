@@ -46,6 +46,11 @@ public class CourantElec : MonoBehaviour
         other.GetComponentInParent<PlayerController>().playerCantMove = false; 
         chockRunning = false;
     }
+    // Disabling the object stops the shock's coroutine: the next entry starts a new one.
+    void OnDisable()
+    {
+        chockRunning = false;
+    }
     void OnTriggerExit(Collider other)
     {
         if (other.CompareTag("Player"))

@@ -36,6 +36,11 @@ public class ZoneWaterElec : MonoBehaviour
         other.GetComponentInParent<PlayerHealth>().currentHealth = 0f;
         chockRunning = false;
     }
+    // Disabling the object stops the shock's coroutine: the next entry starts a new one.
+    void OnDisable()
+    {
+        chockRunning = false;
+    }
     void OnTriggerExit(Collider other)
     {
         if (other.CompareTag("Player"))
