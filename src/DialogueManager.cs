@@ -346,6 +346,7 @@ public class DialogueManager : MonoBehaviour
         dialoguePanel.color = panelBaseColor;
         futureIndex = fIndex;
         chosenIndex = cIndex;
+        controllerChoicesEnabled = false;
 
         isPlayerDialogue = true;
         dialogueHasStarted = true;
@@ -384,7 +385,7 @@ public class DialogueManager : MonoBehaviour
 
     private void AllowControllerChoice()
     {
-        if (index <= -1 || !choicesAreDisplayed)
+        if (index <= -1 || !choicesAreDisplayed || isPlayerDialogue)
             return;
 
         controllerChoicesEnabled = true;
@@ -475,6 +476,7 @@ public class DialogueManager : MonoBehaviour
         futureIndex = 0;
         dialogueHasStarted = false;
         choicesAreDisplayed = false;
+        controllerChoicesEnabled = false;
         isTextFullyDisplayed = false;
         playerLeftZone = false;
 

@@ -80,6 +80,39 @@ public class DialogueTests
     }
 
     [Fact]
+    public void AnotherGamepadChoiceWhileTheAnswerTypesIsIgnored()
+    {
+        World.Reset();
+        PlayerController player = World.Player(out _);
+        DialogueManager manager = Manager(player, out Button[] buttons, out TextMeshProUGUI text);
+        ZoneDialogue zone = Zone(manager, "Intro", out _);
+
+        // The first answer is picked with the gamepad, the second with the mouse.
+        for (int visit = 0; visit < 2; visit++)
+        {
+            World.Enter(player, zone);
+            StandIn.Run(1.5f);
+            Click();
+            StandIn.Run(0.2f);
+            if (visit == 0)
+                StandIn.Press("Choice1");
+            else
+                buttons[0].onClick.Invoke();
+            StandIn.Run(0.1f);
+            StandIn.Press("Choice2");
+            StandIn.Run(1.5f);
+            Assert.Equal("Sure", text.text);
+            Click();
+            StandIn.Run(1.5f);
+            Assert.Equal("Good", text.text);
+            Click();
+            StandIn.Step();
+            World.Leave(player);
+        }
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void NonLoopingDialoguePlaysOnceButItsEndActionsRunOnEachEntry()
     {
         World.Reset();
