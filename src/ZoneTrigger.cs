@@ -137,10 +137,10 @@ public class ZoneTrigger : MonoBehaviour
         }
 
         // While loading, the countdown and damage pause, but the warning is kept visible for a
-        // non-immune player.
+        // non-immune player in the zone.
         if (LoadingManager.Instance != null && LoadingManager.Instance.isLoading)
         {
-            if (warningUI != null && !IsPlayerImmune()) warningUI.SetActive(true);
+            if (warningUI != null && isPlayerInZone && !IsPlayerImmune()) warningUI.SetActive(true);
             return; 
         }
 

@@ -169,6 +169,22 @@ public class ZoneTests
     }
 
     [Fact]
+    public void TheRadiationWarningStaysHiddenDuringALoadWhileThePlayerIsOutside()
+    {
+        World.Reset();
+        World.Player(out _);
+        StandIn.SetScenes("Game", "Zone Prof");
+        LoadingManager loading = Loading();
+        ZoneTrigger radiation = Radiation(out GameObject warning, out _, out _);
+
+        loading.LoadScene("Zone Prof");
+        StandIn.Run(0.5f);
+        Assert.True(loading.isLoading);
+        Assert.False(warning.activeSelf);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void WithTheSuitTheZoneStartsTheEndCinematicOnce()
     {
         World.Reset();
