@@ -43,6 +43,7 @@ public class LevelStartHUD_HDRP : MonoBehaviour
     private RectTransform barHautRect, barBasRect;
     private Image barHautImage, barBasImage;
     private Coroutine animationCoroutine;
+    private Coroutine textFadeCoroutine;
 
     void Start()
     {
@@ -80,6 +81,7 @@ public class LevelStartHUD_HDRP : MonoBehaviour
     private void StartAnimation(string mainText, string subTextContent)
     {
         if (animationCoroutine != null) StopCoroutine(animationCoroutine);
+        if (textFadeCoroutine != null) StopCoroutine(textFadeCoroutine);
         if (currentHUDInstance != null) Destroy(currentHUDInstance);
 
         if (viseurCrosshair != null)
@@ -142,7 +144,7 @@ public class LevelStartHUD_HDRP : MonoBehaviour
         }
 
         // The text fade runs alongside the flash instead of waiting for it.
-        StartCoroutine(FadeInText());
+        textFadeCoroutine = StartCoroutine(FadeInText());
 
         // PHASE 2 : LE FLASH LUMINEUX
         timer = 0f;

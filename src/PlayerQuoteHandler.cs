@@ -44,6 +44,12 @@ public class PlayerQuoteHandler : MonoBehaviour
     
     public void PlayQuote(AudioClip quote, string quoteStrEn, string quoteStrFr)
     {
+        // A new quote replaces the one still typing or shown, and its display timer.
+        StopAllCoroutines();
+        isSubtitleDisplayed = false;
+        subtitleTime = 0f;
+        subtitle.text = "";
+
         // Only "en" and "fr" show a subtitle. Other languages play the audio without text.
         switch (LauncherData.language)
         {

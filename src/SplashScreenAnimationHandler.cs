@@ -54,6 +54,10 @@ public class SplashScreenAnimationHandler : MonoBehaviour
         {
             logoAlpha = Mathf.Lerp(1, 0, (animTimer - fadeInDuration - animDuration) / fadeOutDuration);
         }
+        else
+        {
+            logoAlpha = 0f;
+        }
 
         logos[index].color = new Color(logos[index].color.r, logos[index].color.g, logos[index].color.b, logoAlpha);
 
