@@ -140,12 +140,15 @@ public class InventoryVisual : MonoBehaviour {
         if(savedWeaponSlotIndex != -1)
         {
          // A pending weapon slot followed by a click on an item slot moves the weapon into that
-         // item slot.
+         // item slot; an item already there goes into the weapon slot, as OnWeaponSlotClicked does.
          ItemData itemData = weaponInventory.GetWeaponItemData(savedWeaponSlotIndex);
+         ItemData itemInSlot = inventory.GetItem(slotIndex);
 
          if(itemData != null)
          {
-          ItemData weapprRemoved =  weaponInventory.RemoveWeapon(savedWeaponSlotIndex);
+          ItemData weapprRemoved = itemInSlot != null
+            ? weaponInventory.SwapWeaponInInventory(itemInSlot, savedWeaponSlotIndex)
+            : weaponInventory.RemoveWeapon(savedWeaponSlotIndex);
           if(weapprRemoved != null)
           {
             RefreshWeaponSlotIcon(savedWeaponSlotIndex);

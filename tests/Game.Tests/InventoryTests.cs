@@ -97,6 +97,28 @@ public class InventoryTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void AWeaponMovedOntoAFilledItemSlotSwapsWithItsItem()
+    {
+        World.Reset();
+        PlayerController player = World.Player(out Gun gun);
+        Inventory inventory = player.gameObject.AddComponent<Inventory>();
+        Screen(inventory, out Button[] slots, out Button[] weaponSlots);
+        ItemData pistol = PistolInWeaponSlot1(out WeaponInventory weapons);
+        ItemData rifle = ItemsScene.Weapon("Rifle", 30f);
+        rifle.model = WeaponModel();
+        inventory.AddItem(rifle);
+        StandIn.Step();
+
+        weaponSlots[1].onClick.Invoke();
+        slots[0].onClick.Invoke();
+        Assert.Same(pistol, inventory.GetItem(0));
+        Assert.Same(rifle, weapons.GetWeaponItemData(1));
+        Assert.Same(rifle.itemIcon, ItemsScene.Icon(weaponSlots[1]).sprite);
+        Assert.Equal(1, inventory.GetItemCount());
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // A weapon moved into the backpack's last free slot fills it; moved back out, the slot is free again.
     [Fact]
     public void MovesBetweenTheGridsKeepTheBackpackCountRight()
