@@ -227,6 +227,7 @@ public class Inventory : MonoBehaviour
    public void DropItem(int slot)
    {
     ItemData item = RemoveItem(slot);
+    if (item == null) return;
     GameObject prefab = item.pickupPrefab;
     Vector3 dropPosition = transform.position + transform.forward * 1.5f;
     GameObject newPickup = Instantiate(prefab, dropPosition, Quaternion.identity , GenerateRandomWeapon.instance.transform);

@@ -481,8 +481,10 @@ void UpdateWeaponSlotButtonVisuals(int slotIndex, Color color)
         
           // The weapon pickup spawns from this object's transform, while item drops use the
           // Inventory's transform.
+          // RemoveWeapon refuses the last weapon and returns null: nothing is dropped then.
           ItemData itemData = weaponInventory.RemoveWeapon(savedWeaponSlotIndex);
-          InstantiateItem(itemData.pickupPrefab).GetComponentInChildren<WeaponPickup>().itemData = itemData;
+          if (itemData != null)
+            InstantiateItem(itemData.pickupPrefab).GetComponentInChildren<WeaponPickup>().itemData = itemData;
             
           RefreshWeaponSlotIcon(savedWeaponSlotIndex);
 

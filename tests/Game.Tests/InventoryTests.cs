@@ -177,6 +177,16 @@ public class InventoryTests
     }
 
     [Fact]
+    public void DroppingFromAnEmptyOrMissingSlotDropsNothing()
+    {
+        World.Reset();
+        Inventory inventory = new GameObject("Player").AddComponent<Inventory>();
+        inventory.DropItem(0);
+        inventory.DropItem(10);
+        Assert.Equal(0, inventory.GetItemCount());
+    }
+
+    [Fact]
     public void TheChestPausesTheGameAndMovesOneItemPerClickUntilPauseClosesIt()
     {
         World.Reset();
