@@ -136,6 +136,11 @@ public class WorkshopZone : MonoBehaviour, Iinteractable
     /// </summary>
     private void CollectItemInPlayerInventory()
     {
+        if (playerInventory == null)
+        {
+            return;
+        }
+        
         for (int i = 0; i < 3; i++)
         {
             if (component[i] != null) continue;

@@ -87,6 +87,19 @@ public class WorkshopTests
     }
 
     [Fact]
+    public void ABenchWithoutItsPlayerStillOpensItsScreen()
+    {
+        World.Reset();
+        new GameObject("GameManager").AddComponent<GameManager>();
+        WorkshopZone bench = Bench(null, Recipe(), out WorkshopUI ui, out _, out _, out _);
+        StandIn.Step();
+        bench.Interact(null);
+        Assert.True(ui.gameObject.activeSelf);
+        Assert.Equal(ui.greyedColor, ui.requirementCircles[0].color);
+        Assert.True(Cursor.visible);
+    }
+
+    [Fact]
     public void ACollectedPartGoesIntoTheInventoryShowsTheBannerAndMovesTheRespawnPoint()
     {
         World.Reset();
