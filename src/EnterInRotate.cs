@@ -36,6 +36,8 @@ public class EnterInRotate : MonoBehaviour, Iinteractable
             // Glow is removed on entry and restored only after the exit cooldown.
             animator.SetBool("isUse", true);
             highlight.SetGlowingStrenght(0f);
+            // Blocks a second entry during the delay, so the objects are swapped once.
+            _isCoolingDown = true;
             StartCoroutine(PlayEnigme());
         }
     }
@@ -71,5 +73,6 @@ public class EnterInRotate : MonoBehaviour, Iinteractable
             gameObject.SetActive(!gameObject.activeSelf);
         }
         isInEnigme = true;
+        _isCoolingDown = false;
     }
 }

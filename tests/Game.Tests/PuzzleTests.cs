@@ -117,6 +117,26 @@ public class PuzzleTests
     }
 
     [Fact]
+    public void ASecondInteractDuringTheEntryDelayDoesNotSwapTheObjectsBack()
+    {
+        World.Reset();
+        var puzzle = new GameObject("Puzzle").AddComponent<EnterInRotate>();
+        puzzle.gameObject.AddComponent<Animator>();
+        Program.Child("Model", puzzle.transform).gameObject.AddComponent<AutoHighlight>();
+        var playerView = new GameObject("PlayerView");
+        puzzle.rotateObject = new[] { playerView };
+        StandIn.Step();
+
+        puzzle.Interact(null);
+        StandIn.Run(0.2f);
+        puzzle.Interact(null);
+        StandIn.Run(0.5f);
+        Assert.True(puzzle.isInEnigme);
+        Assert.False(playerView.activeSelf);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void TheCinematicStartsOnInteractAndItsLightTurnsGreenHalfASecondLater()
     {
         World.Reset();
