@@ -21,6 +21,8 @@ public class ButtonDisplayHandler : MonoBehaviour
     void Start()
     {
         image = GetComponent<Image>();
+        // An unknown gamepad keeps the sprite chosen before, so the keyboard one is the first.
+        spriteToDisplay = keyboardKey;
     }
 
     // Update is called once per frame

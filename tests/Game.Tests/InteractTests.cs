@@ -119,4 +119,23 @@ public class InteractTests
         Assert.Same(xbox, button.image.sprite);
         Assert.Empty(StandIn.Exceptions);
     }
+
+    [Fact]
+    public void AnUnknownGamepadFromTheStartShowsTheKeySprite()
+    {
+        World.Reset();
+        StandIn.Press("<Gamepad>/buttonSouth");
+        StandIn.Step();
+        typeof(UnityEngine.InputSystem.InputControl).GetProperty("displayName").SetValue(UnityEngine.InputSystem.Gamepad.current, "Wireless Gamepad");
+        var key = new Sprite { name = "key", textureRect = new Rect(0f, 0f, 200f, 100f) };
+        var prompt = new GameObject("Prompt");
+        prompt.SetActive(false);
+        Image image = prompt.AddComponent<Image>();
+        World.Set(prompt.AddComponent<ButtonDisplayHandler>(), "keyboardKey", key);
+        prompt.SetActive(true);
+        StandIn.Run(0.1f);
+        Assert.Same(key, image.sprite);
+        Assert.Equal(new Vector3(2f, 1f, 1f), prompt.transform.localScale);
+        Assert.Empty(StandIn.Exceptions);
+    }
 }
