@@ -193,11 +193,11 @@ public class Inventory : MonoBehaviour
 
     public string GetInventoryInfo()
     {
-       if(items.Count == 0)
+       if(currentSlotUse == 0)
         {
             return "Inventaire vide";
         }
-        string info = $"Items: {items.Count}/{capacity}\n";
+        string info = $"Items: {currentSlotUse}/{capacity}\n";
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i] != null)

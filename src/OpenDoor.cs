@@ -34,8 +34,10 @@ public class OpenDoor : MonoBehaviour, Iinteractable
     {
         Debug.Log("Interacted with door");
 
-        if (isOpen == false && canBeOpen)
+        if (isOpen == false && canBeOpen && !interacting)
         {
+            // The routine runs once, even when Interact comes again during its delay.
+            interacting = true;
             StartCoroutine(openDoorRoutine());
         }
     }

@@ -36,8 +36,12 @@ public class PressurePlate : MonoBehaviour
     }
     void OnTriggerExit(Collider other)
     {
-        // Any collider leaving the trigger releases the plate, whatever its tag.
-        ChangePlateState(false);
+        // Only an enemy or the player leaving releases the plate; one still on it presses it again
+        // at its next OnTriggerStay.
+        if (other.CompareTag("Enemy") || other.CompareTag("Player"))
+        {
+            ChangePlateState(false);
+        }
     }
     void ChangePlateState(bool state){
         isActive = state;
