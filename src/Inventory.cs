@@ -193,11 +193,11 @@ public class Inventory : MonoBehaviour
 
     public string GetInventoryInfo()
     {
-       if(items.Count == 0)
+       if(currentSlotUse == 0)
         {
             return "Inventaire vide";
         }
-        string info = $"Items: {items.Count}/{capacity}\n";
+        string info = $"Items: {currentSlotUse}/{capacity}\n";
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i] != null)
@@ -227,6 +227,7 @@ public class Inventory : MonoBehaviour
    public void DropItem(int slot)
    {
     ItemData item = RemoveItem(slot);
+    if (item == null) return;
     GameObject prefab = item.pickupPrefab;
     Vector3 dropPosition = transform.position + transform.forward * 1.5f;
     GameObject newPickup = Instantiate(prefab, dropPosition, Quaternion.identity , GenerateRandomWeapon.instance.transform);
