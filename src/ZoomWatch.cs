@@ -92,6 +92,7 @@ public class ZoomWatch : MonoBehaviour
             StopCoroutine(moveCoroutine);
         }
 
+        isMoving = false;
         isZoomed = false;
         watch.transform.localPosition = startPosition;
         if (manager != null)

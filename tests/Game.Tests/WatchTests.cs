@@ -166,6 +166,23 @@ public class WatchTests
     }
 
     [Fact]
+    public void WatchSentBackToRestMidZoomStillAnswersTheSkillTreeKey()
+    {
+        World.Reset();
+        Watch w = BuildWatch();
+        Transform watch = BuildZoom(w);
+        StandIn.Press("Player/SkillTree");
+        StandIn.Run(0.15f);
+        watch.GetComponent<ZoomWatch>().SetStartPos();
+        Assert.Equal(Rest, watch.localPosition);
+
+        StandIn.Press("Player/SkillTree");
+        StandIn.Run(0.4f);
+        Assert.Equal(Zoomed, watch.localPosition);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void SkillTreeZoomsInAndOutWithTheWatchRaisedAndTheLinesColourMoves()
     {
         World.Reset();
