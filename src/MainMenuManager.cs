@@ -217,10 +217,10 @@ public class MainMenuManager : MonoBehaviour
             yield return null;
         }
 
+        yield return new WaitForSeconds(m_WaitBeforeLoad);
+
         // 3. Chargement de la scène
         LoadingManager.Instance.LoadScene(m_GameSceneName);
-
-        yield return new WaitForSeconds(m_WaitBeforeLoad);
     }
 
     private IEnumerator OpenDoorThenZoomAndQuit(Transform focusPoint)

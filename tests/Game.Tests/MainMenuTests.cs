@@ -227,6 +227,7 @@ public class MainMenuTests
         StandIn.Run(0.9f);
         Assert.Equal(slot.position, tape.position);
         Assert.Equal(m.ahead.FocusPoint.position, m.rig.position);
+        StandIn.Run(0.5f);
         Assert.True(loader.isLoading);
         Assert.Equal("MenuRescale", SceneManager.GetActiveScene().name);
 
