@@ -12,8 +12,9 @@ public class CurrentTime : MonoBehaviour
 
     void Start()
     {
-        // Replaces the inspector reference with the TMP_Text on this object.
-        texteHeure = GetComponent<TMP_Text>();
+        // Falls back to the TMP_Text on this object when the inspector leaves the reference unset.
+        if (texteHeure == null)
+            texteHeure = GetComponent<TMP_Text>();
     }
 
     void Update()

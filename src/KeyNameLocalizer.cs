@@ -11,7 +11,7 @@ public class KeyNameLocalizer
     static Dictionary<string, string> frToEn = new Dictionary<string, string>
     {
         { "Espace", "Space" },
-        { "Entree", "Enter" },
+        { "Entrée", "Enter" },
         { "Retour arrière", "Backspace" },
         { "Maj gauche", "Left Shift" },
         { "Maj droite", "Right Shift" },
