@@ -29,11 +29,16 @@ public class GamepadCursor : MonoBehaviour
    
    private void HandleCursorPosition()
    {
+      // A mouse move takes the cursor: the stick carries on from where the mouse left it.
+      if (Mouse.current.delta.ReadValue() != Vector2.zero)
+         cursorPosition = Mouse.current.position.ReadValue();
       if (cursorMoveAction.IsPressed())
       {
          // Unscaled time keeps the cursor moving while time scale is 0. Full stick moves
-         // cursorSpeed pixels per second.
+         // cursorSpeed pixels per second, and the cursor stays on the screen.
          cursorPosition += cursorMoveAction.ReadValue<Vector2>() * cursorSpeed * Time.unscaledDeltaTime;
+         cursorPosition.x = Mathf.Clamp(cursorPosition.x, 0f, Screen.width);
+         cursorPosition.y = Mathf.Clamp(cursorPosition.y, 0f, Screen.height);
          Mouse.current.WarpCursorPosition(cursorPosition);
       }
    }
