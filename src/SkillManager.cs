@@ -71,7 +71,7 @@ public class SkillManager : MonoBehaviour, IMenu
     /// </summary>
     public void UsePoints(SkillData data)
     {
-        if(GameManager.Instance.currentXP < 0 )
+        if(GameManager.Instance.currentXP < data.cost )
         {
              return;
         }

@@ -77,6 +77,20 @@ public class SkillTreeTests
     }
 
     [Fact]
+    public void TheSkillManagerSpendsNoXPOnASkillItCannotAfford()
+    {
+        World.Reset();
+        Player();
+        SkillData dear = Skill("Jump", SkillData.Type.Jump, 1f, cost: 4);
+        GameManager.Instance.currentXP = 3;
+        StandIn.Step();
+
+        SkillManager.Instance.UsePoints(dear);
+        Assert.Equal(3, GameManager.Instance.currentXP);
+        Assert.DoesNotContain(dear, GameManager.Instance.unlockedSkillNames);
+    }
+
+    [Fact]
     public void EachSkillTypeImprovesOrEnablesItsPart()
     {
         World.Reset();
