@@ -32,7 +32,7 @@ public class PlayerUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Toggles which of elements 1 and 2 is active, so UIElements needs at least three entries.
+    /// Toggles which of elements 0 and 1 is active, as ShowUIElements does, so UIElements needs at least two entries.
     /// </summary>
     public void SwitchDrawAmmo()
     {
@@ -40,13 +40,13 @@ public class PlayerUI : MonoBehaviour
 
         if (drawAmmo)
         {
-            UIElements[1].SetActive(true);
-            UIElements[2].SetActive(false);
+            UIElements[0].SetActive(true);
+            UIElements[1].SetActive(false);
         }
         else
         {
-            UIElements[1].SetActive(false);
-            UIElements[2].SetActive(true);
+            UIElements[0].SetActive(false);
+            UIElements[1].SetActive(true);
             
         }
     }

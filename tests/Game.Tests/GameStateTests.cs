@@ -85,4 +85,22 @@ public class GameStateTests
         Assert.Equal(new[] { false, true, true, true }, hud.UIElements.Select(e => e.activeSelf));
         Assert.Empty(StandIn.Exceptions);
     }
+
+    [Fact]
+    public void SwitchingTheAmmoPanelKeepsTheSamePanelsAfterADialogue()
+    {
+        World.Reset();
+        World.Player(out _);
+        PlayerUI hud = ItemsScene.Hud();
+        StandIn.Step();
+
+        hud.SwitchDrawAmmo();
+        Assert.Equal(new[] { false, true, true }, hud.UIElements.Select(e => e.activeSelf));
+        DialogueManager.OnDialogueStarted();
+        DialogueManager.OnDialogueFinished();
+        Assert.Equal(new[] { false, true, true }, hud.UIElements.Select(e => e.activeSelf));
+        hud.SwitchDrawAmmo();
+        Assert.Equal(new[] { true, false, true }, hud.UIElements.Select(e => e.activeSelf));
+        Assert.Empty(StandIn.Exceptions);
+    }
 }
