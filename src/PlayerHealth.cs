@@ -51,7 +51,7 @@ public class PlayerHealth : MonoBehaviour
     private void Update()
     {
         // Debug
-        if (UnityEngine.InputSystem.Keyboard.current.mKey.wasPressedThisFrame)
+        if (UnityEngine.InputSystem.Keyboard.current != null && UnityEngine.InputSystem.Keyboard.current.mKey.wasPressedThisFrame)
         {
             currentHealth = 0;
         }
