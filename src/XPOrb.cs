@@ -157,13 +157,13 @@ public class XPOrb : MonoBehaviour
         if (auraEffect != null) auraEffect.Stop();
 
         // SetParent cannot run while the object is being deactivated, so reparenting is deferred.
-        // ReturnToPool reparents only if the orb is active by then.
+        // ReturnToPool reparents only if the orb is still inactive by then.
         Invoke("ReturnToPool", 0.01f);
     }
 
     private void ReturnToPool()
     {
-        if (XPManager.Instance != null && gameObject.activeSelf)
+        if (XPManager.Instance != null && !gameObject.activeSelf)
         {
             transform.SetParent(XPManager.Instance.transform);
         }
