@@ -85,10 +85,12 @@ public class HorrorLightFlicker : MonoBehaviour
             {
                 // The light is disabled before UpdateAudio runs, so the enabled check there mutes
                 // the hum.
+                float volume = audioSource != null ? audioSource.volume : 0f;
                 _light.enabled = false;
                 UpdateAudio(0f); // Silence en cas de coupure de lumière
                 yield return new WaitForSeconds(Random.Range(0.1f, 0.4f));
                 _light.enabled = true;
+                if (audioSource != null) audioSource.volume = volume;
             }
         }
     }
@@ -97,7 +99,7 @@ public class HorrorLightFlicker : MonoBehaviour
     private void UpdateAudio(float currentIntensity)
     {
         // InverseLerp maps intensity to a 0..1 volume, so 0.75 with maxIntensity 1.5 gives 0.5.
-        // With syncing off, only blackouts change the volume.
+        // With syncing off, only blackouts change the volume, until the light is back.
         if (audioSource == null) return;
         
         // Si la lumière est éteinte, couper le son
