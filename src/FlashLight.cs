@@ -207,7 +207,7 @@ public class FlashLight : MonoBehaviour
 
                 RaycastHit hit;
                 
-                if (Physics.Raycast(transform.position, rayDirection, out hit, Mathf.Infinity, ~0, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(raycastOrigin.position, rayDirection, out hit, Mathf.Infinity, raycastMask, QueryTriggerInteraction.Ignore))
                 {
                     if (!hit.collider.isTrigger)
                     {
