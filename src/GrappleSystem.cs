@@ -117,7 +117,7 @@ public class GrappleSystem : MonoBehaviour
             if (hookTravelTimer <= 0f)
             {
                 StartPulling();
-                grappleVFX.Stop();
+                if (grappleVFX != null) grappleVFX.Stop();
             }
         }
 
@@ -368,7 +368,7 @@ public class GrappleSystem : MonoBehaviour
 
         // --- VFX OS SUPPORT ---
         float remainingTime = distToTarget / grappleSpeed;
-        grappleVFX.SetFloat("LifetimeOS", remainingTime);
+        if (grappleVFX != null) grappleVFX.SetFloat("LifetimeOS", remainingTime);
     }
 
     private void OnTriggerEnter(Collider other)

@@ -33,6 +33,23 @@ public class TraversalTests
     }
 
     [Fact]
+    public void LockOnGrappleWithoutItsVfxStillPullsThePlayerToThePoint()
+    {
+        PlayerController player = Player();
+        GrappleSystem grapple = Grapple(player);
+        World.Set(grapple, "grappleVFX", null);
+        GrapplePoint(new Vector3(0f, 4f, 20f), out _, out _, out _);
+        StandIn.Run(0.5f);
+
+        StandIn.Press("Player/Interact");
+        StandIn.Step();
+        for (int i = 0; i < 180 && grapple.IsGrappling; i++) StandIn.Step();
+        Assert.False(grapple.IsGrappling);
+        Assert.True(player.transform.position.z > 15f);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void GrapplePointOutOfRangeStaysHiddenAndInteractDoesNothing()
     {
         PlayerController player = Player();
