@@ -54,8 +54,10 @@ public class Ladder : MonoBehaviour
     {
         if (currentPlayer == null) return;
 
-        // Commencer à grimper si le joueur utilise les inputs verticaux
-        if (isPlayerInRange && !currentPlayer.isClimbing && Mathf.Abs(currentPlayer.moveInput.y) > 0.1f)
+        // Commencer à grimper si le joueur utilise les inputs verticaux ; vers le bas, seulement
+        // hors du sol, pour qu'on puisse quitter l'échelle en descendant.
+        if (isPlayerInRange && !currentPlayer.isClimbing && Mathf.Abs(currentPlayer.moveInput.y) > 0.1f
+            && !(currentPlayer.moveInput.y < 0 && currentPlayer.IsGrounded()))
         {
             StartClimbing();
         }
@@ -96,7 +98,8 @@ public class Ladder : MonoBehaviour
         currentPlayer.rb.linearVelocity = verticalMovement + horizontalMovement;
 
         // Détache le joueur si descend jusqu’au sol
-        if (input.y < 0 && currentPlayer.IsGrounded())
+        // IsGrounded counts a climbing player as airborne, so the ground ray is cast here.
+        if (input.y < 0 && Physics.Raycast(currentPlayer.transform.position, Vector3.down, 1.05f, currentPlayer.ground))
         {
            // Reached only while pushing down, so pressing up from the ground still climbs.
            DetachPlayer();

@@ -339,6 +339,22 @@ public class MovementTests
     }
 
     [Fact]
+    public void ClimbingDownToTheGroundStepsOffTheLadder()
+    {
+        PlayerController player = Player();
+        Box("Ladder", new Vector3(0f, 3f, 0.5f), new Vector3(1f, 6f, 1f), trigger: true).AddComponent<Ladder>();
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.3f);
+        Assert.True(player.isClimbing);
+
+        StandIn.Hold("Player/Move", -Forward);
+        StandIn.Run(1.5f);
+        Assert.False(player.isClimbing);
+        Assert.True(player.rb.useGravity);
+        Assert.True(player.transform.position.z < -1.5f);
+    }
+
+    [Fact]
     public void LeavingTheLadderTriggerDetaches()
     {
         PlayerController player = Player();
