@@ -131,10 +131,9 @@ public class LedgeGrab : MonoBehaviour
         {
             // When both rays hit, the feet hit wins.
             RaycastHit hit = feetRay ? feetHit : chestHit;
-            // The probe starts 0.1 past the wall face and 0.5 above the hit, then goes down. The
-            // top must lie less than 0.5 above the hit; otherwise the probe starts inside the
-            // block and misses it.
-            Vector3 checkPoint = hit.point + forward * 0.1f + Vector3.up * 0.5f;
+            // The probe starts 0.1 past the wall face at head-ray height, which the head ray found
+            // clear, so above any top lower than the head, then goes down.
+            Vector3 checkPoint = hit.point + forward * 0.1f + Vector3.up * (origin.y + headRayHeight - hit.point.y);
 
             RaycastHit topHit;
             if (Physics.Raycast(checkPoint, Vector3.down, out topHit, raycastDownDistance, climbableLayer))

@@ -301,6 +301,26 @@ public class MovementTests
     }
 
     [Fact]
+    public void LedgeGrabAlsoTakesAChestHighLedge()
+    {
+        PlayerController player = Player();
+        var ledge = player.gameObject.AddComponent<LedgeGrab>();
+        ledge.controller = player;
+        ledge.climbableLayer = LayerMask.GetMask("Climbable");
+        ledge.debugMode = false;
+        Box("Block", new Vector3(0f, 1.1f, 4f), new Vector3(4f, 2.2f, 4f), "Climbable");
+        player.ground = LayerMask.GetMask("Ground", "Climbable");
+
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.25f);
+        StandIn.Release("Player/Move");
+        Assert.False(player.enabled);
+        StandIn.Run(2f);
+        Assert.True(player.enabled);
+        Assert.Equal(3.2f, player.transform.position.y, 1);
+    }
+
+    [Fact]
     public void LedgeGrabIgnoresAWallTallerThanTheHead()
     {
         PlayerController player = Player();
