@@ -37,7 +37,7 @@ public class LedgeGrab : MonoBehaviour
     private AudioSource audioSource;
     public AudioClip[] grabSounds;
     public AudioMixerGroup audioMixerGroup;
-    [Range(0.8f, 1.2f)] public float pitchVariability = 0.1f;
+    [Range(0f, 0.2f)] public float pitchVariability = 0.1f;
 
     [Header("Debug")]
     public bool debugMode = true;
