@@ -43,10 +43,11 @@ public class RopeBuilder : MonoBehaviour
         if (links == null || links.Length == 0)
         {
             // Récupère tous les enfants directs comme maillons
+            // Shorter names first, so that "Link (10)" comes after "Link (9)".
             links = transform
                 .Cast<Transform>()
                 .Where(t => t != transform)
-                .OrderBy(t => t.name)
+                .OrderBy(t => t.name.Length).ThenBy(t => t.name)
                 .ToArray();
         }
 
