@@ -83,13 +83,13 @@ public class RopeBuilder : MonoBehaviour
             if (i < links.Length - 1)
             {
                 // The last link has no next link, so its capsule keeps whatever size it already
-                // has. Example: links 0.2 apart with factor 1 give height 0.2 and center y 0.1.
-                // The capsule reaches along local +Y toward the next link.
+                // has. Example: links 0.2 apart with factor 1 give height 0.2 and a center 0.1
+                // toward the next link, which a hanging rope has along local -Y.
                 float dist = Vector3.Distance(link.position, links[i + 1].position);
                 // Height never drops below the diameter, the smallest height a capsule can have.
                 col.height = Mathf.Max(dist * extraLengthFactor, colliderRadius * 2f);
                 col.radius = colliderRadius;
-                col.center = new Vector3(0, dist * extraLengthFactor * 0.5f, 0f);
+                col.center = link.InverseTransformDirection(links[i + 1].position - link.position) * (extraLengthFactor * 0.5f);
             }
 
             // --- Joint ---

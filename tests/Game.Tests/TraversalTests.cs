@@ -272,6 +272,40 @@ public class TraversalTests
         Assert.Null(rope.GetComponentInChildren<HingeJoint>());
     }
 
+    [Fact]
+    public void RopeBuilderCoversTheGapDownToTheNextLink()
+    {
+        Transform[] links = Rope(3);
+
+        Assert.Equal(new Vector3(0f, 9.75f, 0f), links[0].GetComponent<CapsuleCollider>().bounds.center);
+        Assert.Equal(new Vector3(0f, 9.25f, 0f), links[1].GetComponent<CapsuleCollider>().bounds.center);
+    }
+
+    [Fact]
+    public void RopeBuilderChainsElevenDuplicatedLinksInTheirNumberOrder()
+    {
+        Transform[] links = Rope(11);
+
+        for (int i = 1; i < links.Length; i++)
+            Assert.Same(links[i - 1].GetComponent<Rigidbody>(), links[i].GetComponent<HingeJoint>().connectedBody);
+    }
+
+    // A rope built from its children: count links 0.5 m apart hanging down from (0, 10, 0), named as the editor names
+    // duplicates (Link, Link (1), Link (2)...).
+    static Transform[] Rope(int count)
+    {
+        World.Reset();
+        var rope = new GameObject("Rope");
+        var links = new Transform[count];
+        for (int i = 0; i < count; i++)
+        {
+            links[i] = Program.Child(i == 0 ? "Link" : "Link (" + i + ")", rope.transform);
+            links[i].localPosition = new Vector3(0f, 10f - 0.5f * i, 0f);
+        }
+        rope.AddComponent<RopeBuilder>().BuildRope();
+        return links;
+    }
+
     static PlayerController Player()
     {
         World.Reset();
