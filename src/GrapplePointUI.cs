@@ -126,15 +126,16 @@ public class GrapplePointUI : MonoBehaviour
         if (grappleCollider != null)
         {
             Vector3 closest = grappleCollider.ClosestPoint(lockedPoint);
-            // The point counts as locked when the lock point lies within 0.3 units of this
-            // grapple's collider.
+            // The point counts as locked only when the lock point lies within 0.3 units of this
+            // grapple's collider; a lock on another point leaves it unlocked.
             if (Vector3.Distance(closest, lockedPoint) < 0.3f)
             {
                 return true;
             }
+            return false;
         }
 
-        // Méthode 2 : fallback sur cône de visée
+        // Méthode 2 : fallback sur cône de visée, pour un point sans collider
         Transform cam = grappleSystem.CameraTransform;
         if (cam == null)
         return false;

@@ -81,6 +81,20 @@ public class TraversalTests
     }
 
     [Fact]
+    public void OnlyTheLockedGrapplePointShowsTheLockedImage()
+    {
+        PlayerController player = Player();
+        GrappleSystem grapple = Grapple(player);
+        GrapplePoint(new Vector3(0f, 1.7f, 20f), out _, out _, out GameObject aimed);
+        GrapplePoint(new Vector3(3f, 1.7f, 20f), out _, out GameObject close, out GameObject beside);
+        StandIn.Run(0.5f);
+
+        Assert.True(grapple.HasLockTarget);
+        Assert.True(aimed.activeSelf);
+        Assert.True(close.activeSelf && !beside.activeSelf);
+    }
+
+    [Fact]
     public void RopeGrappleHangsASpringJointAndReelsIt()
     {
         PlayerController player = Player();
