@@ -182,9 +182,9 @@ public class PlayerAudio : MonoBehaviour
             AudioClip clip = stack[Random.Range(0, stack.Length)];
 
             footstepSource.volume = controller.IsSprint ? sprintVolume : walkVolume;
-            // A clip picked anew each frame restarts playback whenever it differs from the current
-            // one. With a single clip, it only replays after it finishes.
-            if (footstepSource.clip != clip)
+            // The clip picked here starts once the current step has finished, or at once when the
+            // current clip is not of this set (another surface, walk or sprint, the slide).
+            if (System.Array.IndexOf(stack, footstepSource.clip) < 0 || !footstepSource.isPlaying)
             {
                 footstepSource.clip = clip;
                 footstepSource.Play();

@@ -42,6 +42,24 @@ public class MovementTests
     }
 
     [Fact]
+    public void EachFootstepPlaysToItsEndBeforeTheNextIsPicked()
+    {
+        PlayerController player = Player();
+        PlayerAudio audio = player.GetComponent<PlayerAudio>();
+        audio.currentSurface.walkClips = new[] { ItemsScene.Clip("Step1"), ItemsScene.Clip("Step2"), ItemsScene.Clip("Step3") };
+        AudioSource steps = World.Get<AudioSource>(audio, "footstepSource");
+
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.2f);
+        AudioClip first = steps.clip;
+        for (int i = 0; i < 10; i++)
+        {
+            StandIn.Step();
+            Assert.Same(first, steps.clip);
+        }
+    }
+
+    [Fact]
     public void CrouchWhileSprintingSlidesThenTheSlideRunsOut()
     {
         PlayerController player = Player();
