@@ -838,10 +838,10 @@ public class PlayerController : MonoBehaviour
         if (playerCantMove) { return; };
 
         // Stick input is a rate, so it is scaled by deltaTime. Mouse input is already a per-frame
-        // delta, so it is not. Any look value up to 1.1 while a gamepad is connected takes the
-        // stick path. At 60 fps a full stick with sensitivity 1.5 turns 1 * 150 * 0.0167 ≈ 2.5°
-        // per frame.
-        float sens = (Gamepad.current != null && lookInput.sqrMagnitude > 0 && lookInput.magnitude <= 1.1f)
+        // delta, so it is not. Look input takes the stick path while the gamepad's right stick is
+        // pushed, however small a mouse delta is. At 60 fps a full stick with sensitivity 1.5
+        // turns 1 * 150 * 0.0167 ≈ 2.5° per frame.
+        float sens = (Gamepad.current != null && Gamepad.current.rightStick.ReadValue().sqrMagnitude > 0)
                         ? targetController * 100f * Time.deltaTime
                         : targetMouseSensitivity;
 

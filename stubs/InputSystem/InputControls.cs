@@ -113,6 +113,7 @@ namespace UnityEngine.InputSystem
 
         public ButtonControl bButton => Get<ButtonControl>("buttonEast");
         public ButtonControl yButton => Get<ButtonControl>("buttonNorth");
+        public Vector2Control rightStick => Get<Vector2Control>("rightStick");
     }
 }
 

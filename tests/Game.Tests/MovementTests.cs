@@ -124,6 +124,22 @@ public class MovementTests
     }
 
     [Fact]
+    public void SlowMouseLookKeepsTheMouseSensitivityWithAGamepadPluggedIn()
+    {
+        PlayerController player = Player();
+        StandIn.Hold("<Gamepad>/rightStick", Vector2.zero);
+        StandIn.Step();
+
+        StandIn.Press("<Mouse>/delta", new Vector2(1f, 0f));
+        StandIn.Run(0.1f);
+        Assert.Equal(0.1f, player.transform.eulerAngles.y, 2);
+
+        StandIn.Hold("<Gamepad>/rightStick", new Vector2(1f, 0f));
+        StandIn.Run(0.1f);
+        Assert.Equal(15.1f, player.transform.eulerAngles.y, 0);
+    }
+
+    [Fact]
     public void JumpIsRefusedInTheAirAndJustAfterASlide()
     {
         PlayerController player = Player();
