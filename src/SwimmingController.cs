@@ -297,6 +297,7 @@ public class SwimmingController : MonoBehaviour
 
         HandleBreath();
         HandleUnderwaterVolume();
+        UpdateFogState();
         HandleSwimCameraFX();
         HandleSwimStrokeAudio();
     }
@@ -383,6 +384,7 @@ public class SwimmingController : MonoBehaviour
         // Cleared here because UpdateUnderwaterState only runs while swimming. A stale true would
         // keep the droplets at 0.
         IsUnderwater = false;
+        UpdateFogState();
         exitJumpConsumed = false;
 
         rb.linearDamping = savedLinearDrag;
