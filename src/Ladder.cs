@@ -16,7 +16,7 @@ public class Ladder : MonoBehaviour
     private PlayerAudio playerAudio;  // Pour gérer les sons
     /// <summary>
     /// Kept apart from currentPlayer so a climb that ends inside the trigger keeps the reference
-    /// and can start again.
+    /// and can start again; after a jump off, only once the trigger has been left.
     /// </summary>
     private bool isPlayerInRange = false;
 
@@ -120,6 +120,9 @@ public class Ladder : MonoBehaviour
             Rigidbody playerRb = currentPlayer.rb; // on garde la référence
 
             DetachPlayer();
+            // Hors de portée jusqu'à la sortie du trigger, sinon l'input avant encore tenu relance
+            // la montée à la frame suivante et annule le saut.
+            isPlayerInRange = false;
             // Back plus up, normalised: about 45 degrees when forward is level.
             Vector3 jumpDirection = (-currentPlayer.transform.forward + Vector3.up).normalized;
             playerRb.AddForce(jumpDirection * jumpOffForce, ForceMode.Impulse);

@@ -409,6 +409,20 @@ public class MovementTests
     }
 
     [Fact]
+    public void JumpingOffTheLadderWhileHoldingForwardLetsGo()
+    {
+        PlayerController player = Player();
+        Box("Ladder", new Vector3(0f, 3f, 0.5f), new Vector3(1f, 6f, 1f), trigger: true).AddComponent<Ladder>();
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.5f);
+
+        StandIn.Press("Player/Jump");
+        StandIn.Run(0.1f);
+        Assert.False(player.isClimbing);
+        Assert.True(player.rb.useGravity);
+    }
+
+    [Fact]
     public void LeavingTheLadderTriggerDetaches()
     {
         PlayerController player = Player();
