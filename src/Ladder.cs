@@ -16,7 +16,7 @@ public class Ladder : MonoBehaviour
     private PlayerAudio playerAudio;  // Pour gérer les sons
     /// <summary>
     /// Kept apart from currentPlayer so a climb that ends inside the trigger keeps the reference
-    /// and can start again.
+    /// and can start again; after a jump off, only once the trigger has been left.
     /// </summary>
     private bool isPlayerInRange = false;
 
@@ -54,8 +54,10 @@ public class Ladder : MonoBehaviour
     {
         if (currentPlayer == null) return;
 
-        // Commencer à grimper si le joueur utilise les inputs verticaux
-        if (isPlayerInRange && !currentPlayer.isClimbing && Mathf.Abs(currentPlayer.moveInput.y) > 0.1f)
+        // Commencer à grimper si le joueur utilise les inputs verticaux ; vers le bas, seulement
+        // hors du sol, pour qu'on puisse quitter l'échelle en descendant.
+        if (isPlayerInRange && !currentPlayer.isClimbing && Mathf.Abs(currentPlayer.moveInput.y) > 0.1f
+            && !(currentPlayer.moveInput.y < 0 && currentPlayer.IsGrounded()))
         {
             StartClimbing();
         }
@@ -96,7 +98,8 @@ public class Ladder : MonoBehaviour
         currentPlayer.rb.linearVelocity = verticalMovement + horizontalMovement;
 
         // Détache le joueur si descend jusqu’au sol
-        if (input.y < 0 && currentPlayer.IsGrounded())
+        // IsGrounded counts a climbing player as airborne, so the ground ray is cast here.
+        if (input.y < 0 && Physics.Raycast(currentPlayer.transform.position, Vector3.down, 1.05f, currentPlayer.ground))
         {
            // Reached only while pushing down, so pressing up from the ground still climbs.
            DetachPlayer();
@@ -117,6 +120,9 @@ public class Ladder : MonoBehaviour
             Rigidbody playerRb = currentPlayer.rb; // on garde la référence
 
             DetachPlayer();
+            // Hors de portée jusqu'à la sortie du trigger, sinon l'input avant encore tenu relance
+            // la montée à la frame suivante et annule le saut.
+            isPlayerInRange = false;
             // Back plus up, normalised: about 45 degrees when forward is level.
             Vector3 jumpDirection = (-currentPlayer.transform.forward + Vector3.up).normalized;
             playerRb.AddForce(jumpDirection * jumpOffForce, ForceMode.Impulse);

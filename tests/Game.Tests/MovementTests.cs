@@ -42,6 +42,24 @@ public class MovementTests
     }
 
     [Fact]
+    public void EachFootstepPlaysToItsEndBeforeTheNextIsPicked()
+    {
+        PlayerController player = Player();
+        PlayerAudio audio = player.GetComponent<PlayerAudio>();
+        audio.currentSurface.walkClips = new[] { ItemsScene.Clip("Step1"), ItemsScene.Clip("Step2"), ItemsScene.Clip("Step3") };
+        AudioSource steps = World.Get<AudioSource>(audio, "footstepSource");
+
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.2f);
+        AudioClip first = steps.clip;
+        for (int i = 0; i < 10; i++)
+        {
+            StandIn.Step();
+            Assert.Same(first, steps.clip);
+        }
+    }
+
+    [Fact]
     public void CrouchWhileSprintingSlidesThenTheSlideRunsOut()
     {
         PlayerController player = Player();
@@ -103,6 +121,22 @@ public class MovementTests
         Assert.Equal(30f, player.transform.eulerAngles.y, 1);
         Assert.Equal(-10f, Mathf.DeltaAngle(0f, player.vcamTarget.localEulerAngles.x), 1);
         Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void SlowMouseLookKeepsTheMouseSensitivityWithAGamepadPluggedIn()
+    {
+        PlayerController player = Player();
+        StandIn.Hold("<Gamepad>/rightStick", Vector2.zero);
+        StandIn.Step();
+
+        StandIn.Press("<Mouse>/delta", new Vector2(1f, 0f));
+        StandIn.Run(0.1f);
+        Assert.Equal(0.1f, player.transform.eulerAngles.y, 2);
+
+        StandIn.Hold("<Gamepad>/rightStick", new Vector2(1f, 0f));
+        StandIn.Run(0.1f);
+        Assert.Equal(15.1f, player.transform.eulerAngles.y, 0);
     }
 
     [Fact]
@@ -301,6 +335,26 @@ public class MovementTests
     }
 
     [Fact]
+    public void LedgeGrabAlsoTakesAChestHighLedge()
+    {
+        PlayerController player = Player();
+        var ledge = player.gameObject.AddComponent<LedgeGrab>();
+        ledge.controller = player;
+        ledge.climbableLayer = LayerMask.GetMask("Climbable");
+        ledge.debugMode = false;
+        Box("Block", new Vector3(0f, 1.1f, 4f), new Vector3(4f, 2.2f, 4f), "Climbable");
+        player.ground = LayerMask.GetMask("Ground", "Climbable");
+
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.25f);
+        StandIn.Release("Player/Move");
+        Assert.False(player.enabled);
+        StandIn.Run(2f);
+        Assert.True(player.enabled);
+        Assert.Equal(3.2f, player.transform.position.y, 1);
+    }
+
+    [Fact]
     public void LedgeGrabIgnoresAWallTallerThanTheHead()
     {
         PlayerController player = Player();
@@ -336,6 +390,36 @@ public class MovementTests
         Assert.True(player.rb.useGravity);
         Assert.True(player.rb.linearVelocity.z < -3f && player.rb.linearVelocity.y > 2f);
         Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void ClimbingDownToTheGroundStepsOffTheLadder()
+    {
+        PlayerController player = Player();
+        Box("Ladder", new Vector3(0f, 3f, 0.5f), new Vector3(1f, 6f, 1f), trigger: true).AddComponent<Ladder>();
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.3f);
+        Assert.True(player.isClimbing);
+
+        StandIn.Hold("Player/Move", -Forward);
+        StandIn.Run(1.5f);
+        Assert.False(player.isClimbing);
+        Assert.True(player.rb.useGravity);
+        Assert.True(player.transform.position.z < -1.5f);
+    }
+
+    [Fact]
+    public void JumpingOffTheLadderWhileHoldingForwardLetsGo()
+    {
+        PlayerController player = Player();
+        Box("Ladder", new Vector3(0f, 3f, 0.5f), new Vector3(1f, 6f, 1f), trigger: true).AddComponent<Ladder>();
+        StandIn.Hold("Player/Move", Forward);
+        StandIn.Run(0.5f);
+
+        StandIn.Press("Player/Jump");
+        StandIn.Run(0.1f);
+        Assert.False(player.isClimbing);
+        Assert.True(player.rb.useGravity);
     }
 
     [Fact]

@@ -33,6 +33,23 @@ public class TraversalTests
     }
 
     [Fact]
+    public void LockOnGrappleWithoutItsVfxStillPullsThePlayerToThePoint()
+    {
+        PlayerController player = Player();
+        GrappleSystem grapple = Grapple(player);
+        World.Set(grapple, "grappleVFX", null);
+        GrapplePoint(new Vector3(0f, 4f, 20f), out _, out _, out _);
+        StandIn.Run(0.5f);
+
+        StandIn.Press("Player/Interact");
+        StandIn.Step();
+        for (int i = 0; i < 180 && grapple.IsGrappling; i++) StandIn.Step();
+        Assert.False(grapple.IsGrappling);
+        Assert.True(player.transform.position.z > 15f);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void GrapplePointOutOfRangeStaysHiddenAndInteractDoesNothing()
     {
         PlayerController player = Player();
@@ -61,6 +78,20 @@ public class TraversalTests
         StandIn.Run(0.2f);
         Assert.True(grapple.HasLockTarget);
         Assert.True(locked.activeSelf);
+    }
+
+    [Fact]
+    public void OnlyTheLockedGrapplePointShowsTheLockedImage()
+    {
+        PlayerController player = Player();
+        GrappleSystem grapple = Grapple(player);
+        GrapplePoint(new Vector3(0f, 1.7f, 20f), out _, out _, out GameObject aimed);
+        GrapplePoint(new Vector3(3f, 1.7f, 20f), out _, out GameObject close, out GameObject beside);
+        StandIn.Run(0.5f);
+
+        Assert.True(grapple.HasLockTarget);
+        Assert.True(aimed.activeSelf);
+        Assert.True(close.activeSelf && !beside.activeSelf);
     }
 
     [Fact]
@@ -253,6 +284,40 @@ public class TraversalTests
         rope.AddComponent<RopeBuilder>().BuildRope();
 
         Assert.Null(rope.GetComponentInChildren<HingeJoint>());
+    }
+
+    [Fact]
+    public void RopeBuilderCoversTheGapDownToTheNextLink()
+    {
+        Transform[] links = Rope(3);
+
+        Assert.Equal(new Vector3(0f, 9.75f, 0f), links[0].GetComponent<CapsuleCollider>().bounds.center);
+        Assert.Equal(new Vector3(0f, 9.25f, 0f), links[1].GetComponent<CapsuleCollider>().bounds.center);
+    }
+
+    [Fact]
+    public void RopeBuilderChainsElevenDuplicatedLinksInTheirNumberOrder()
+    {
+        Transform[] links = Rope(11);
+
+        for (int i = 1; i < links.Length; i++)
+            Assert.Same(links[i - 1].GetComponent<Rigidbody>(), links[i].GetComponent<HingeJoint>().connectedBody);
+    }
+
+    // A rope built from its children: count links 0.5 m apart hanging down from (0, 10, 0), named as the editor names
+    // duplicates (Link, Link (1), Link (2)...).
+    static Transform[] Rope(int count)
+    {
+        World.Reset();
+        var rope = new GameObject("Rope");
+        var links = new Transform[count];
+        for (int i = 0; i < count; i++)
+        {
+            links[i] = Program.Child(i == 0 ? "Link" : "Link (" + i + ")", rope.transform);
+            links[i].localPosition = new Vector3(0f, 10f - 0.5f * i, 0f);
+        }
+        rope.AddComponent<RopeBuilder>().BuildRope();
+        return links;
     }
 
     static PlayerController Player()
