@@ -117,9 +117,9 @@ public class TargetingSystem : MonoBehaviour
 
     public void SetZooming(bool value, bool forceDezoom = false)
     {
-        // Without detected targets, only a forced dezoom goes through, so entering zoom always has
-        // a target.
-        if (enemyTargets.Count <= 0 && !forceDezoom) return;
+        // Without detected targets zoom is not entered, so entering zoom always has a target;
+        // leaving it always goes through.
+        if (enemyTargets.Count <= 0 && value && !forceDezoom) return;
 
         isZooming = value;
 

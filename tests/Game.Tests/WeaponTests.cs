@@ -820,6 +820,30 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void AimAssistPressedAgainEndsTheZoomOnceTheEnemyHasLeftTheView()
+    {
+        World.Reset();
+        PlayerController player = Player(out _);
+        Hud(out _, out _);
+        EnemyBase enemy = Enemy(new Vector3(0f, 0f, 6f), out _);
+        TargetingSystem targeting = player.GetComponent<TargetingSystem>();
+        StandIn.Run(0.1f);
+        StandIn.Press("Player/AimAssist");
+        StandIn.Step();
+        Assert.True(targeting.isZooming);
+
+        enemy.transform.position = new Vector3(0f, 0f, -6f);
+        StandIn.Step();
+        StandIn.Press("Player/AimAssist");
+        StandIn.Step();
+        Assert.False(targeting.isZooming);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(player.vCam.gameObject.activeSelf);
+        Assert.False(player.IsInQTE());
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // The scene's player, whose gun shoots every layer at full accuracy twice a second, with a shot sound and two pooled impacts.
     private static PlayerController Player(out Gun gun)
     {
