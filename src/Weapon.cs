@@ -129,6 +129,8 @@ public abstract class Weapon : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
+        // Disabling stopped any swing coroutine before it cleared isAttacking.
+        isAttacking = false;
         if (attackAction != null)
         {
             attackAction.Enable();

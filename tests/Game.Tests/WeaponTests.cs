@@ -310,6 +310,29 @@ public class WeaponTests
         Assert.Equal(80f, enemy.GetCurrentHealth(), 3);
     }
 
+    [Fact]
+    public void AWeaponHiddenMidSwingSwingsAgainOnceShown()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        WeaponInventory inventory = WeaponInventory.Instance;
+        MeleeCollider(inventory);
+        gun.itemData.meleeData = new MeleeData(20, 0.3f, 0.5f);
+        EnemyBase enemy = Enemy(new Vector3(0f, 0f, 1.2f), out _);
+        StandIn.Run(0.1f);
+
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Step();
+        inventory.DisableAllWeapon();
+        StandIn.Run(1f);
+        inventory.EnableCurrentWeapon();
+        StandIn.Step();
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Run(0.35f);
+        Assert.Equal(80f, enemy.GetCurrentHealth(), 3);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 4: "SwitchWeapon" up and down; only the current slot is active, the hands, aim and HUD follow it.
     [Fact]
     public void SwitchingShowsOnlyTheCurrentWeaponAndMovesHandsAimAndAmmoHud()
