@@ -490,8 +490,8 @@ public class WeaponInventory : MonoBehaviour
         go_Weapons[slot] = null;
         weapons[slot] = null;
 
-        // Choisir une autre arme valide pour l’arme courante
-        for (int i = 0; i < weapons.Length; i++)
+        // Choisir une autre arme valide si l’arme courante vient d’être retirée
+        for (int i = 0; i < weapons.Length && weapons[currentWeaponIndex] == null; i++)
         {
             if (weapons[i] != null)
             {

@@ -392,6 +392,26 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void DroppingTheWeaponOfAnotherSlotKeepsTheHeldOne()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        WeaponInventory inventory = WeaponInventory.Instance;
+        MeleeWeapon knife = Knife(inventory, 1);
+        Knife(inventory, 2);
+        Hud(out _, out _);
+        StandIn.Press("Player/SwitchWeapon", new Vector2(0f, 1f));
+        StandIn.Step();
+
+        inventory.RemoveWeapon(2);
+        StandIn.Step();
+        Assert.True(knife.gameObject.activeSelf);
+        Assert.False(gun.gameObject.activeSelf);
+        Assert.Same(knife.itemData, inventory.GetItemDataCurrentWeapon());
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Diving, a grab or the workshop hide the weapons mid-reload: the reload is not done, and the gun comes back usable.
     [Fact]
     public void AGunHiddenMidReloadComesBackAbleToFireAndReload()
