@@ -53,8 +53,9 @@ public class CrossHair : MonoBehaviour
             swimmingController = GameManager.Instance.playerController.GetComponent<SwimmingController>();
         }
 
-        // Needs a SwimmingController. While swimming, only the fade runs.
-        if (swimmingController.IsSwimming)
+        // While swimming, only the fade runs. A player with no SwimmingController (or none yet)
+        // never swims.
+        if (swimmingController && swimmingController.IsSwimming)
         {
             FadeCrosshair();
             return;

@@ -816,6 +816,20 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void CrosshairFollowsTheGunOfAPlayerWithNoSwimming()
+    {
+        World.Reset();
+        World.Player(out Gun gun);
+        var crossHair = new GameObject("CrossHair").AddComponent<CrossHair>();
+        RectTransform left = Program.Child("Left", crossHair.transform).gameObject.AddComponent<RectTransform>();
+        World.Set(crossHair, "left", left);
+        World.Set(crossHair, "canvaGroup", crossHair.gameObject.AddComponent<CanvasGroup>());
+        StandIn.Run(1f);
+        Assert.Equal(-8f - 40f * (1f - gun.accuracy), left.anchoredPosition.x, 1);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 10: aim assist zooms in slow motion on a detected enemy; the seeker bullet flies to the chosen part.
     [Fact]
     public void AimAssistZoomsOnTheTargetAndTheSeekerBulletHitsTheChosenPart()
