@@ -27,9 +27,12 @@ public class UiAmmo : MonoBehaviour
         else if (ammoType == AmmoType.Total)
         {
             WeaponInventory.OnTotalAmmoChanged += OnTotalAmmoChanged;
-            // Indexes ammoInfos by weapon type cast to int. Unlike the Magazine branch, this needs
-            // a current weapon to exist.
-            ammo = WeaponInventory.Instance.ammoInfos[(int)WeaponInventory.Instance.GetItemDataCurrentWeapon().weaponType].currentAmmo;
+            // Indexes ammoInfos by weapon type cast to int. As in the Magazine branch, no current
+            // weapon shows 0.
+            if (WeaponInventory.Instance.GetItemDataCurrentWeapon() != null)
+            {
+                ammo = WeaponInventory.Instance.ammoInfos[(int)WeaponInventory.Instance.GetItemDataCurrentWeapon().weaponType].currentAmmo;
+            }
         }
 
         UpdateAmmoDisplay("", ammo, 0);

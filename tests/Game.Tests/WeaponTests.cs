@@ -750,6 +750,20 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void AmmoHudStartsAtZeroWithNoWeaponHeld()
+    {
+        World.Reset();
+        Player(out _);
+        WeaponInventory.Instance.weapons[0] = null;
+        TextMeshProUGUI magazine = AmmoText(AmmoType.Magazine);
+        TextMeshProUGUI reserve = AmmoText(AmmoType.Total);
+        StandIn.Step();
+        Assert.Equal("00", magazine.text);
+        Assert.Equal("000", reserve.text);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 7 with job 5: looking at a weapon pickup shows its info against the held weapon; Interact takes it.
     [Fact]
     public void LookingAtAPickupShowsItsInfoAndInteractTakesItIntoAFreeSlot()
