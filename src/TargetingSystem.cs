@@ -239,6 +239,8 @@ public class TargetingSystem : MonoBehaviour
                 currentBodyPartIndex = 0;
                 if (bodyParts.Count > 0)
                     newCam.Target.TrackingTarget = bodyParts[currentBodyPartIndex];
+                else
+                    newCam.Target.TrackingTarget = currentTarget.GetComponent<Ennemis.EnemyBase>().GetHead();
             }
         }
 

@@ -915,6 +915,26 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void AimAssistTracksTheOtherEnemysHeadWhenTheTargetLeavesTheView()
+    {
+        World.Reset();
+        PlayerController player = Player(out _);
+        Hud(out _, out _);
+        EnemyBase a = Enemy(new Vector3(-1.5f, 0f, 6f), out _);
+        EnemyBase b = Enemy(new Vector3(1.5f, 0f, 6f), out _);
+        TargetingSystem targeting = player.GetComponent<TargetingSystem>();
+        StandIn.Run(0.1f);
+        StandIn.Press("Player/AimAssist");
+        StandIn.Step();
+        EnemyBase other = targeting.newCam.Target.TrackingTarget == a.GetHead() ? b : a;
+
+        (other == a ? b : a).transform.position = new Vector3(0f, 0f, -6f);
+        StandIn.Step();
+        Assert.Same(other.GetHead(), targeting.newCam.Target.TrackingTarget);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // The scene's player, whose gun shoots every layer at full accuracy twice a second, with a shot sound and two pooled impacts.
     private static PlayerController Player(out Gun gun)
     {
