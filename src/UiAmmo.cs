@@ -38,6 +38,13 @@ public class UiAmmo : MonoBehaviour
         UpdateAmmoDisplay("", ammo, 0);
     }
 
+    private void OnDestroy()
+    {
+        // The events are static and outlive the scene.
+        Weapon.OnMagazineAmmoChanged -= OnMagazineAmmoChanged;
+        WeaponInventory.OnTotalAmmoChanged -= OnTotalAmmoChanged;
+    }
+
     private void OnMagazineAmmoChanged(int current, int max)
     {
         if (ammoType == AmmoType.Magazine)

@@ -10,6 +10,8 @@ public class WeaponInventory : MonoBehaviour
 {
     public Weapon[] weapons = new Weapon[3];
     private InputAction switchWeaponAction;
+    // Kept so OnDestroy can unsubscribe it from the project-wide action, which outlives the scene.
+    private Action<InputAction.CallbackContext> switchWeaponHandler;
     [SerializeField] private GameObject[] go_Weapons = new GameObject[3];
     
     [Header("Weapon Ammo")]
@@ -116,7 +118,7 @@ public class WeaponInventory : MonoBehaviour
         switchWeaponAction = InputSystem.actions["SwitchWeapon"];
         // Positive y or x switches to the next weapon, negative to the previous. Input is ignored
         // while swimming, so a SwimmingController must exist in a parent.
-        switchWeaponAction.performed += ctx =>
+        switchWeaponHandler = ctx =>
         {
             if (!swim.IsSwimming)
             {
@@ -130,6 +132,7 @@ public class WeaponInventory : MonoBehaviour
                 }
             }
         };
+        switchWeaponAction.performed += switchWeaponHandler;
 
         // Only the current slot stays active. The hand IK call reads weapons[currentWeaponIndex],
         // so that slot must be filled whenever any weapon object exists.
@@ -540,6 +543,7 @@ public class WeaponInventory : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (switchWeaponAction != null) switchWeaponAction.performed -= switchWeaponHandler;
         // Only the live singleton snapshots state; duplicates destroyed in Awake never reach this.
         if (Instance == this)
         {

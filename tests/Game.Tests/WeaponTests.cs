@@ -485,6 +485,22 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void AnInventoryGoneWithItsSceneNoLongerHearsSwitchWeapon()
+    {
+        World.Reset();
+        Scene().itemData.model = RifleModel();
+        StandIn.Run(0.5f);
+        WeaponInventory old = WeaponInventory.Instance;
+        Scene();
+        StandIn.Run(0.5f);
+
+        StandIn.Press("Player/SwitchWeapon", new Vector2(0f, 1f));
+        StandIn.Step();
+        Assert.Equal(0, World.Get<int>(old, "currentWeaponIndex"));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 5 (the free-slot case runs through PlayerInteract below): with the slots full the weapon goes into the
     // Inventory, and with that full too the pickup stays.
     [Fact]
