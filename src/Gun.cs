@@ -435,7 +435,8 @@ public class Gun : Weapon
 
         // Unused slots are handed out in order first. After that the oldest mark is recycled in
         // turn: with 50 slots, the 51st impact reuses slot 0. BulletImpact destroys its object after
-        // its lifetime (or at once with no surface), so a destroyed mark is made again in its slot.
+        // its lifetime (or at once with no surface), and a mark goes with the object it is parented
+        // to, so a destroyed mark is made again in its slot.
         if (activeImpactCount < impactPoolSize)
         {
             if (impactPool[activeImpactCount] == null) impactPool[activeImpactCount] = Instantiate(bulletImpactPrefab);
