@@ -292,7 +292,7 @@ public class TargetingSystem : MonoBehaviour
             {
                 newCam.Target.TrackingTarget = currentTarget.GetComponent<Ennemis.EnemyBase>().GetHead();
                 var highlight = currentTarget.transform.GetComponentInChildren<AutoHighlight>();
-                highlight.SetGlowingStrenght(glowStrenght);
+                if (highlight != null) highlight.SetGlowingStrenght(glowStrenght);
                 currentBodyPartIndex = 0;
                 if (bodyParts.Count > 0)
                     newCam.Target.TrackingTarget = bodyParts[currentBodyPartIndex];
