@@ -81,6 +81,8 @@ public class SeekerBullet : MonoBehaviour
     }
     private void FinishAndDestroy()
     {
+        // The next seeker waits its frame again.
+        _waitingForBlend = false;
         // Enlever la camera du seeker
 
         targetingSystem.newCam.gameObject.SetActive(false);
