@@ -232,10 +232,10 @@ public class BulletImpact : MonoBehaviour
     private SurfaceType GetSurfaceTypeFromMaterial(Collider collider)
     {
         Renderer renderer = collider.GetComponent<Renderer>();
-        if (renderer != null && renderer.material != null)
+        if (renderer != null && renderer.sharedMaterial != null)
         {
             // Matching by substring still works after Unity appends " (Instance)" to the name.
-            string materialName = renderer.material.name.ToLower();
+            string materialName = renderer.sharedMaterial.name.ToLower();
             
             // Concrete ou pierre
             if (materialName.Contains("concrete") || materialName.Contains("stone") || materialName.Contains("cement"))
@@ -401,11 +401,11 @@ public class BulletImpact : MonoBehaviour
         Renderer renderer = hit.collider.GetComponent<Renderer>();
         MeshCollider meshCollider = hit.collider as MeshCollider;
         
-        if (renderer == null || renderer.material == null || meshCollider == null)
+        if (renderer == null || renderer.sharedMaterial == null || meshCollider == null)
             return false;
         
         // Vérifier si le matériau a une texture de masque d'opacité
-        Texture2D opacityMap = renderer.material.GetTexture("_OpacityMask") as Texture2D;
+        Texture2D opacityMap = renderer.sharedMaterial.GetTexture("_OpacityMask") as Texture2D;
         if (opacityMap == null)
             return false;
         
