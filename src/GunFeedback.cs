@@ -41,6 +41,7 @@ public class GunFeedback : MonoBehaviour
         muzzleFlashLight = transform
             .Find("FirePoint/Point Light")
             .gameObject.GetComponent<Light>();
+        muzzleFlashLight.enabled = false;
     }
 
     void Update() { }
