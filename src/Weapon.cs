@@ -119,6 +119,8 @@ public abstract class Weapon : MonoBehaviour
             // Cleared so the next swing cannot hit the same enemy without detecting it again.
             WeaponInventory.Instance.currentEnemyInMeleeCollider = null;
         }
+        // The swing is over: an enemy walking in later is not kept for the next one.
+        WeaponInventory.Instance.meleeCollider.gameObject.SetActive(false);
         yield return new WaitForSeconds(itemData.meleeData.delayBetweenSwings);
         isAttacking = false;
     }

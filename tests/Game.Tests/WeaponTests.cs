@@ -310,6 +310,27 @@ public class WeaponTests
         Assert.Equal(80f, enemy.GetCurrentHealth(), 3);
     }
 
+    // "Seen when reading": a swing at nothing must not leave the collider on to record an enemy for a later swing.
+    [Fact]
+    public void ASwingAtNothingLeavesNoEnemyForTheNextSwing()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        MeleeCollider(WeaponInventory.Instance);
+        gun.itemData.meleeData = new MeleeData(20, 0.3f, 0.5f);
+        StandIn.Run(0.1f);
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Run(1f);
+
+        EnemyBase enemy = Enemy(new Vector3(0f, 0f, 1.2f), out _);
+        StandIn.Run(0.1f);
+        enemy.transform.position = new Vector3(0f, 0f, 8f);
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Run(0.35f);
+        Assert.Equal(100f, enemy.GetCurrentHealth(), 3);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     [Fact]
     public void AWeaponHiddenMidSwingSwingsAgainOnceShown()
     {
