@@ -117,9 +117,9 @@ public class TargetingSystem : MonoBehaviour
 
     public void SetZooming(bool value, bool forceDezoom = false)
     {
-        // Without detected targets, only a forced dezoom goes through, so entering zoom always has
-        // a target.
-        if (enemyTargets.Count <= 0 && !forceDezoom) return;
+        // Without detected targets zoom is not entered, so entering zoom always has a target;
+        // leaving it always goes through.
+        if (enemyTargets.Count <= 0 && value && !forceDezoom) return;
 
         isZooming = value;
 
@@ -239,6 +239,8 @@ public class TargetingSystem : MonoBehaviour
                 currentBodyPartIndex = 0;
                 if (bodyParts.Count > 0)
                     newCam.Target.TrackingTarget = bodyParts[currentBodyPartIndex];
+                else
+                    newCam.Target.TrackingTarget = currentTarget.GetComponent<Ennemis.EnemyBase>().GetHead();
             }
         }
 
@@ -290,7 +292,7 @@ public class TargetingSystem : MonoBehaviour
             {
                 newCam.Target.TrackingTarget = currentTarget.GetComponent<Ennemis.EnemyBase>().GetHead();
                 var highlight = currentTarget.transform.GetComponentInChildren<AutoHighlight>();
-                highlight.SetGlowingStrenght(glowStrenght);
+                if (highlight != null) highlight.SetGlowingStrenght(glowStrenght);
                 currentBodyPartIndex = 0;
                 if (bodyParts.Count > 0)
                     newCam.Target.TrackingTarget = bodyParts[currentBodyPartIndex];

@@ -310,6 +310,50 @@ public class WeaponTests
         Assert.Equal(80f, enemy.GetCurrentHealth(), 3);
     }
 
+    // "Seen when reading": a swing at nothing must not leave the collider on to record an enemy for a later swing.
+    [Fact]
+    public void ASwingAtNothingLeavesNoEnemyForTheNextSwing()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        MeleeCollider(WeaponInventory.Instance);
+        gun.itemData.meleeData = new MeleeData(20, 0.3f, 0.5f);
+        StandIn.Run(0.1f);
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Run(1f);
+
+        EnemyBase enemy = Enemy(new Vector3(0f, 0f, 1.2f), out _);
+        StandIn.Run(0.1f);
+        enemy.transform.position = new Vector3(0f, 0f, 8f);
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Run(0.35f);
+        Assert.Equal(100f, enemy.GetCurrentHealth(), 3);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AWeaponHiddenMidSwingSwingsAgainOnceShown()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        WeaponInventory inventory = WeaponInventory.Instance;
+        MeleeCollider(inventory);
+        gun.itemData.meleeData = new MeleeData(20, 0.3f, 0.5f);
+        EnemyBase enemy = Enemy(new Vector3(0f, 0f, 1.2f), out _);
+        StandIn.Run(0.1f);
+
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Step();
+        inventory.DisableAllWeapon();
+        StandIn.Run(1f);
+        inventory.EnableCurrentWeapon();
+        StandIn.Step();
+        StandIn.Press("Player/MeleeAttack");
+        StandIn.Run(0.35f);
+        Assert.Equal(80f, enemy.GetCurrentHealth(), 3);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 4: "SwitchWeapon" up and down; only the current slot is active, the hands, aim and HUD follow it.
     [Fact]
     public void SwitchingShowsOnlyTheCurrentWeaponAndMovesHandsAimAndAmmoHud()
@@ -366,6 +410,26 @@ public class WeaponTests
         StandIn.Step();
         Assert.True(knife.gameObject.activeSelf);
         Assert.Equal(2, World.Get<int>(inventory, "currentWeaponIndex"));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void DroppingTheWeaponOfAnotherSlotKeepsTheHeldOne()
+    {
+        World.Reset();
+        Player(out Gun gun);
+        WeaponInventory inventory = WeaponInventory.Instance;
+        MeleeWeapon knife = Knife(inventory, 1);
+        Knife(inventory, 2);
+        Hud(out _, out _);
+        StandIn.Press("Player/SwitchWeapon", new Vector2(0f, 1f));
+        StandIn.Step();
+
+        inventory.RemoveWeapon(2);
+        StandIn.Step();
+        Assert.True(knife.gameObject.activeSelf);
+        Assert.False(gun.gameObject.activeSelf);
+        Assert.Same(knife.itemData, inventory.GetItemDataCurrentWeapon());
         Assert.Empty(StandIn.Exceptions);
     }
 
@@ -439,6 +503,22 @@ public class WeaponTests
         Assert.Null(held.GetComponent<WeaponPickup>());
         Assert.Null(held.GetComponent<Collider>());
         Assert.Equal(30, held.AmmoMagazineCurrent);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AnInventoryGoneWithItsSceneNoLongerHearsSwitchWeapon()
+    {
+        World.Reset();
+        Scene().itemData.model = RifleModel();
+        StandIn.Run(0.5f);
+        WeaponInventory old = WeaponInventory.Instance;
+        Scene();
+        StandIn.Run(0.5f);
+
+        StandIn.Press("Player/SwitchWeapon", new Vector2(0f, 1f));
+        StandIn.Step();
+        Assert.Equal(0, World.Get<int>(old, "currentWeaponIndex"));
         Assert.Empty(StandIn.Exceptions);
     }
 
@@ -707,6 +787,20 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void AmmoHudStartsAtZeroWithNoWeaponHeld()
+    {
+        World.Reset();
+        Player(out _);
+        WeaponInventory.Instance.weapons[0] = null;
+        TextMeshProUGUI magazine = AmmoText(AmmoType.Magazine);
+        TextMeshProUGUI reserve = AmmoText(AmmoType.Total);
+        StandIn.Step();
+        Assert.Equal("00", magazine.text);
+        Assert.Equal("000", reserve.text);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 7 with job 5: looking at a weapon pickup shows its info against the held weapon; Interact takes it.
     [Fact]
     public void LookingAtAPickupShowsItsInfoAndInteractTakesItIntoAFreeSlot()
@@ -773,6 +867,20 @@ public class WeaponTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void CrosshairFollowsTheGunOfAPlayerWithNoSwimming()
+    {
+        World.Reset();
+        World.Player(out Gun gun);
+        var crossHair = new GameObject("CrossHair").AddComponent<CrossHair>();
+        RectTransform left = Program.Child("Left", crossHair.transform).gameObject.AddComponent<RectTransform>();
+        World.Set(crossHair, "left", left);
+        World.Set(crossHair, "canvaGroup", crossHair.gameObject.AddComponent<CanvasGroup>());
+        StandIn.Run(1f);
+        Assert.Equal(-8f - 40f * (1f - gun.accuracy), left.anchoredPosition.x, 1);
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // Job 10: aim assist zooms in slow motion on a detected enemy; the seeker bullet flies to the chosen part.
     [Fact]
     public void AimAssistZoomsOnTheTargetAndTheSeekerBulletHitsTheChosenPart()
@@ -817,6 +925,50 @@ public class WeaponTests
         Assert.True(player.cameraTransform.Find("Hands").gameObject.activeSelf);
         Assert.Empty(Objects("Seeker Bullet(Clone)"));
         Assert.False(player.IsInQTE());
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AimAssistPressedAgainEndsTheZoomOnceTheEnemyHasLeftTheView()
+    {
+        World.Reset();
+        PlayerController player = Player(out _);
+        Hud(out _, out _);
+        EnemyBase enemy = Enemy(new Vector3(0f, 0f, 6f), out _);
+        TargetingSystem targeting = player.GetComponent<TargetingSystem>();
+        StandIn.Run(0.1f);
+        StandIn.Press("Player/AimAssist");
+        StandIn.Step();
+        Assert.True(targeting.isZooming);
+
+        enemy.transform.position = new Vector3(0f, 0f, -6f);
+        StandIn.Step();
+        StandIn.Press("Player/AimAssist");
+        StandIn.Step();
+        Assert.False(targeting.isZooming);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(player.vCam.gameObject.activeSelf);
+        Assert.False(player.IsInQTE());
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void AimAssistTracksTheOtherEnemysHeadWhenTheTargetLeavesTheView()
+    {
+        World.Reset();
+        PlayerController player = Player(out _);
+        Hud(out _, out _);
+        EnemyBase a = Enemy(new Vector3(-1.5f, 0f, 6f), out _);
+        EnemyBase b = Enemy(new Vector3(1.5f, 0f, 6f), out _);
+        TargetingSystem targeting = player.GetComponent<TargetingSystem>();
+        StandIn.Run(0.1f);
+        StandIn.Press("Player/AimAssist");
+        StandIn.Step();
+        EnemyBase other = targeting.newCam.Target.TrackingTarget == a.GetHead() ? b : a;
+
+        (other == a ? b : a).transform.position = new Vector3(0f, 0f, -6f);
+        StandIn.Step();
+        Assert.Same(other.GetHead(), targeting.newCam.Target.TrackingTarget);
         Assert.Empty(StandIn.Exceptions);
     }
 
