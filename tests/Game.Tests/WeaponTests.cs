@@ -310,7 +310,7 @@ public class WeaponTests
         Assert.Equal(80f, enemy.GetCurrentHealth(), 3);
     }
 
-    // "Seen when reading": a swing at nothing must not leave the collider on to record an enemy for a later swing.
+    // A swing at nothing must not leave the collider on to record an enemy for a later swing.
     [Fact]
     public void ASwingAtNothingLeavesNoEnemyForTheNextSwing()
     {
