@@ -10,8 +10,12 @@ namespace Ennemis
         void ExitState();
     }
 
-    // Marqueurs des systemes de detection, de mouvement et d'attaque (les etats les castent vers leur type concret).
-    public interface IAIDetection { }
+    // La detection donne la vue et l'ouie a tout etat ; marqueurs des systemes de mouvement et d'attaque (les etats les castent vers leur type concret).
+    public interface IAIDetection
+    {
+        UnityEngine.Transform DetectPlayer();
+        UnityEngine.Vector3? DetectSound();
+    }
     public interface IAIMovement { }
     public interface IAIAttack { }
 }

@@ -14,6 +14,7 @@ namespace Ennemis
         private Transform ownerTransform;
         private InfectedCadaverData data;
         private ProximityDetection detection;
+        private IAIDetection senses;
         private DirectAssaultMovement movement;
         
         private Vector3 spawnPosition;
@@ -34,8 +35,9 @@ namespace Ennemis
             ownerTransform = owner;
             data = enemyData;
             // Stays null if detection is another IAIDetection type, and the head sweep is then
-            // skipped.
+            // skipped; sight and hearing go through senses.
             detection = detect as ProximityDetection; // Need ProximityDetection for vision rotation
+            senses = detect;
             movement = move;
             // Captured at construction, which is where the enemy stood during Awake. Every patrol
             // point is picked around it.
@@ -82,7 +84,7 @@ namespace Ennemis
             }
             
             // Détection du joueur (priorité 2)
-            Transform target = detection.DetectPlayer();
+            Transform target = senses.DetectPlayer();
             if (target != null)
             {
                 ChaseState chaseState = stateManager.GetChaseState();
@@ -92,7 +94,7 @@ namespace Ennemis
             }
             
             // Détection de sons (priorité 3)
-            Vector3? soundPosition = detection.DetectSound();
+            Vector3? soundPosition = senses.DetectSound();
             if (soundPosition != null)
             {
                 InvestigateState investigateState = stateManager.GetInvestigateState();
@@ -214,6 +216,7 @@ namespace Ennemis
         private Transform targetTransform;
         private InfectedCadaverData data;
         private ProximityDetection detection;
+        private IAIDetection senses;
         private DirectAssaultMovement movement;
         private MeleeAttack attack;
         private float losePlayerTimer;
@@ -226,6 +229,7 @@ namespace Ennemis
             ownerTransform = owner;
             data = enemyData;
             detection = detect as ProximityDetection; // Need ProximityDetection for vision rotation
+            senses = detect;
             movement = move;
             attack = meleeAttack;
         }
@@ -272,7 +276,7 @@ namespace Ennemis
             }
             
             // Vérifier si le joueur est toujours visible
-            Transform visibleTarget = detection.DetectPlayer();
+            Transform visibleTarget = senses.DetectPlayer();
             
             if (visibleTarget != null)
             {
@@ -431,6 +435,7 @@ namespace Ennemis
         private Transform ownerTransform;
         private InfectedCadaverData data;
         private ProximityDetection detection;
+        private IAIDetection senses;
         private DirectAssaultMovement movement;
         
         private Vector3 investigationPoint;
@@ -446,6 +451,7 @@ namespace Ennemis
             ownerTransform = owner;
             data = enemyData;
             detection = detect as ProximityDetection;
+            senses = detect;
             movement = move;
         }
         
@@ -486,7 +492,7 @@ namespace Ennemis
             investigationTimer += Time.deltaTime;
             
             // Priorité 1: Détecter le joueur pendant l'investigation
-            Transform target = detection.DetectPlayer();
+            Transform target = senses.DetectPlayer();
             if (target != null)
             {
                 // Joueur détecté !

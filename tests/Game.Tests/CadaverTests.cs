@@ -226,6 +226,30 @@ public class CadaverTests
         Assert.Empty(StandIn.Exceptions);
     }
 
+    [Fact]
+    public void CadaverStatesHearAndSeeThroughAnotherDetectionWithoutTheHeadSweep()
+    {
+        World.Reset();
+        World.Player(out _);
+        InfectedCadaverController cadaver = Cadaver(new Vector3(0f, 0f, 30f), Quaternion.identity);
+        var sight = ScriptableObject.CreateInstance<PackAIData>();
+        sight.detectionAngle = 360f;
+        World.Set(cadaver, "stateManager", new StateManager(cadaver.transform, cadaver.GetComponent<NavMeshAgent>(), cadaver.GetEnemyData(),
+            new PackDetection(cadaver.transform, sight), World.Get<DirectAssaultMovement>(cadaver, "movement"), World.Get<MeleeAttack>(cadaver, "attack")));
+        var noise = new GameObject("Noise").AddComponent<AudioSource>();
+        noise.transform.position = new Vector3(8f, 0f, 30f);
+        noise.spatialBlend = 1f;
+        noise.clip = AudioClip.Create("Bang", 44100, 1, 44100, false);
+        noise.Play();
+        StandIn.Step();
+        Assert.IsType<InvestigateState>(State(cadaver));
+
+        cadaver.transform.position = new Vector3(0f, 0f, 12f);
+        StandIn.Run(0.5f);
+        Assert.IsType<ChaseState>(State(cadaver));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
     // ---- Mise en place, comme une scene les tient ----
 
     static InfectedCadaverData Data()
