@@ -166,6 +166,7 @@ public class Spawner : MonoBehaviour
     public void ResetSpawner()
     {
         StopAllCoroutines();
+        CancelInvoke("NextWave");
 
         currentWave = 0;
         numberKill = 0;

@@ -157,6 +157,26 @@ public class EnemyZoneTests
     }
 
     [Fact]
+    public void SpawnerResetWhileTheNextWaveWaitsStartsAgainFromTheFirstWaveOnly()
+    {
+        World.Reset();
+        Random.InitState(6);
+        World.Player(out _);
+        (_, Spawner spawner, _) = WaveScene(CadaverPrefab(), new[] { 1, 1 });
+        spawner.gameObject.SetActive(true);
+        StandIn.Run(0.2f);
+        Object.FindFirstObjectByType<InfectedCadaverController>().TakeDamage(500f);
+
+        // La vague suivante attend delayNewWave : la mort du joueur remet tout a zero, sa reapparition relance la premiere vague
+        spawner.ResetSpawner();
+        spawner.StartSpawning();
+        StandIn.Run(4f);
+        Assert.Single(Object.FindObjectsByType<InfectedCadaverController>(FindObjectsSortMode.None));
+        Assert.Equal(0, World.Get<int>(spawner, "currentWave"));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void ZoneMusicFadesInOnEntryAndOutAfterLeavingOrTheEnemyDying()
     {
         World.Reset();
