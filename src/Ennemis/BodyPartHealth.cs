@@ -11,7 +11,7 @@ namespace Ennemis
         [Header("Configuration")]
         [SerializeField] private BodyPartType partType = BodyPartType.Other;
         [SerializeField] private float maxHp = 50f;
-        [SerializeField] private float detachedLifetime = 5000f;
+        [SerializeField] private float detachedLifetime = 5f;
         [Header("Detached part")]
         [Tooltip("Root du modele 3D de l'ennemi a dupliquer (juste le mesh, pas l'IA).")]
         [SerializeField] private Transform modelRoot;

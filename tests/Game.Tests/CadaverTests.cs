@@ -227,6 +227,20 @@ public class CadaverTests
     }
 
     [Fact]
+    public void CutOffCopyIsGoneAFewSecondsLater()
+    {
+        World.Reset();
+        Transform model = new GameObject("Model").transform;
+        var part = Program.Child("Arm", model).gameObject.AddComponent<BodyPartHealth>();
+        World.Set(part, "modelRoot", model);
+        World.Set(part, "childrenToHide", new Transform[0]);
+        part.TakeDamage(50f);
+        Assert.Contains(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "Model(Clone)");
+        StandIn.Run(6f);
+        Assert.DoesNotContain(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "Model(Clone)");
+    }
+
+    [Fact]
     public void CadaverStatesHearAndSeeThroughAnotherDetectionWithoutTheHeadSweep()
     {
         World.Reset();
