@@ -19,6 +19,7 @@ public class MusicManager : MonoBehaviour
     private float maxVolume;
     private Coroutine currentFadeCoroutine;
     private int activeZoneCount = 0;
+    private bool isFadingOut;
     
     void Awake()
     {
@@ -39,8 +40,9 @@ public class MusicManager : MonoBehaviour
 
     public void PlayMusic(AudioClip clip)
     {
-        // Asking again for the clip already playing does nothing, so its fade-in is not restarted.
-        if (audioSource.clip == clip && audioSource.isPlaying)
+        // Asking again for the clip already playing does nothing, so its fade-in is not restarted;
+        // during its fade-out it fades in again.
+        if (audioSource.clip == clip && audioSource.isPlaying && !isFadingOut)
             return;
         if (currentFadeCoroutine != null)
             StopCoroutine(currentFadeCoroutine);
@@ -56,6 +58,7 @@ public class MusicManager : MonoBehaviour
 
     private IEnumerator FadeInMusic(AudioClip clip)
     {
+        isFadingOut = false;
         audioSource.clip = clip;
         audioSource.volume = 0f;
         audioSource.Play();
@@ -72,6 +75,7 @@ public class MusicManager : MonoBehaviour
 
     private IEnumerator FadeOutMusic()
     {
+        isFadingOut = true;
         float startVol = audioSource.volume;
         while (audioSource.volume > 0)
         {

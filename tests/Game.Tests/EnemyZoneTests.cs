@@ -224,6 +224,26 @@ public class EnemyZoneTests
     }
 
     [Fact]
+    public void ZoneMusicRequestedAgainDuringItsFadeOutKeepsPlaying()
+    {
+        World.Reset();
+        MusicManager music = new GameObject("Music").AddComponent<MusicManager>();
+        AudioClip clip = AudioClip.Create("Fight", 44100 * 60, 1, 44100, false);
+        music.RegisterZone();
+        music.PlayMusic(clip);
+        StandIn.Run(2.5f);
+
+        // Derniere zone quittee puis reprise pendant le fondu de sortie
+        music.UnregisterZone();
+        StandIn.Run(1f);
+        music.RegisterZone();
+        music.PlayMusic(clip);
+        StandIn.Run(3f);
+        Assert.True(music.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal(1f, music.GetComponent<AudioSource>().volume, 3);
+    }
+
+    [Fact]
     public void EagleVisionMarksInfectedWithinRange()
     {
         World.Reset();
