@@ -198,7 +198,8 @@ namespace Ennemis
                 while (elapsed < duration)
                 {
                     elapsed += Time.deltaTime;
-                    float t = elapsed / duration;
+                    // Clamped so the last frame ends on the link's end, not below it.
+                    float t = Mathf.Min(1f, elapsed / duration);
                     
                     // Smoothly rotate towards destination during jump
                     ownerTransform.rotation = Quaternion.Slerp(
@@ -223,8 +224,8 @@ namespace Ennemis
             float timer = 0f;
             bool hasLanded = false;
             
-            // Without a Rigidbody neither exit condition can be met, so the loop runs the full 5
-            // s.
+            // Without a Rigidbody the arc above has already set the body down, so touching ground
+            // is enough; without ground the loop runs the full 5 s.
             while (timer < timeout && !hasLanded)
             {
                 timer += Time.deltaTime;
@@ -242,7 +243,7 @@ namespace Ennemis
                 if (Physics.Raycast(checkPos, Vector3.down, 0.4f))
                 {
                     // Check if rigidbody has stabilized (low downward velocity)
-                    if (ownerRigidbody != null && ownerRigidbody.linearVelocity.y <= 0.1f)
+                    if (ownerRigidbody == null || ownerRigidbody.linearVelocity.y <= 0.1f)
                     {
                         hasLanded = true;
                         break;

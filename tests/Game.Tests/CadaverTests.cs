@@ -97,6 +97,29 @@ public class CadaverTests
     }
 
     [Fact]
+    public void EnemyWithoutARigidbodyWalksOnOnceItsJumpLands()
+    {
+        World.Reset();
+        World.Player(out _);
+        var ledge = new GameObject("Ledge").AddComponent<BoxCollider>();
+        ledge.size = new Vector3(10f, 2f, 6f);
+        ledge.transform.position = new Vector3(0f, 1f, 20f);
+        StandIn.BakeNavMesh();
+        Link(new Vector3(0f, 0f, 15f), new Vector3(0f, 2f, 18.5f));
+        var agent = new GameObject("Enemy").AddComponent<NavMeshAgent>();
+        agent.transform.position = new Vector3(0f, 0f, 12f);
+        var movement = new DirectAssaultMovement(agent, agent.transform, Data());
+        movement.SetDestination(new Vector3(0f, 2f, 21f));
+        for (int i = 0; i < 4 * 60; i++)
+        {
+            movement.Update();
+            StandIn.Step();
+        }
+        Assert.False(movement.IsJumping());
+        Assert.InRange(agent.transform.position.z, 20.5f, 21.5f);
+    }
+
+    [Fact]
     public void StunSlowsTheAgentAndItsStateSpeedHoldsAfterwards()
     {
         World.Reset();
