@@ -439,6 +439,8 @@ namespace Ennemis
             
             if (regroupPosition != null)
             {
+                // A position replaces the ally followed so far, which may itself have started fleeing.
+                regroupTarget = null;
                 movement.SetDestination(regroupPosition.Value);
                 return;
             }
