@@ -194,11 +194,12 @@ namespace Ennemis
                 return false;
 
             // Check for obstacles between points (simple raycast check)
-            Vector3 direction = (end - start).normalized;
-            float distance = Vector3.Distance(start, end);
+            Vector3 direction = new Vector3(end.x - start.x, 0f, end.z - start.z).normalized;
+            float distance = horizontalDistance;
             
-            // The ray is lifted 0.5 units so that it does not hit the floor at the start point.
-            if (Physics.Raycast(start + Vector3.up * 0.5f, direction, distance, obstacleLayer))
+            // The ray runs level, 0.5 units above the higher point, so that it hits neither floor
+            // nor the step wall or ledge rim the jump clears.
+            if (Physics.Raycast(new Vector3(start.x, Mathf.Max(start.y, end.y) + 0.5f, start.z), direction, distance, obstacleLayer))
             {
                 // Something is blocking the path
                 return false;

@@ -367,19 +367,20 @@ namespace NavMeshTools
         }
 
         /// <summary>
-        /// Two tests: a straight ray, and a downward ray through a raised midpoint. A hit on
-        /// obstacleMask in either one blocks the link.
+        /// Two tests: a level ray above the higher end, and a downward ray through a raised
+        /// midpoint. A hit on obstacleMask in either one blocks the link.
         /// </summary>
         private bool IsPathBlocked(Vector3 start, Vector3 end)
         {
             Vector3 direction = end - start;
+            direction.y = 0f;
             float distance = direction.magnitude;
             
             // Raycast à mi-hauteur du personnage
-            Vector3 rayStart = start + Vector3.up * 0.5f;
+            Vector3 rayStart = new Vector3(start.x, Mathf.Max(start.y, end.y) + 0.5f, start.z);
             
-            // The ray starts 0.5 above start but keeps the unraised direction and length, so it
-            // ends 0.5 above the end point.
+            // The ray runs level, 0.5 above the higher of the two points, as the jump clears the
+            // step wall or ledge rim between them; a straight ray would cut through it.
             if (Physics.Raycast(rayStart, direction.normalized, distance, obstacleMask))
             {
                 return true;

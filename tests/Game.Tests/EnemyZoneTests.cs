@@ -99,6 +99,24 @@ public class EnemyZoneTests
     }
 
     [Fact]
+    public void EdgeGeneratorMakesJumpLinksUpAStepOverItsRim()
+    {
+        World.Reset();
+        // Un sol bas qui s'arrete a 0.5 m du mur d'une marche de 2 m
+        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
+        floor.size = new Vector3(10f, 1f, 9.5f);
+        floor.transform.position = new Vector3(0f, -0.5f, 4.75f);
+        var step = new GameObject("Step").AddComponent<BoxCollider>();
+        step.size = new Vector3(10f, 2f, 6f);
+        step.transform.position = new Vector3(0f, 1f, 13f);
+        StandIn.BakeNavMesh();
+        var generator = new GameObject("NavMeshTools").AddComponent<NavMeshLinkGenerator>();
+
+        generator.GenerateLinks();
+        Assert.Contains(generator.GeneratedLinks, link => link.linkType == NavMeshLinkGenerator.LinkType.JumpUp && link.endPosition.y == 2f);
+    }
+
+    [Fact]
     public void SuitStartsTheAlarmThenWavesSpawnAndKillsLowerTheLadder()
     {
         World.Reset();
