@@ -160,7 +160,8 @@ public class MonsterWander : MonoBehaviour
 
         if (!isChasing) 
         {
-            float wanderDistanceToTarget = Vector3.Distance(rayOrigin.position, targetPosition);
+            // Measured from the pivot, which the zone clamps, so a target near its edge stays reachable.
+            float wanderDistanceToTarget = Vector3.Distance(transform.position, targetPosition);
             // A new target is picked on arrival. An obstacle hit also picks one, but at most once
             // per changeCooldown, so the monster does not reroll every frame while it is against a
             // wall.
@@ -268,7 +269,7 @@ public class MonsterWander : MonoBehaviour
         }
         else
         {
-            desiredDir = (targetPosition - rayOrigin.position).normalized;
+            desiredDir = (targetPosition - transform.position).normalized;
             currentSpeed = moveSpeed;
         }
 

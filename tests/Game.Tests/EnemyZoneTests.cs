@@ -44,6 +44,28 @@ public class EnemyZoneTests
     }
 
     [Fact]
+    public void WanderMonsterWithARaisedRayOriginKeepsPickingNewTargets()
+    {
+        World.Reset();
+        Random.InitState(6);
+        World.Player(out _);
+        MonsterWander monster = Monster(new Vector3(0f, 1f, 20f));
+        monster.rayOrigin = Program.Child("Eyes", monster.transform);
+        monster.rayOrigin.localPosition = new Vector3(0f, 1.5f, 0f);
+
+        // Une cible pres du bord de la zone reste atteignable : il en prend sans cesse de nouvelles
+        int picks = 0;
+        Vector3 target = default;
+        for (int i = 0; i < 30 * 60; i++)
+        {
+            StandIn.Step();
+            if (World.Get<Vector3>(monster, "targetPosition") != target) picks++;
+            target = World.Get<Vector3>(monster, "targetPosition");
+        }
+        Assert.True(picks >= 6, $"{picks} targets");
+    }
+
+    [Fact]
     public void AutoGeneratorLinksALedgeToTheFloorAtStartAndClearsThem()
     {
         World.Reset();
