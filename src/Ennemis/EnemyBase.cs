@@ -44,6 +44,7 @@ namespace Ennemis
 
         // Coroutines
         private Coroutine stunCoroutine;
+        private Coroutine attackResetCoroutine;
         private float stunnedSpeed;
 
         /// <summary>
@@ -153,8 +154,8 @@ namespace Ennemis
         {
             float baseStunDuration = GetStunDuration();
 
-            // Pas de stun si duration = 0
-            if (baseStunDuration <= 0f)
+            // Pas de stun si duration = 0, ni sur le cadavre (les coups sur le ragdoll continuent d'arriver)
+            if (baseStunDuration <= 0f || isAlreadyDead)
                 return;
 
             // Calculer un multiplicateur basé sur la vie actuelle
@@ -443,8 +444,11 @@ namespace Ennemis
             if (animator != null)
             {
                 animator.SetBool(IsAttackingHash, isAttacking);
-                // Every call, even with false, schedules a reset to false 0.9 s later.
-                StartCoroutine(ResetAttackAnimation());
+                // Every call, even with false, schedules a reset to false 0.9 s later, in place of the
+                // one still pending.
+                if (attackResetCoroutine != null)
+                    StopCoroutine(attackResetCoroutine);
+                attackResetCoroutine = StartCoroutine(ResetAttackAnimation());
             }
         }
 
