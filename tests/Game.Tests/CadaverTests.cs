@@ -97,6 +97,29 @@ public class CadaverTests
     }
 
     [Fact]
+    public void EnemyWithoutARigidbodyWalksOnOnceItsJumpLands()
+    {
+        World.Reset();
+        World.Player(out _);
+        var ledge = new GameObject("Ledge").AddComponent<BoxCollider>();
+        ledge.size = new Vector3(10f, 2f, 6f);
+        ledge.transform.position = new Vector3(0f, 1f, 20f);
+        StandIn.BakeNavMesh();
+        Link(new Vector3(0f, 0f, 15f), new Vector3(0f, 2f, 18.5f));
+        var agent = new GameObject("Enemy").AddComponent<NavMeshAgent>();
+        agent.transform.position = new Vector3(0f, 0f, 12f);
+        var movement = new DirectAssaultMovement(agent, agent.transform, Data());
+        movement.SetDestination(new Vector3(0f, 2f, 21f));
+        for (int i = 0; i < 4 * 60; i++)
+        {
+            movement.Update();
+            StandIn.Step();
+        }
+        Assert.False(movement.IsJumping());
+        Assert.InRange(agent.transform.position.z, 20.5f, 21.5f);
+    }
+
+    [Fact]
     public void StunSlowsTheAgentAndItsStateSpeedHoldsAfterwards()
     {
         World.Reset();
@@ -223,6 +246,44 @@ public class CadaverTests
 
         part.TakeDamage(100f);
         Assert.Single(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "Model(Clone)");
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void CutOffCopyIsGoneAFewSecondsLater()
+    {
+        World.Reset();
+        Transform model = new GameObject("Model").transform;
+        var part = Program.Child("Arm", model).gameObject.AddComponent<BodyPartHealth>();
+        World.Set(part, "modelRoot", model);
+        World.Set(part, "childrenToHide", new Transform[0]);
+        part.TakeDamage(50f);
+        Assert.Contains(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "Model(Clone)");
+        StandIn.Run(6f);
+        Assert.DoesNotContain(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "Model(Clone)");
+    }
+
+    [Fact]
+    public void CadaverStatesHearAndSeeThroughAnotherDetectionWithoutTheHeadSweep()
+    {
+        World.Reset();
+        World.Player(out _);
+        InfectedCadaverController cadaver = Cadaver(new Vector3(0f, 0f, 30f), Quaternion.identity);
+        var sight = ScriptableObject.CreateInstance<PackAIData>();
+        sight.detectionAngle = 360f;
+        World.Set(cadaver, "stateManager", new StateManager(cadaver.transform, cadaver.GetComponent<NavMeshAgent>(), cadaver.GetEnemyData(),
+            new PackDetection(cadaver.transform, sight), World.Get<DirectAssaultMovement>(cadaver, "movement"), World.Get<MeleeAttack>(cadaver, "attack")));
+        var noise = new GameObject("Noise").AddComponent<AudioSource>();
+        noise.transform.position = new Vector3(8f, 0f, 30f);
+        noise.spatialBlend = 1f;
+        noise.clip = AudioClip.Create("Bang", 44100, 1, 44100, false);
+        noise.Play();
+        StandIn.Step();
+        Assert.IsType<InvestigateState>(State(cadaver));
+
+        cadaver.transform.position = new Vector3(0f, 0f, 12f);
+        StandIn.Run(0.5f);
+        Assert.IsType<ChaseState>(State(cadaver));
         Assert.Empty(StandIn.Exceptions);
     }
 

@@ -44,6 +44,28 @@ public class EnemyZoneTests
     }
 
     [Fact]
+    public void WanderMonsterWithARaisedRayOriginKeepsPickingNewTargets()
+    {
+        World.Reset();
+        Random.InitState(6);
+        World.Player(out _);
+        MonsterWander monster = Monster(new Vector3(0f, 1f, 20f));
+        monster.rayOrigin = Program.Child("Eyes", monster.transform);
+        monster.rayOrigin.localPosition = new Vector3(0f, 1.5f, 0f);
+
+        // Une cible pres du bord de la zone reste atteignable : il en prend sans cesse de nouvelles
+        int picks = 0;
+        Vector3 target = default;
+        for (int i = 0; i < 30 * 60; i++)
+        {
+            StandIn.Step();
+            if (World.Get<Vector3>(monster, "targetPosition") != target) picks++;
+            target = World.Get<Vector3>(monster, "targetPosition");
+        }
+        Assert.True(picks >= 6, $"{picks} targets");
+    }
+
+    [Fact]
     public void AutoGeneratorLinksALedgeToTheFloorAtStartAndClearsThem()
     {
         World.Reset();
@@ -96,6 +118,24 @@ public class EnemyZoneTests
         StandIn.Step();
         Assert.Empty(generator.GeneratedLinks);
         Assert.Empty(generator.GetComponentsInChildren<OffMeshLink>());
+    }
+
+    [Fact]
+    public void EdgeGeneratorMakesJumpLinksUpAStepOverItsRim()
+    {
+        World.Reset();
+        // Un sol bas qui s'arrete a 0.5 m du mur d'une marche de 2 m
+        var floor = new GameObject("Floor").AddComponent<BoxCollider>();
+        floor.size = new Vector3(10f, 1f, 9.5f);
+        floor.transform.position = new Vector3(0f, -0.5f, 4.75f);
+        var step = new GameObject("Step").AddComponent<BoxCollider>();
+        step.size = new Vector3(10f, 2f, 6f);
+        step.transform.position = new Vector3(0f, 1f, 13f);
+        StandIn.BakeNavMesh();
+        var generator = new GameObject("NavMeshTools").AddComponent<NavMeshLinkGenerator>();
+
+        generator.GenerateLinks();
+        Assert.Contains(generator.GeneratedLinks, link => link.linkType == NavMeshLinkGenerator.LinkType.JumpUp && link.endPosition.y == 2f);
     }
 
     [Fact]
@@ -157,6 +197,26 @@ public class EnemyZoneTests
     }
 
     [Fact]
+    public void SpawnerResetWhileTheNextWaveWaitsStartsAgainFromTheFirstWaveOnly()
+    {
+        World.Reset();
+        Random.InitState(6);
+        World.Player(out _);
+        (_, Spawner spawner, _) = WaveScene(CadaverPrefab(), new[] { 1, 1 });
+        spawner.gameObject.SetActive(true);
+        StandIn.Run(0.2f);
+        Object.FindFirstObjectByType<InfectedCadaverController>().TakeDamage(500f);
+
+        // La vague suivante attend delayNewWave : la mort du joueur remet tout a zero, sa reapparition relance la premiere vague
+        spawner.ResetSpawner();
+        spawner.StartSpawning();
+        StandIn.Run(4f);
+        Assert.Single(Object.FindObjectsByType<InfectedCadaverController>(FindObjectsSortMode.None));
+        Assert.Equal(0, World.Get<int>(spawner, "currentWave"));
+        Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
     public void ZoneMusicFadesInOnEntryAndOutAfterLeavingOrTheEnemyDying()
     {
         World.Reset();
@@ -201,6 +261,26 @@ public class EnemyZoneTests
         Assert.False(music.isPlaying);
         Assert.False(box.enabled);
         Assert.Empty(StandIn.Exceptions);
+    }
+
+    [Fact]
+    public void ZoneMusicRequestedAgainDuringItsFadeOutKeepsPlaying()
+    {
+        World.Reset();
+        MusicManager music = new GameObject("Music").AddComponent<MusicManager>();
+        AudioClip clip = AudioClip.Create("Fight", 44100 * 60, 1, 44100, false);
+        music.RegisterZone();
+        music.PlayMusic(clip);
+        StandIn.Run(2.5f);
+
+        // Derniere zone quittee puis reprise pendant le fondu de sortie
+        music.UnregisterZone();
+        StandIn.Run(1f);
+        music.RegisterZone();
+        music.PlayMusic(clip);
+        StandIn.Run(3f);
+        Assert.True(music.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal(1f, music.GetComponent<AudioSource>().volume, 3);
     }
 
     [Fact]
