@@ -452,13 +452,13 @@ public class DialogueManager : MonoBehaviour
     }
 
     /// <summary>
-    /// canPlayerMove is stored as isPlayerStopped. When it is true, OnEnable freezes the player and
+    /// stopsPlayer is stored as isPlayerStopped. When it is true, OnEnable freezes the player and
     /// the skip button may show.
     /// </summary>
     public void Activate(
         string fileName,
-        bool canPlayerMove,
-        bool canCursorUnlock,
+        bool stopsPlayer,
+        bool unlockCursor,
         ZoneDialogue zoneDialogue = null
     )
     {
@@ -480,8 +480,8 @@ public class DialogueManager : MonoBehaviour
         isTextFullyDisplayed = false;
         playerLeftZone = false;
 
-        isPlayerStopped = canPlayerMove;
-        isCursorUnlocked = canCursorUnlock;
+        isPlayerStopped = stopsPlayer;
+        isCursorUnlocked = unlockCursor;
         currentZoneDialogue = zoneDialogue;
 
         dialogueFileName = fileName;
