@@ -209,11 +209,11 @@ public class DialogueManager : MonoBehaviour
             // futureIndex and starts that line.
             if (isPlayerDialogue)
             {
-                string fullText2 = dialogues[index.ToString()].choiceDialogues[chosenIndex];
-                if (dialogue.text != fullText2)
+                string answerText = dialogues[index.ToString()].choiceDialogues[chosenIndex];
+                if (dialogue.text != answerText)
                 {
                     StopAllCoroutines();
-                    dialogue.text = fullText2;
+                    dialogue.text = answerText;
                     textAudioSource.Stop();
                 }
                 else
@@ -338,14 +338,14 @@ public class DialogueManager : MonoBehaviour
     }
 
     /// <summary>
-    /// cIndex picks the answer text and voice from the current line. fIndex becomes the next index
-    /// once the answer has been read.
+    /// choiceIndex picks the answer text and voice from the current line. choiceTarget becomes the
+    /// next index once the answer has been read.
     /// </summary>
-    public void StartPlayerDialogue(int fIndex, int cIndex)
+    public void StartPlayerDialogue(int choiceTarget, int choiceIndex)
     {
         dialoguePanel.color = panelBaseColor;
-        futureIndex = fIndex;
-        chosenIndex = cIndex;
+        futureIndex = choiceTarget;
+        chosenIndex = choiceIndex;
         controllerChoicesEnabled = false;
 
         isPlayerDialogue = true;
@@ -358,9 +358,9 @@ public class DialogueManager : MonoBehaviour
         // Play the player's response sound
         if (
             dialogues[index.ToString()].ChoiceIndexes != null
-            && cIndex < dialogues[index.ToString()].ChoiceIndexes.Length
+            && choiceIndex < dialogues[index.ToString()].ChoiceIndexes.Length
         )
-            PlayReponseSound(dialogues[index.ToString()].ChoiceIndexes[cIndex]);
+            PlayReponseSound(dialogues[index.ToString()].ChoiceIndexes[choiceIndex]);
 
         StartCoroutine(TypeLine(dialogues[index.ToString()].choiceDialogues[chosenIndex], dialogue));
         PlayTextSound();
