@@ -10,15 +10,15 @@ public class ZoneChangeScene : MonoBehaviour
     {
         if (other.CompareTag("Player"))
         {
-            string sceneName = SceneManager.GetActiveScene().name;
+            string currentSceneName = SceneManager.GetActiveScene().name;
             // Going from Merge to Zone Prof marks the tutorial as finished.
-            if (sceneToLoad == "Zone Prof" && sceneName == "Merge")
+            if (sceneToLoad == "Zone Prof" && currentSceneName == "Merge")
             {
                 GameManager.Instance.finishedTuto = true;
             }
 
             // Recorded even when a load is already running and the call below is ignored.
-            GameManager.Instance.previousScene = sceneName;
+            GameManager.Instance.previousScene = currentSceneName;
             LoadingManager.Instance.LoadScene(sceneToLoad);
         }
     }
