@@ -27,7 +27,7 @@ public class CrossHair : MonoBehaviour
 
     [SerializeField] private float offsetAlpha = 30f;
     public float swimFadeSpeed = 2f;
-    private float temp;
+    private float swimFadeTime;
     private Gun gun;
     private WeaponMovement weaponMovement;
 
@@ -62,7 +62,7 @@ public class CrossHair : MonoBehaviour
         }
         
         // Resetting every non-swimming frame makes the next swim fade start again from full.
-        temp = 0;
+        swimFadeTime = 0;
         // Looks the gun up again when the current one is inactive, for example after a weapon
         // switch.
         if (gun == null || !gun.gameObject.activeSelf)
@@ -103,10 +103,10 @@ public class CrossHair : MonoBehaviour
     {
         if (canvaGroup.alpha > 0)
         {
-            temp += Time.deltaTime;
+            swimFadeTime += Time.deltaTime;
             // Fades from 1 whatever the current alpha. With swimFadeSpeed 2 it reaches 0 after 0.5
             // s.
-            canvaGroup.alpha = Mathf.Lerp(1f, 0f, temp * swimFadeSpeed);
+            canvaGroup.alpha = Mathf.Lerp(1f, 0f, swimFadeTime * swimFadeSpeed);
         }
     }
 }

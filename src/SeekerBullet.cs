@@ -23,7 +23,7 @@ public class SeekerBullet : MonoBehaviour
     TargetingSystem targetingSystem;
     bool isDamaged;
 
-    CinemachineCamera cinemachine;
+    CinemachineCamera seekerCam;
     public CinemachineBrain brain;
 
     public GameObject torchCopy;
@@ -42,7 +42,7 @@ public class SeekerBullet : MonoBehaviour
     void Start()
     {
         targetingSystem = FindFirstObjectByType<TargetingSystem>();
-        cinemachine = GetComponentInChildren<CinemachineCamera>();
+        seekerCam = GetComponentInChildren<CinemachineCamera>();
         timer = endTimer;
         playerController = FindFirstObjectByType<PlayerController>();
         audioSource = GetComponent<AudioSource>();
@@ -57,7 +57,7 @@ public class SeekerBullet : MonoBehaviour
     void ReturnCameraToPlayer()
     {
         // Enlever la cam du seeker
-        cinemachine.transform.gameObject.SetActive(false);
+        seekerCam.transform.gameObject.SetActive(false);
         targetingSystem.isActive = false;
 
         Destroy(torchCopy);
@@ -127,7 +127,7 @@ public class SeekerBullet : MonoBehaviour
                         bodyPart.TakeDamage(dmg);
                     }
                     isDamaged = true;
-                    cinemachine.Target.LookAtTarget = enemy.GetHead();
+                    seekerCam.Target.LookAtTarget = enemy.GetHead();
                     audioSource.PlayOneShot(bloodSound);
                 }
             }

@@ -61,7 +61,7 @@ public class TargetingSystem : MonoBehaviour
     private List<GameObject> enemyTargets;
     private GameObject currentTarget;
     private PlayerController controller;
-    private SeekerBulletManager seekerBullet;
+    private SeekerBulletManager seekerBulletManager;
     public bool isActive = false;
     private float targetingLockedY;
     /// <summary>
@@ -83,7 +83,7 @@ public class TargetingSystem : MonoBehaviour
             defaultTarget = newCam.Target.TrackingTarget;
 
         controller = GetComponent<PlayerController>();
-        seekerBullet = GetComponent<SeekerBulletManager>();
+        seekerBulletManager = GetComponent<SeekerBulletManager>();
     }
 
     void Update()
@@ -325,7 +325,7 @@ public class TargetingSystem : MonoBehaviour
                 ? bodyParts[currentBodyPartIndex]
                 : currentTarget.GetComponent<Ennemis.EnemyBase>().GetHead();
 
-            seekerBullet.CreateSeekerBullet(target, brain);
+            seekerBulletManager.CreateSeekerBullet(target, brain);
             audioSource.PlayOneShot(shootClip);
             // While isActive is set, swaps and further shots are ignored and toggling zoom is
             // blocked.
