@@ -165,7 +165,7 @@ public class GenerateRandomWeapon : MonoBehaviour
         int randomAmmo =  (int)Random.Range(rangeAmmoMagazineMax.min, rangeAmmoMagazineMax.max);
         // Example: 23 with a volley of 5 gives 4.6, which rounds to 5, so 25. A roll of 2 gives 0.
         // The result can fall outside the rolled range.
-        randomAmmo = Mathf.RoundToInt((float)randomAmmo / shotVolley) * (int)shotVolley;
+        randomAmmo = Mathf.RoundToInt(randomAmmo / shotVolley) * (int)shotVolley;
         data.gunData.ammoMagazineMax = randomAmmo;
     }
 

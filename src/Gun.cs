@@ -162,8 +162,7 @@ public class Gun : Weapon
 
         // Single and Burst fire only on the frame the button goes down. Auto asks every held
         // frame, and the fire rate is enforced by canShoot inside Attack.
-        var condition = attackAction.WasPressedThisFrame() || (attackAction.IsPressed() && itemData.gunData.fireMode == FireMode.Auto);
-        if (condition)
+        if (attackAction.WasPressedThisFrame() || (attackAction.IsPressed() && itemData.gunData.fireMode == FireMode.Auto))
         {
             playerController.IsShoot = true;
             Attack();

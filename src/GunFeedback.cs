@@ -72,9 +72,8 @@ public class GunFeedback : MonoBehaviour
         if (muzzleFlashLight != null)
         {
             muzzleFlashLight.enabled = true;
-            float startIntensity = muzzleFlashIntensity;
             // Varies intensity by ±20%: 1000 gives 800 to 1200.
-            muzzleFlashLight.intensity = startIntensity * Random.Range(0.8f, 1.2f);
+            muzzleFlashLight.intensity = muzzleFlashIntensity * Random.Range(0.8f, 1.2f);
         }
 
         yield return new WaitForSeconds(flashDuration);
