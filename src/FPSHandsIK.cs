@@ -21,12 +21,12 @@ public class FPSHandsIK : MonoBehaviour
     [Header("Offset actif (lecture seule)")]
     public WeaponHandOffset currentOffset;
 
-    private Transform rightWristRoot;
-    private Transform leftWristRoot;
-    private Vector3 rightWristOriginalLocalPos;
-    private Quaternion rightWristOriginalLocalRot;
-    private Vector3 leftWristOriginalLocalPos;
-    private Quaternion leftWristOriginalLocalRot;
+    private Transform rightShoulderRoot;
+    private Transform leftShoulderRoot;
+    private Vector3 rightShoulderOriginalLocalPos;
+    private Quaternion rightShoulderOriginalLocalRot;
+    private Vector3 leftShoulderOriginalLocalPos;
+    private Quaternion leftShoulderOriginalLocalRot;
     private bool originsCached = false;
 
     [SerializeField] private Transform currentWeapon;
@@ -55,7 +55,7 @@ public class FPSHandsIK : MonoBehaviour
         // the pose produced by the rebuilt rig.
         if (!originsCached)
         {
-            CacheWristRoots();
+            CacheShoulderRoots();
             originsCached = true;
         }
         if (currentOffset != null)
@@ -88,20 +88,20 @@ public class FPSHandsIK : MonoBehaviour
     /// <summary>
     /// The roots are looked up by these bone names. If a name is missing, that side gets no offset.
     /// </summary>
-    private void CacheWristRoots()
+    private void CacheShoulderRoots()
     {
-        rightWristRoot = FindDeepChild(transform, "J_Shoulder_R");
-        leftWristRoot = FindDeepChild(transform, "J_Shoulder_L");
+        rightShoulderRoot = FindDeepChild(transform, "J_Shoulder_R");
+        leftShoulderRoot = FindDeepChild(transform, "J_Shoulder_L");
 
-        if (rightWristRoot != null)
+        if (rightShoulderRoot != null)
         {
-            rightWristOriginalLocalPos = rightWristRoot.localPosition;
-            rightWristOriginalLocalRot = rightWristRoot.localRotation;
+            rightShoulderOriginalLocalPos = rightShoulderRoot.localPosition;
+            rightShoulderOriginalLocalRot = rightShoulderRoot.localRotation;
         }
-        if (leftWristRoot != null)
+        if (leftShoulderRoot != null)
         {
-            leftWristOriginalLocalPos = leftWristRoot.localPosition;
-            leftWristOriginalLocalRot = leftWristRoot.localRotation;
+            leftShoulderOriginalLocalPos = leftShoulderRoot.localPosition;
+            leftShoulderOriginalLocalRot = leftShoulderRoot.localRotation;
         }
     }
 
@@ -158,15 +158,15 @@ public class FPSHandsIK : MonoBehaviour
     /// </summary>
     private void ApplyOffsets()
     {
-        if (rightWristRoot != null)
+        if (rightShoulderRoot != null)
         {
-            rightWristRoot.localPosition = rightWristOriginalLocalPos + currentOffset.rightRootPositionOffset;
-            rightWristRoot.localRotation = rightWristOriginalLocalRot * Quaternion.Euler(currentOffset.rightRootRotationOffset);
+            rightShoulderRoot.localPosition = rightShoulderOriginalLocalPos + currentOffset.rightRootPositionOffset;
+            rightShoulderRoot.localRotation = rightShoulderOriginalLocalRot * Quaternion.Euler(currentOffset.rightRootRotationOffset);
         }
-        if (leftWristRoot != null)
+        if (leftShoulderRoot != null)
         {
-            leftWristRoot.localPosition = leftWristOriginalLocalPos + currentOffset.leftRootPositionOffset;
-            leftWristRoot.localRotation = leftWristOriginalLocalRot * Quaternion.Euler(currentOffset.leftRootRotationOffset);
+            leftShoulderRoot.localPosition = leftShoulderOriginalLocalPos + currentOffset.leftRootPositionOffset;
+            leftShoulderRoot.localRotation = leftShoulderOriginalLocalRot * Quaternion.Euler(currentOffset.leftRootRotationOffset);
         }
     }
 
