@@ -49,21 +49,21 @@ public class CheatCode : MonoBehaviour
         // numpad 1 is held.
         if (SceneManager.GetActiveScene().name == "Sous L'ocean" && Keyboard.current.numpad1Key.isPressed)
         {
-            Transform tp = GameObject.Find("prout tp")?.transform;
-            GameManager.Instance.playerController.transform.position = tp.position;
+            Transform teleportPoint = GameObject.Find("prout tp")?.transform;
+            GameManager.Instance.playerController.transform.position = teleportPoint.position;
         }
 
         if (Keyboard.current.f9Key.wasPressedThisFrame)
         {
             // Each key passes its own argument: F9 to F12 pass 0 to 3.
-            ItemData pistolData = GenerateRandomWeapon.instance.GenerateRandom(0);
+            ItemData weaponData = GenerateRandomWeapon.instance.GenerateRandom(0);
 
             // The weapon spawns two units in front of the main camera and is parented under the
             // generator object.
             Vector3 spawnPosition = Camera.main.transform.position + (Camera.main.transform.forward * 2.0f);
 
             GameObject weaponObj = Instantiate(
-                pistolData.pickupPrefab,
+                weaponData.pickupPrefab,
                 spawnPosition,
                 Quaternion.identity,
                 GenerateRandomWeapon.instance.transform
@@ -72,55 +72,55 @@ public class CheatCode : MonoBehaviour
             // The pickup component may sit on a child of the prefab root. It gets the same
             // ItemData the prefab came from.
             WeaponPickup pickup = weaponObj.GetComponentInChildren<WeaponPickup>();
-            pickup.itemData = pistolData;
+            pickup.itemData = weaponData;
         }
         if (Keyboard.current.f10Key.wasPressedThisFrame)
         {
-            ItemData pistolData = GenerateRandomWeapon.instance.GenerateRandom(1);
+            ItemData weaponData = GenerateRandomWeapon.instance.GenerateRandom(1);
 
             Vector3 spawnPosition = Camera.main.transform.position + (Camera.main.transform.forward * 2.0f);
 
             GameObject weaponObj = Instantiate(
-                pistolData.pickupPrefab,
+                weaponData.pickupPrefab,
                 spawnPosition,
                 Quaternion.identity,
                 GenerateRandomWeapon.instance.transform
             );
 
             WeaponPickup pickup = weaponObj.GetComponentInChildren<WeaponPickup>();
-            pickup.itemData = pistolData;
+            pickup.itemData = weaponData;
         }
         if (Keyboard.current.f11Key.wasPressedThisFrame)
         {
-            ItemData pistolData = GenerateRandomWeapon.instance.GenerateRandom(2);
+            ItemData weaponData = GenerateRandomWeapon.instance.GenerateRandom(2);
 
             Vector3 spawnPosition = Camera.main.transform.position + (Camera.main.transform.forward * 2.0f);
 
             GameObject weaponObj = Instantiate(
-                pistolData.pickupPrefab,
+                weaponData.pickupPrefab,
                 spawnPosition,
                 Quaternion.identity,
                 GenerateRandomWeapon.instance.transform
             );
 
             WeaponPickup pickup = weaponObj.GetComponentInChildren<WeaponPickup>();
-            pickup.itemData = pistolData;
+            pickup.itemData = weaponData;
         }
         if (Keyboard.current.f12Key.wasPressedThisFrame)
         {
-            ItemData pistolData = GenerateRandomWeapon.instance.GenerateRandom(3);
+            ItemData weaponData = GenerateRandomWeapon.instance.GenerateRandom(3);
 
             Vector3 spawnPosition = Camera.main.transform.position + (Camera.main.transform.forward * 2.0f);
 
             GameObject weaponObj = Instantiate(
-                pistolData.pickupPrefab,
+                weaponData.pickupPrefab,
                 spawnPosition,
                 Quaternion.identity,
                 GenerateRandomWeapon.instance.transform
             );
 
             WeaponPickup pickup = weaponObj.GetComponentInChildren<WeaponPickup>();
-            pickup.itemData = pistolData;
+            pickup.itemData = weaponData;
         }
     }
 }
