@@ -106,8 +106,7 @@ public class ControlsListGenerator : MonoBehaviour
             rebindUI.bindingIndex = keyboardIndex.Value; // Index spécifique AU CLAVIER
             rebindUI.rebindPopup = rebindPopup;
 
-            var text = entry.transform.Find("KeyboardButton/Text").GetComponent<TMP_Text>();
-            rebindUI.displayText = text;
+            rebindUI.displayText = entry.transform.Find("KeyboardButton/Text").GetComponent<TMP_Text>();
 
             // Only the keyboard label is filled from the current binding here, after passing
             // through the key-name translation.

@@ -16,12 +16,11 @@ public class LineManager : MonoBehaviour
     void GenerateLines()
     {
         RectTransform root = GameObject.Find("CenterSkill").GetComponent<RectTransform>();
-        foreach (GameObject start in iconSkills)
+        foreach (GameObject icon in iconSkills)
         {
             // One line instance is created per icon, parented under this RectTransform.
-            GameObject l = Instantiate(linePrefab, gameObject.GetComponent<RectTransform>());
-            var i = start.GetComponent<IconSkill>();
-            l.GetComponent<LineUI>().SetupLine(root, start.GetComponent<RectTransform>());
+            GameObject line = Instantiate(linePrefab, gameObject.GetComponent<RectTransform>());
+            line.GetComponent<LineUI>().SetupLine(root, icon.GetComponent<RectTransform>());
         }
     }
 }

@@ -39,10 +39,7 @@ public class RebindUI : MonoBehaviour
         rebindPopup.SetActive(true);
         currentBindingText.text = "Actuel : " + actionReference.action.GetBindingDisplayString(bindingIndex);
 
-        
-        var action = actionReference.action;
-
-        rebindOperation = action.PerformInteractiveRebinding(bindingIndex)
+        rebindOperation = actionReference.action.PerformInteractiveRebinding(bindingIndex)
              .WithCancelingThrough("<Keyboard>/escape")
             .OnMatchWaitForAnother(0.1f)
             .OnCancel(operation =>
@@ -76,10 +73,10 @@ public class RebindUI : MonoBehaviour
 
     private void UpdateDisplay()
     {
-        var path = actionReference.action.GetBindingDisplayString(bindingIndex);
+        var displayString = actionReference.action.GetBindingDisplayString(bindingIndex);
 
         // The display string goes through KeyNameLocalizer before it is shown.
-        displayText.text = KeyNameLocalizer.Localize(path);
+        displayText.text = KeyNameLocalizer.Localize(displayString);
     }
 
     private void SaveRebinds()
