@@ -35,7 +35,7 @@ public class MenuHeadLook : MonoBehaviour
 
     private bool m_IsLookEnabled = true;
 
-    private Vector2 mouseDelta;
+    private Vector2 lookDelta;
     private float m_gamepadSensitivity = 15f;
 
     private void Awake()
@@ -96,7 +96,7 @@ public class MenuHeadLook : MonoBehaviour
 
         if (UnityEngine.InputSystem.Mouse.current != null)
         {
-            mouseDelta = UnityEngine.InputSystem.Mouse.current.delta.ReadValue();
+            lookDelta = UnityEngine.InputSystem.Mouse.current.delta.ReadValue();
             MoveOnMenu();
         }
 
@@ -106,7 +106,7 @@ public class MenuHeadLook : MonoBehaviour
             // frame.
             var moveAction = UnityEngine.InputSystem.InputSystem.actions.FindAction("Move");
             var look = moveAction.ReadValue<Vector2>();
-            mouseDelta = look * m_gamepadSensitivity;
+            lookDelta = look * m_gamepadSensitivity;
             MoveOnMenu();
         }
 
@@ -126,9 +126,9 @@ public class MenuHeadLook : MonoBehaviour
 
     private void MoveOnMenu()
     {
-        m_TargetYaw += mouseDelta.x * m_LookSensitivity;
+        m_TargetYaw += lookDelta.x * m_LookSensitivity;
         // Mouse up gives a negative pitch, which tilts the view up.
-        m_TargetPitch -= mouseDelta.y * m_LookSensitivity;
+        m_TargetPitch -= lookDelta.y * m_LookSensitivity;
 
         // The limits apply to the offset from the base, not to the absolute angle. A mouse delta
         // of 100 at sensitivity 0.08 adds 8 degrees.

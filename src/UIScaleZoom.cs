@@ -57,10 +57,10 @@ public class UIScaleZoom : MonoBehaviour
         contentRect.localScale = new Vector3(currentScale, currentScale, 1);
 
         // Ajuster la position du Content pour garder le point sous le curseur fixe
-        float zoomFactor = currentScale - previousScale;
+        float scaleDelta = currentScale - previousScale;
         // For example, a point at (100, 0) with the scale going from 1 to 1.2 shifts the content
         // by (20, 0).
-        Vector2 offset = localPoint * zoomFactor; // Décalage calculé
+        Vector2 offset = localPoint * scaleDelta; // Décalage calculé
         contentRect.anchoredPosition -= offset; // Correction inversée pour recentrer la mouse position
         
     }
