@@ -9,7 +9,7 @@ public class BatteryUI : MonoBehaviour
     [SerializeField] private float batteryLevel;
     private Image image;
     private ScriptQuiRecup flashlight;
-    private Color baseleon;
+    private Color baseColor;
     private float flashingTimer = 0f;
 
     private float currentReserveTimer = 0f;
@@ -17,7 +17,7 @@ public class BatteryUI : MonoBehaviour
     {
         image = GetComponent<Image>();
         flashlight = GetComponentInParent<ScriptQuiRecup>();
-        baseleon = image.color;
+        baseColor = image.color;
     }
 
     void Update()
@@ -30,7 +30,7 @@ public class BatteryUI : MonoBehaviour
         {
             // Mode normal : comportement original
             float opacity = batteryLevel >= objectBattery ? 0f : 1f;
-            image.color = new Color(baseleon.r, baseleon.g, baseleon.b, opacity);
+            image.color = new Color(baseColor.r, baseColor.g, baseColor.b, opacity);
         }
         else
         {
@@ -40,7 +40,7 @@ public class BatteryUI : MonoBehaviour
             
             if (batteryLevel != lowestBattery)
             {
-                image.color = new Color(baseleon.r, baseleon.g, baseleon.b, 0f);
+                image.color = new Color(baseColor.r, baseColor.g, baseColor.b, 0f);
                 return;
             }
             
