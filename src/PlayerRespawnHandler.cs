@@ -89,9 +89,9 @@ public class PlayerRespawnHandler : MonoBehaviour
             transform.position = lastPosition;
             transform.rotation = lastRotation;
             
-            PlayerHealth PlayerHealth = GetComponent<PlayerHealth>();
-            PlayerHealth.currentHealth = PlayerHealth.maxHealth;
-            PlayerHealth.Revive();
+            PlayerHealth playerHealth = GetComponent<PlayerHealth>();
+            playerHealth.currentHealth = playerHealth.maxHealth;
+            playerHealth.Revive();
             // Reset so the next death waits the full delay again.
             respawnTimer = 0;
             EnablePlayerControls();

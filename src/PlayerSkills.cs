@@ -6,7 +6,7 @@ using UnityEngine;
 public class PlayerSkills : MonoBehaviour
 {
     private PlayerController playerController;
-    private EagleVisionActivator eagleVison;
+    private EagleVisionActivator eagleVision;
     private WallRun wallrun;
     private WeaponInventory weaponInv;
     private TargetingSystem targetSystem;
@@ -30,7 +30,7 @@ public class PlayerSkills : MonoBehaviour
     void Start()
     {
         playerController = FindFirstObjectByType<PlayerController>();
-        eagleVison = FindFirstObjectByType<EagleVisionActivator>();
+        eagleVision = FindFirstObjectByType<EagleVisionActivator>();
         wallrun = FindFirstObjectByType<WallRun>();
         weaponInv = FindFirstObjectByType<WeaponInventory>();
         berserk = FindFirstObjectByType<BerserkerManager>();
@@ -74,9 +74,9 @@ public class PlayerSkills : MonoBehaviour
 
             // Unlock-type skills only enable a component, and their value is ignored.
             case SkillType.EagleVision:
-                if (eagleVison != null)
+                if (eagleVision != null)
                 {
-                    eagleVison.enabled = true;
+                    eagleVision.enabled = true;
                     Debug.Log("[Skill] Eagle Vision activée !");
                 }
                 break;
