@@ -33,9 +33,9 @@ public class DescriptionBox : MonoBehaviour
                 // Converts the icon's world position into the parent's local space, so the box
                 // follows the icon, shifted by offset. The z component is dropped when assigning
                 // to anchoredPosition.
-                var vector3 = transform.parent.InverseTransformPoint(selectedPos );
+                var localPosition = transform.parent.InverseTransformPoint(selectedPos );
 
-                rectTransform.anchoredPosition = vector3 + offset;
+                rectTransform.anchoredPosition = localPosition + offset;
             }
 
 

@@ -191,7 +191,7 @@ public class FlashLight : MonoBehaviour
         // A 6×6 grid of rays spread ±10% of the spot angle. For 60°, yaw and pitch go from −6° to
         // 6° in 2.4° steps.
         float angleOffset = lightComponent.spotAngle * 0.1f;
-        float distanceMissed = 1f;
+        float distanceFactor = 1f;
         for (int x = 0; x < numRays; x++)
         {
             for (int y = 0; y < numRays; y++)
@@ -223,10 +223,10 @@ public class FlashLight : MonoBehaviour
 
         if (hitFound)
         {
-            distanceMissed = intensityMultiplier * minDistanceFound;
+            distanceFactor = intensityMultiplier * minDistanceFound;
             // With intensiteLumen 40000, distanceSeuil 50 and intensityMultiplier 0.02, a hit at
             // 10 gives 40000·10/60·0.2 ≈ 1333, and a hit at 100 gives ≈ 53333.
-            intensiteTarget = intensiteLumen * minDistanceFound / (minDistanceFound + distanceSeuil) * distanceMissed;
+            intensiteTarget = intensiteLumen * minDistanceFound / (minDistanceFound + distanceSeuil) * distanceFactor;
         }
         
         // Eases toward the target; a factor above 1 is clamped, so a long frame snaps to it.

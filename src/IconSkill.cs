@@ -14,7 +14,7 @@ public class IconSkill : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
     Button button;
     Image image;
 
-    LineUI lineRenderer;
+    LineUI lineUI;
 
     public bool isUnlocked = false;
 
