@@ -31,7 +31,7 @@ public class DamageBloodHandler : MonoBehaviour
         // Copies the material so that SetFloat and SetVector do not change the shared material
         // asset.
         bloodImage.material = Instantiate(bloodImage.material);
-        bloodImage.color = new Color(1,1,1,1);
+        bloodImage.color = Color.white;
         
         // Requires an IndicatorInstancier among the children; without one this line throws.
         indicatorCanvas = GetComponentInChildren<IndicatorInstancier>().transform.gameObject;
@@ -54,7 +54,7 @@ public class DamageBloodHandler : MonoBehaviour
 
     private void HandleBloodIntensity()
     {
-        bloodImage.color = new Color(1,1,1,1);
+        bloodImage.color = Color.white;
         bloodImage.material.SetFloat("_Intensity", intensity);
         bloodVolume.weight = intensity;
     }

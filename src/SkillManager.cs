@@ -46,7 +46,7 @@ public class SkillManager : MonoBehaviour, IMenu
         {
             // Needs a PlayerController in the scene at Awake.
             player = FindFirstObjectByType<PlayerController>().gameObject;
-;        }
+        }
     }
 
     // Start is called before the first frame update
