@@ -133,9 +133,9 @@ public class BarrelHealth : MonoBehaviour, IDamageable
 
         if (fireLight.Length > 0)
         {
-            foreach (GameObject gameObject in fireLight)
+            foreach (GameObject fireLightObject in fireLight)
             {
-                if (gameObject) gameObject.SetActive(false);
+                if (fireLightObject) fireLightObject.SetActive(false);
             }
         }
     }

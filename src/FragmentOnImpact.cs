@@ -246,10 +246,10 @@ public class FragmentOnImpact : MonoBehaviour
                         // 10 units. When sinking starts, it is moved to the fragment anyway.
                         instancedPS = Instantiate(sinkParticleSystemPrefab);
                         
-                        RaycastHit rhavant;
-                        if (Physics.Raycast(fragment.position, Vector3.down, out rhavant, 10f))
+                        RaycastHit groundHit;
+                        if (Physics.Raycast(fragment.position, Vector3.down, out groundHit, 10f))
                         {
-                            instancedPS.transform.position = rhavant.point;
+                            instancedPS.transform.position = groundHit.point;
                             instancedPS.Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
                             instancedPS.gameObject.SetActive(true);
                             instancedPS.Play(true);
