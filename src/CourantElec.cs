@@ -8,14 +8,14 @@ public class CourantElec : MonoBehaviour
     public float knockbackForce = 10f;
 
     private float timer;
-    private bool chockRunning;
+    private bool shockRunning;
 
     public float timerLong;
     void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player") && !chockRunning)
+        if (other.CompareTag("Player") && !shockRunning)
         {
-            StartCoroutine(ChockTemp(other));
+            StartCoroutine(ShockRoutine(other));
 
         }
     }
@@ -23,10 +23,10 @@ public class CourantElec : MonoBehaviour
     /// TakeDamage(5) is called every frame; PlayerHealth's invincibility lets one hit land per
     /// invincibilityDuration. An entry while a stun runs starts no second one.
     /// </summary>
-    System.Collections.IEnumerator ChockTemp(Collider other)
+    System.Collections.IEnumerator ShockRoutine(Collider other)
     {
 
-        chockRunning = true;
+        shockRunning = true;
         other.GetComponentInParent<PlayerController>().playerCantMove = true;
         other.GetComponentInParent<PlayerController>().transform.root.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         timer = 0;
@@ -44,12 +44,12 @@ public class CourantElec : MonoBehaviour
         rb.linearVelocity = -rb.transform.forward * knockbackForce;
 
         other.GetComponentInParent<PlayerController>().playerCantMove = false; 
-        chockRunning = false;
+        shockRunning = false;
     }
     // Disabling the object stops the shock's coroutine: the next entry starts a new one.
     void OnDisable()
     {
-        chockRunning = false;
+        shockRunning = false;
     }
     void OnTriggerExit(Collider other)
     {

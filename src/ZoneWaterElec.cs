@@ -5,21 +5,21 @@ using UnityEngine;
 public class ZoneWaterElec : MonoBehaviour
 {
     private float timer;
-    private bool chockRunning;
+    private bool shockRunning;
     public float timerLong;
     void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player") && !chockRunning)
+        if (other.CompareTag("Player") && !shockRunning)
         {
-            StartCoroutine(ChockTemp(other));
+            StartCoroutine(ShockRoutine(other));
 
         }
     }
 
-    System.Collections.IEnumerator ChockTemp(Collider other)
+    System.Collections.IEnumerator ShockRoutine(Collider other)
     {
 
-        chockRunning = true;
+        shockRunning = true;
         other.GetComponentInParent<PlayerController>().playerCantMove = true;
         other.GetComponentInParent<PlayerController>().transform.root.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         timer = 0;
@@ -34,12 +34,12 @@ public class ZoneWaterElec : MonoBehaviour
         // Reached only when the whole timer elapses. Leaving the trigger frees movement but does
         // not stop this coroutine.
         other.GetComponentInParent<PlayerHealth>().currentHealth = 0f;
-        chockRunning = false;
+        shockRunning = false;
     }
     // Disabling the object stops the shock's coroutine: the next entry starts a new one.
     void OnDisable()
     {
-        chockRunning = false;
+        shockRunning = false;
     }
     void OnTriggerExit(Collider other)
     {
