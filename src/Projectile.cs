@@ -143,8 +143,7 @@ public class Projectile : MonoBehaviour
         // A floor of 0.05 s gives a fuse that has almost run out a short flight instead of none.
         remainingFuse = Mathf.Max(0.05f, remainingFuseTime);
 
-        Vector3 velocity = throwDirection * force;
-        rb.linearVelocity = velocity;
+        rb.linearVelocity = throwDirection * force;
 
         if (throwSpinForce > 0f)
         {
