@@ -7,14 +7,14 @@ public class BarrelRespawnHandler : MonoBehaviour
 {
 
     [SerializeField] private float respawnDuration;
-    private float respawnTime;
+    private float respawnTimer;
     private Vector3 startPos;
     private Quaternion startRot;
     private bool isCollided;
 
     private void Start()
     {
-        respawnTime = 0;
+        respawnTimer = 0;
         startPos = transform.position;
         startRot = transform.rotation;
         isCollided = false;
@@ -25,13 +25,13 @@ public class BarrelRespawnHandler : MonoBehaviour
         if (isCollided)
         {
             // Further touches during the countdown do not restart it.
-            respawnTime += Time.deltaTime;
-            if (respawnTime >= respawnDuration)
+            respawnTimer += Time.deltaTime;
+            if (respawnTimer >= respawnDuration)
             {
                 // Only position and rotation are restored; velocity is kept.
                 transform.position = startPos;
                 transform.rotation = startRot;
-                respawnTime = 0;
+                respawnTimer = 0;
                 isCollided = false;
             }
         }

@@ -32,9 +32,9 @@ public class EliceCollision : MonoBehaviour
             sparkPool = new GameObject[sparkPoolSize];
             for (int i = 0; i < sparkPoolSize; i++)
             {
-                var e = Instantiate(sparkTemplate.gameObject);
-                e.SetActive(false);
-                sparkPool[i] = e;
+                var spark = Instantiate(sparkTemplate.gameObject);
+                spark.SetActive(false);
+                sparkPool[i] = spark;
             }
         }
 
