@@ -16,7 +16,7 @@ public class AutomaticDoor : MonoBehaviour
     /// This offset is added to the position to show an already-opened door without replaying the
     /// animation.
     /// </summary>
-    Vector3 openedPos = new Vector3(0f, 3.94f, 0f);
+    Vector3 openedOffset = new Vector3(0f, 3.94f, 0f);
 
     void Start()
     {
@@ -26,7 +26,7 @@ public class AutomaticDoor : MonoBehaviour
         {
             if(GameManager.Instance.firstDoor)
             {
-                transform.position += openedPos;
+                transform.position += openedOffset;
             } else
             {
                 CheckIfCanOpen();
@@ -37,7 +37,7 @@ public class AutomaticDoor : MonoBehaviour
         {
             if (GameManager.Instance.secondDoor)
             {
-                transform.position += openedPos;
+                transform.position += openedOffset;
             } else
             {
                 CheckIfCanOpen();
@@ -66,7 +66,7 @@ public class AutomaticDoor : MonoBehaviour
             rawImage.SetActive(false);
             PlayerUI.instance.HideUIElements();
             animator.SetBool("isOpen", true);
-            StartCoroutine(corouprout());
+            StartCoroutine(ReturnToPlayerView());
 
             // The opened state is stored so the next load shifts the door directly.
             if (requiredComponents == 1)
@@ -82,7 +82,7 @@ public class AutomaticDoor : MonoBehaviour
         }
     }
 
-    private IEnumerator corouprout()
+    private IEnumerator ReturnToPlayerView()
     {
         // This is a fixed delay; the animation's length is not read from the animator.
         yield return new WaitForSeconds(0.867f);

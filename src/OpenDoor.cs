@@ -13,7 +13,7 @@ public class OpenDoor : MonoBehaviour, Iinteractable
     [Tooltip("Le son joué lors de l'ouverture de la porte")]
     [SerializeField] private AudioClip openSound;
     private AudioSource source;
-    private Animator animator2;
+    private Animator ownAnimator;
     public bool interacting;
     public bool isOpen;
     public bool canBeOpen = true;
@@ -24,7 +24,7 @@ public class OpenDoor : MonoBehaviour, Iinteractable
         {
             animator = GetComponentInChildren<Animator>();
         }
-        animator2 = GetComponent<Animator>();
+        ownAnimator = GetComponent<Animator>();
         // The audio source is created at runtime so it can be routed through mixerGroup.
         source = gameObject.AddComponent<AudioSource>();
         source.outputAudioMixerGroup = mixerGroup;
@@ -47,7 +47,7 @@ public class OpenDoor : MonoBehaviour, Iinteractable
         // Waits 25/60 s, about 0.42 s, before the door reacts.
         yield return new WaitForSeconds(25f / 60f);
         animator.SetTrigger("openComplete");
-        animator2.SetBool("isUse",true);
+        ownAnimator.SetBool("isUse",true);
         if (openSound != null)
         {
             source.PlayOneShot(openSound);
