@@ -121,10 +121,7 @@ public class BankInventory : MonoBehaviour, Iinteractable
         {
             for (int i = 0; i < buttonBankInventory.Length; i++)
             {
-                // The index is copied per iteration so each lambda keeps its own slot; capturing i
-                // would give every button the loop's final value.
-                int slotIndex = i;
-                SetupButton(buttonBankInventory[i], slotIndex, true);
+                SetupButton(buttonBankInventory[i], i, true);
             }
         }
         
@@ -132,8 +129,7 @@ public class BankInventory : MonoBehaviour, Iinteractable
         {
             for (int i = 0; i < buttonPlayerInventory.Length; i++)
             {
-                int slotIndex = i;
-                SetupButton(buttonPlayerInventory[i], slotIndex,false);
+                SetupButton(buttonPlayerInventory[i], i,false);
             }
         }
     }
@@ -152,11 +148,11 @@ public class BankInventory : MonoBehaviour, Iinteractable
         }
         
         // Événement de survol (hover OnEnter)
-        EventTrigger.Entry hoverStrentryer = new EventTrigger.Entry();
-        hoverStrentryer.eventID = EventTriggerType.PointerEnter;
-        hoverStrentryer.callback.AddListener((data) => OnHoverButton(slotIndex, bank));
+        EventTrigger.Entry hoverEnterEntry = new EventTrigger.Entry();
+        hoverEnterEntry.eventID = EventTriggerType.PointerEnter;
+        hoverEnterEntry.callback.AddListener((data) => OnHoverButton(slotIndex, bank));
         // Entries are appended, so any triggers already on the button stay in place.
-        trigger.triggers.Add(hoverStrentryer);
+        trigger.triggers.Add(hoverEnterEntry);
         
         EventTrigger.Entry hoverExitEntry = new EventTrigger.Entry();
         hoverExitEntry.eventID = EventTriggerType.PointerExit;

@@ -146,10 +146,10 @@ public class InventoryVisual : MonoBehaviour {
 
          if(itemData != null)
          {
-          ItemData weapprRemoved = itemInSlot != null
+          ItemData weaponRemoved = itemInSlot != null
             ? weaponInventory.SwapWeaponInInventory(itemInSlot, savedWeaponSlotIndex)
             : weaponInventory.RemoveWeapon(savedWeaponSlotIndex);
-          if(weapprRemoved != null)
+          if(weaponRemoved != null)
           {
             RefreshWeaponSlotIcon(savedWeaponSlotIndex);
             
