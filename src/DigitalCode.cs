@@ -184,16 +184,16 @@ public class DigitalCode : MonoBehaviour, Iinteractable
 
             if (water)
             {
-                WaterDown water = this.water.GetComponent<WaterDown>();
+                WaterDown waterDown = water.GetComponent<WaterDown>();
                 // The water alternates direction on each success. EnableDigiCode runs only after
                 // the move finishes, so the keypad stays locked until then.
-                if (!water.isDown)
+                if (!waterDown.isDown)
                 {
-                    water.GoDown(EnableDigiCode); // descent water 
+                    waterDown.GoDown(EnableDigiCode); // descent water 
                 }
                 else
                 {
-                    water.GoUP(EnableDigiCode);
+                    waterDown.GoUP(EnableDigiCode);
                 }
             }
             else StartCoroutine(ResetAfterAnim()); // return menu digi if not water 

@@ -45,11 +45,11 @@ public class EnterInRotate : MonoBehaviour, Iinteractable
 
     void ExitEnigme()
     {
-        foreach (GameObject gameObject in rotateObject)
+        foreach (GameObject obj in rotateObject)
         {
             // The active states are toggled, not set, so entering and leaving with the same list
             // swaps the objects back.
-            gameObject.SetActive(!gameObject.activeSelf);
+            obj.SetActive(!obj.activeSelf);
         }
         isInEnigme = false;
         animator.SetBool("isUse", false);
@@ -68,9 +68,9 @@ public class EnterInRotate : MonoBehaviour, Iinteractable
     {
         // Waits 25/60 s, about 0.42 s, so the swap lines up with the animation.
         yield return new WaitForSeconds(25f / 60f);
-        foreach (GameObject gameObject in rotateObject)
+        foreach (GameObject obj in rotateObject)
         {
-            gameObject.SetActive(!gameObject.activeSelf);
+            obj.SetActive(!obj.activeSelf);
         }
         isInEnigme = true;
         _isCoolingDown = false;

@@ -37,7 +37,7 @@ public class PlayerInteract : MonoBehaviour
      Vector3 rayDirection = transform.forward;
 
      // UiInfoWeapon is looked up again on every call through GameManager's player UI.
-     UiInfoWeapon UIinfoWeapon = GameManager.Instance.playerUI.GetComponentInChildren<UiInfoWeapon>();
+     UiInfoWeapon uiInfoWeapon = GameManager.Instance.playerUI.GetComponentInChildren<UiInfoWeapon>();
      // QueryTriggerInteraction.Collide lets trigger colliders on the interactable layers count;
      // only the first hit is examined.
      if (Physics.Raycast(rayOrigin, rayDirection, out RaycastHit hit, interactRange, interactableLayerMask, QueryTriggerInteraction.Collide))
@@ -54,7 +54,7 @@ public class PlayerInteract : MonoBehaviour
                   {
                     Vector3 buttonPos = Camera.main.WorldToScreenPoint(hit.collider.transform.position);
                    
-                    UIinfoWeapon.SetInfo(weaponPickup.itemData, WeaponInventory.Instance.GetItemDataCurrentWeapon(), buttonPos , true , false);
+                    uiInfoWeapon.SetInfo(weaponPickup.itemData, WeaponInventory.Instance.GetItemDataCurrentWeapon(), buttonPos , true , false);
                     
                   }
 
@@ -63,8 +63,8 @@ public class PlayerInteract : MonoBehaviour
                   OpenDoor door = hit.collider.GetComponent<OpenDoor>();
                   if (door && door.isOpen) return null;
 
-                  StartCinetique cincetique = hit.collider.GetComponent<StartCinetique>();
-                  if (cincetique && cincetique.switchLightColor && cincetique.cantReplay) return null;
+                  StartCinetique cinetique = hit.collider.GetComponent<StartCinetique>();
+                  if (cinetique && cinetique.switchLightColor && cinetique.cantReplay) return null;
 
                   DigitalCode digitalCode = hit.collider.GetComponent<DigitalCode>();
                   if (digitalCode && digitalCode.isActivate) return null;
@@ -83,9 +83,9 @@ public class PlayerInteract : MonoBehaviour
                   return interactableObject;
                 }
                 
-            }else if(UIinfoWeapon.isShowingInfo){
+            }else if(uiInfoWeapon.isShowingInfo){
               // The info panel is hidden only when the ray hits nothing.
-              UIinfoWeapon.HideInfo();
+              uiInfoWeapon.HideInfo();
             }
              // Reached when nothing is hit or the hit collider has no Iinteractable.
              GameManager.Instance.playerUI.GetComponent<PlayerUI>().setInteractText(false);
