@@ -55,9 +55,9 @@ public class CollectibleManager : MonoBehaviour
         }
     }
 
-    public void OnNextWave(int WaveNumber)
+    public void OnNextWave(int waveNumber)
     {
-        string statutCompteur = $"Wave {WaveNumber}";
+        string statutCompteur = $"Wave {waveNumber}";
 
         if (hudManager != null)
         {

@@ -9,26 +9,26 @@ public static class SaveSystem
     private static string path =>
         Path.Combine(Application.persistentDataPath, "saveAtelier.json");
     
-    public static void Save(InvTemp inter)
+    public static void Save(InvTemp invTemp)
     {
-        string json = JsonUtility.ToJson(inter.ToData(), true);
+        string json = JsonUtility.ToJson(invTemp.ToData(), true);
         // Overwrites the whole file, pretty-printed.
         File.WriteAllText(path, json);
     }
 
-    public static void Load(InvTemp inter)
+    public static void Load(InvTemp invTemp)
     {
         // With no save file, defaults are built instead.
         if (!File.Exists(path))
         {
             // Première fois
-            inter.InitializeFirstTime();
+            invTemp.InitializeFirstTime();
             return;
         }
 
         string json = File.ReadAllText(path);
         InterData data = JsonUtility.FromJson<InterData>(json);
 
-        inter.FromData(data);
+        invTemp.FromData(data);
     }
 }
