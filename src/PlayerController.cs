@@ -113,7 +113,7 @@ public class PlayerController : MonoBehaviour
     private float springOvershoot = 0.15f;
 
     private float defaultPosY;
-    float timer;
+    float bobTimer;
     private float lastVelocityY;
     private bool wasGrounded;
 
@@ -756,20 +756,20 @@ public class PlayerController : MonoBehaviour
 
         if (IsGrounded() && currentSpeed > 0.1f && !isSliding)
         {
-            float speedMult = IsSprint ? bobSpeed * 1.4f : bobSpeed;
-            float ampMult = IsSprint ? bobAmount * 1.2f : bobAmount;
-            timer += Time.deltaTime * speedMult;
+            float currentBobSpeed = IsSprint ? bobSpeed * 1.4f : bobSpeed;
+            float currentBobAmount = IsSprint ? bobAmount * 1.2f : bobAmount;
+            bobTimer += Time.deltaTime * currentBobSpeed;
 
             // Vertical bob at the step rate, side sway at half that rate and half the amplitude.
             // Sprint is 1.4x faster and 1.2x larger.
-            float bobY = finalY + Mathf.Sin(timer) * ampMult;
-            float bobX = Mathf.Cos(timer / 2f) * ampMult * 0.5f;
+            float bobY = finalY + Mathf.Sin(bobTimer) * currentBobAmount;
+            float bobX = Mathf.Cos(bobTimer / 2f) * currentBobAmount * 0.5f;
             vcamTarget.localPosition = new Vector3(bobX, bobY, vcamTarget.localPosition.z);
         }
         else
         {
             // Resetting the phase makes every bob start from the centre.
-            timer = 0;
+            bobTimer = 0;
             vcamTarget.localPosition = new Vector3(
                 Mathf.Lerp(vcamTarget.localPosition.x, 0, Time.deltaTime * 5f),
                 finalY,
@@ -808,7 +808,7 @@ public class PlayerController : MonoBehaviour
         {
             targetFOV = aimFOV;
             targetMouseSensitivity = aimMouseSensitivity;
-            targetController = aimControllerSensitivity;
+            targetControllerSensitivity = aimControllerSensitivity;
         }
         else
         {
@@ -819,7 +819,7 @@ public class PlayerController : MonoBehaviour
             // sprintMultiplier is 1. Look sensitivity moves toward the aim values as speed rises.
             float t = Mathf.Clamp01((currentSpeed - moveSpeed) / ((maxHorizontalSpeed - moveSpeed) + 0.1f));
             targetMouseSensitivity = Mathf.Lerp(mouseSensitivity, aimMouseSensitivity, t);
-            targetController = Mathf.Lerp(controllerSensitivity, aimControllerSensitivity, t);
+            targetControllerSensitivity = Mathf.Lerp(controllerSensitivity, aimControllerSensitivity, t);
             targetFOV = Mathf.Lerp(baseFOV, maxFOV, t);
         }
 
@@ -842,7 +842,7 @@ public class PlayerController : MonoBehaviour
         // pushed, however small a mouse delta is. At 60 fps a full stick with sensitivity 1.5
         // turns 1 * 150 * 0.0167 ≈ 2.5° per frame.
         float sens = (Gamepad.current != null && Gamepad.current.rightStick.ReadValue().sqrMagnitude > 0)
-                        ? targetController * 100f * Time.deltaTime
+                        ? targetControllerSensitivity * 100f * Time.deltaTime
                         : targetMouseSensitivity;
 
         // Both sensitivities are set only in HandleDynamicFOV. They keep their last value while
@@ -868,10 +868,8 @@ public class PlayerController : MonoBehaviour
 
     public void AddCameraRecoil(float vertical, float horizontal, float recoverySpeed, float springSpeed, float overshoot)
     {
-        float recoilVal = vertical;
-
-        xRotation -= recoilVal;
-        appliedRecoilX += recoilVal;
+        xRotation -= vertical;
+        appliedRecoilX += vertical;
 
         transform.Rotate(Vector3.up * horizontal);
 
@@ -1054,18 +1052,18 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    public void StartQTE(Vector3 ennemiPose)
+    public void StartQTE(Vector3 enemyPosition)
     {
         WeaponInventory.Instance.DisableAllWeapon();
         StopActions();
 
-        qteTargetPosition = ennemiPose;
+        qteTargetPosition = enemyPosition;
         qteOriginalPositionY = transform.position.y;
         qteOriginalRotation = transform.rotation;
 
         // StartQTE saves the standing height before LayPlayerDown lowers the body. StandPlayerUp
         // returns to it.
-        StartCoroutine(LayPlayerDown(ennemiPose));
+        StartCoroutine(LayPlayerDown(enemyPosition));
     }
 
     public void StopActions()
@@ -1430,5 +1428,5 @@ public class PlayerController : MonoBehaviour
 
     bool wantsToUncrouch = false;
     float targetMouseSensitivity;
-    float targetController;
+    float targetControllerSensitivity;
 }
