@@ -202,7 +202,7 @@ public class GrappleSystem : MonoBehaviour
         // 2. Cône de détection autour du centre (aim assist)
         Collider[] nearby = Physics.OverlapSphere(origin, maxGrappleDistance, grappableMask);
         Vector3 bestPoint = Vector3.zero;
-        float bestDistance = float.MaxValue;
+        float bestScore = float.MaxValue;
         bool found = false;
 
         foreach (Collider col in nearby)
@@ -232,9 +232,9 @@ public class GrappleSystem : MonoBehaviour
                 {
                     // Score basé sur angle + distance
                     float score = angle + (hit.distance / maxGrappleDistance) * 5f;
-                    if (score < bestDistance)
+                    if (score < bestScore)
                     {
-                        bestDistance = score;
+                        bestScore = score;
                         bestPoint = hit.point;
                         found = true;
                     }

@@ -54,7 +54,7 @@ public class LedgeGrab : MonoBehaviour
     private float originalLeftHandWeight;
     private Rigidbody rb;
     private Vector3 lastGrabbedPoint;
-    private bool wasGravityEnabled;
+    private bool wasDynamic;
     private RigidbodyConstraints originalConstraints;
     void Start()
     {
@@ -157,8 +157,8 @@ public class LedgeGrab : MonoBehaviour
     {
         if (audioSource != null && grabSounds.Length > 0)
         {
-            int random = Random.Range(0,grabSounds.Length);
-            AudioClip clip = grabSounds[random];
+            int index = Random.Range(0,grabSounds.Length);
+            AudioClip clip = grabSounds[index];
 
 
             audioSource.pitch = Random.Range(1f - pitchVariability, 1f + pitchVariability);
@@ -197,7 +197,7 @@ public class LedgeGrab : MonoBehaviour
         {
             rb.linearVelocity = Vector3.zero;
             rb.angularVelocity = Vector3.zero;
-            wasGravityEnabled = !rb.isKinematic;
+            wasDynamic = !rb.isKinematic;
             // The body is kinematic so physics neither moves the body nor undoes the FixedUpdate
             // placement during the grab.
             rb.isKinematic = true;

@@ -178,13 +178,13 @@ public class PlayerAudio : MonoBehaviour
         if (isMoving)
         {
             // The chosen array must not be empty. Random.Range with ints excludes the upper bound.
-            AudioClip[] stack = controller.IsSprint ? currentSurface.sprintClips : currentSurface.walkClips;
-            AudioClip clip = stack[Random.Range(0, stack.Length)];
+            AudioClip[] clips = controller.IsSprint ? currentSurface.sprintClips : currentSurface.walkClips;
+            AudioClip clip = clips[Random.Range(0, clips.Length)];
 
             footstepSource.volume = controller.IsSprint ? sprintVolume : walkVolume;
             // The clip picked here starts once the current step has finished, or at once when the
             // current clip is not of this set (another surface, walk or sprint, the slide).
-            if (System.Array.IndexOf(stack, footstepSource.clip) < 0 || !footstepSource.isPlaying)
+            if (System.Array.IndexOf(clips, footstepSource.clip) < 0 || !footstepSource.isPlaying)
             {
                 footstepSource.clip = clip;
                 footstepSource.Play();
@@ -236,10 +236,10 @@ public class PlayerAudio : MonoBehaviour
     {
         if (currentSurface == null) return;
 
-        AudioClip[] stack = currentSurface.landClips;
-        if (stack == null || stack.Length == 0) return;
+        AudioClip[] clips = currentSurface.landClips;
+        if (clips == null || clips.Length == 0) return;
 
-        AudioClip clip = stack[Random.Range(0, stack.Length)];
+        AudioClip clip = clips[Random.Range(0, clips.Length)];
         if (clip == null) return;
 
         // Volume basé sur la force d'impact
