@@ -6,13 +6,13 @@ public class EmitWaterParticle : MonoBehaviour
 
     public void MakeRipple(Vector3 pos)
     {
-        var newRipple = new ParticleSystem.EmitParams
+        var emitParams = new ParticleSystem.EmitParams
         {
             position = pos
         };
         
         // Only position is overridden; every other property comes from the system's settings. The
         // position is read in the system's simulation space.
-        ripple.Emit(newRipple, 1);
+        ripple.Emit(emitParams, 1);
     }
 }

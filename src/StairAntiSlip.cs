@@ -68,10 +68,9 @@ public class StairAntiSlip : MonoBehaviour
             return;
 
         // Gravity projected on the slope plane = the natural slide direction
-        Vector3 gravity = Physics.gravity;
         // Example: on a 30 degree surface the slide vector is 9.81 × sin 30 ≈ 4.9 m/s² downhill;
         // at antiSlipStrength 1 the brake cancels it exactly.
-        Vector3 slide = Vector3.ProjectOnPlane(gravity, normal);
+        Vector3 slide = Vector3.ProjectOnPlane(Physics.gravity, normal);
 
         // Virtual "brake" (pseudo friction) along the slide direction (no Physics Material involved)
         _rb.AddForce(-slide * antiSlipStrength, ForceMode.Acceleration);

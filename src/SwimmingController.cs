@@ -485,19 +485,19 @@ public class SwimmingController : MonoBehaviour
         Vector3 forward = new Vector3(cam.forward.x, 0f, cam.forward.z);
         // Flattened so looking up or down does not slow planar movement. Near-zero vectors
         // (looking straight up) skip normalizing so they cannot produce NaN.
-        Vector3 right2 = new Vector3(cam.right.x, 0f, cam.right.z);
+        Vector3 flatRight = new Vector3(cam.right.x, 0f, cam.right.z);
 
         if (forward.sqrMagnitude > 0.001f) forward.Normalize();
-        if (right2.sqrMagnitude > 0.001f) right2.Normalize();
+        if (flatRight.sqrMagnitude > 0.001f) flatRight.Normalize();
 
-        Vector3 inputDir = forward * input.y + right2 * input.x;
+        Vector3 inputDir = forward * input.y + flatRight * input.x;
         // Diagonal input (1, 1) has length about 1.41 and is clamped to 1. Partial stick input
         // keeps its partial speed.
         if (inputDir.sqrMagnitude > 1f) inputDir.Normalize();
 
-        Vector3 planarVel2 = new Vector3(rb.linearVelocity.x, 0f, rb.linearVelocity.z);
+        Vector3 flatVelocity = new Vector3(rb.linearVelocity.x, 0f, rb.linearVelocity.z);
         // The horizontal part only; vertical speed comes from the ascend and dive forces below.
-        Vector3 force = (inputDir * targetSpeed - planarVel2) * swimAcceleration;
+        Vector3 force = (inputDir * targetSpeed - flatVelocity) * swimAcceleration;
         rb.AddForce(new Vector3(force.x, 0f, force.z), ForceMode.Acceleration);
 
         // Only with the head under water; at the surface, jump goes to HandleExitJump instead.

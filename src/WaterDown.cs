@@ -36,7 +36,7 @@ public class WaterDown : MonoBehaviour
 
 
     }
-    private System.Collections.IEnumerator moveWaterCoroutine(float targetY, float endPos, GameObject doorToOpen, System.Action onComplete = null)
+    private System.Collections.IEnumerator moveWaterCoroutine(float targetY, float endY, GameObject doorToOpen, System.Action onComplete = null)
     {
         targetPosition = new Vector3(0f, targetY, 0f);
 
@@ -48,7 +48,7 @@ public class WaterDown : MonoBehaviour
 
         // Snaps to the final height, which differs from the move target, so the last part of the
         // change is instant.
-        transform.position = new Vector3(0f, endPos, 0f);//Water_Height_Start/Water_Height 
+        transform.position = new Vector3(0f, endY, 0f);//Water_Height_Start/Water_Height 
         doorToOpen.GetComponent<DigiDoor>().setDoorState(true);
         if (doorToOpen == doorToOpenDown)
         {
