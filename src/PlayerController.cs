@@ -824,9 +824,9 @@ public class PlayerController : MonoBehaviour
         }
 
         // Aiming settles the FOV 1.5x faster.
-        float sensMult = isAiming ? fovSensitivity * 1.5f : fovSensitivity;
+        float currentFovSensitivity = isAiming ? fovSensitivity * 1.5f : fovSensitivity;
         float finalTargetFOV = targetFOV + fovKickOffset + slideSetting.slideFovBoost;
-        vCam.Lens.FieldOfView = Mathf.Lerp(vCam.Lens.FieldOfView, finalTargetFOV, Time.deltaTime * sensMult);
+        vCam.Lens.FieldOfView = Mathf.Lerp(vCam.Lens.FieldOfView, finalTargetFOV, Time.deltaTime * currentFovSensitivity);
 
         // Keeps the overlay camera's FOV matched to the main view.
         if (OnTopCamera != null)
