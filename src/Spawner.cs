@@ -44,7 +44,7 @@ public class Spawner : MonoBehaviour
     private int currentWave = 0;
     private Wave actualWave;
     private int numberKill;
-    private int totalEnnemiATuerCetteVagueAlaide;
+    private int totalEnnemiATuerCetteVague;
     private bool isSpawning = false;
 
     private void Awake()
@@ -98,10 +98,10 @@ public class Spawner : MonoBehaviour
         }
 
         actualWave = new Wave(copiedEnnemies, waves[currentWave].delayNewWave, waves[currentWave].spawnRate);
-        totalEnnemiATuerCetteVagueAlaide = 0;
+        totalEnnemiATuerCetteVague = 0;
         for (int i = 0; i < actualWave.ennemies.Length; i++)
         {
-            totalEnnemiATuerCetteVagueAlaide += actualWave.ennemies[i].count;
+            totalEnnemiATuerCetteVague += actualWave.ennemies[i].count;
         }
         
         isSpawning = true;
@@ -173,18 +173,18 @@ public class Spawner : MonoBehaviour
         isStarted = false;
         isSpawning = false;
         actualWave = new Wave();
-        totalEnnemiATuerCetteVagueAlaide = 0;
+        totalEnnemiATuerCetteVague = 0;
 
         foreach (EnemyBase enemy in FindObjectsOfType<EnemyBase>())
             Destroy(enemy.gameObject);
     }
 
-    public void IamGAYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYY()
+    public void RegisterKill()
     {
         // The wave ends when kills reach the summed count of all its entries. For entries of 3 and
         // 2 enemies, that is the fifth kill.
         numberKill++;
-        if (numberKill >= totalEnnemiATuerCetteVagueAlaide)
+        if (numberKill >= totalEnnemiATuerCetteVague)
         {
             // This is also scheduled after the last wave, where NextWave just stops at its bounds
             // check.

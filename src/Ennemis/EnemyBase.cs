@@ -358,7 +358,7 @@ namespace Ennemis
             // Informer le spawner qu'un ennemi est mort
             if (Spawner.Instance != null)
             {
-                Spawner.Instance.IamGAYYYYYYYYYYYYYYYYYYYYYYYYYYYYYYY();
+                Spawner.Instance.RegisterKill();
             }
 
             // Ne pas détruire l'objet - le ragdoll doit rester visible
