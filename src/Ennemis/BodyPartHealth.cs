@@ -71,7 +71,7 @@ namespace Ennemis
             isDismembered = true;
 
             // Check whether this body part sits under the torso in the model hierarchy
-            bool wastorsochild = false;
+            bool wasTorsoChild = false;
             // The walk stops at modelRoot, which itself is never checked. With no modelRoot it
             // runs to the scene root.
             for (Transform t = transform.parent; t != null && t != modelRoot; t = t.parent)
@@ -79,18 +79,18 @@ namespace Ennemis
                 if (t.TryGetComponent<BodyPartHealth>(out var parentPart)
                     && parentPart.GetPartType() == BodyPartType.Torso)
                 {
-                    wastorsochild = true;
+                    wasTorsoChild = true;
                     break;
                 }
             }
 
             // Spawn the detached duplicate of the part with its children
-            SpawnDetachedPart(wastorsochild);
+            SpawnDetachedPart(wasTorsoChild);
 
             // Hide the part on the live model: scale the whole part to zero.
             transform.localScale = Vector3.zero;
 
-            Debug.Log($"[Dismemberment] {gameObject.name} ({partType}) dismembered! Was torso child: {wastorsochild}", this);
+            Debug.Log($"[Dismemberment] {gameObject.name} ({partType}) dismembered! Was torso child: {wasTorsoChild}", this);
 
             // Disable all colliders in the part
             foreach (var col in GetComponentsInChildren<Collider>())
@@ -110,7 +110,7 @@ namespace Ennemis
             if (tracker != null) tracker.NotifyPartLost(partType);
         }
 
-        private void SpawnDetachedPart(bool wastorsochild)
+        private void SpawnDetachedPart(bool wasTorsoChild)
         {
             if (modelRoot == null)
             {
@@ -128,12 +128,12 @@ namespace Ennemis
             clone.transform.SetParent(null); // Detach from enemy
 
             // Find the target part in the clone
-            Transform castedPart = string.IsNullOrEmpty(relativePath)
+            Transform clonedPart = string.IsNullOrEmpty(relativePath)
                 ? clone.transform
                 : clone.transform.Find(relativePath);
             
             // Safety check: if Find failed, remove the clone and log an error
-            if (castedPart == null)
+            if (clonedPart == null)
             {
                 Debug.LogError($"[Dismemberment] Transform.Find('{relativePath}') a retourné null. Chemin : '{relativePath}'");
                 Destroy(clone);
@@ -142,33 +142,33 @@ namespace Ennemis
 
             // When a part under the torso is dismembered, shrink the hips down AND scale up the part.
             // This truncates the model visually without touching the bone hierarchy.
-            if (wastorsochild)
+            if (wasTorsoChild)
             {
                 // Shrink hips to near-zero so the rest of the body disappears into the hip point
                 if (hips != null)
                 {
                     string hipsRelPath = GetRelativePath(modelRoot, hips);
-                    Transform castedHips = string.IsNullOrEmpty(hipsRelPath)
+                    Transform clonedHips = string.IsNullOrEmpty(hipsRelPath)
                         ? clone.transform
                         : clone.transform.Find(hipsRelPath);
 
-                    if (castedHips != null)
-                        castedHips.localScale = Vector3.one * 0.01f;
+                    if (clonedHips != null)
+                        clonedHips.localScale = Vector3.one * 0.01f;
                 }
 
                 // Scale UP the part 100x to compensate for the shrunken hips
-                castedPart.localScale = Vector3.one * 100f;
+                clonedPart.localScale = Vector3.one * 100f;
             }
 
             // Hide everything else in the clone (we only want the destroyed part)
-            HideAllExcept(clone.transform, castedPart);
+            HideAllExcept(clone.transform, clonedPart);
 
             // Disable all colliders inside the clone
             foreach (var col in clone.GetComponentsInChildren<Collider>())
                 col.enabled = false;
 
             // Keep colliders on the detached part so it rests on the floor instead of falling through.
-            foreach (var col in castedPart.GetComponentsInChildren<Collider>(true))
+            foreach (var col in clonedPart.GetComponentsInChildren<Collider>(true))
             {
                 if (col is MeshCollider meshCollider && !meshCollider.convex)
                 {

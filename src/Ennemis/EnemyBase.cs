@@ -401,12 +401,8 @@ namespace Ennemis
 
         // Getters pour les parties du corps - exposer les transforms du ragdoll
         // Note: On retourne des Transform au lieu de Rigidbody pour permettre d'attacher des composants custom
-        public Transform GetLeftArm() => leftHand;
-        /// <summary>
-        /// GetLeftArm and GetRightArm return the hand transforms. The arm transforms come from
-        /// GetLeftArmTransform and GetRightArmTransform.
-        /// </summary>
-        public Transform GetRightArm() => rightHand;
+        public Transform GetLeftHand() => leftHand;
+        public Transform GetRightHand() => rightHand;
         public Transform GetHead() => head;
         public Transform GetBody() => body;
 
