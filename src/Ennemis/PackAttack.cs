@@ -66,7 +66,6 @@ namespace Ennemis
 
             if (playerController != null)
             {
-                var head = controller.GetHead();
                 Debug.Log("LaunchQTE");
                 // The pack's position is passed before PositionOnPlayer moves it onto the player.
                 playerController.StartQTE(ownerTransform.position);

@@ -32,7 +32,7 @@ namespace Ennemis
         [HideInInspector]
         public bool canFlee = true;
 
-        private List<InfectedCadaverController> allinfected;
+        private List<InfectedCadaverController> allInfected;
 
         /// <summary>
         /// Set in Awake and cleared in OnDestroy, but only by the instance that owns it.
@@ -61,7 +61,7 @@ namespace Ennemis
         private void Start()
         {
             // Taken once at Start; objects spawned later are not in this list.
-            allinfected = new List<InfectedCadaverController>(FindObjectsOfType<InfectedCadaverController>());
+            allInfected = new List<InfectedCadaverController>(FindObjectsOfType<InfectedCadaverController>());
 
             // canFlee starts true and is turned off only when a Spawner instance already exists at
             // Start.
@@ -520,17 +520,17 @@ namespace Ennemis
             {
                 for (int i = 0; i < targetedPacks.Count; i++)
                 {
-                    PackAIController p = targetedPacks[i];
-                    if (p == null) continue;
+                    PackAIController member = targetedPacks[i];
+                    if (member == null) continue;
 
-                    float sqrD =
-                        (p.transform.position - pack.transform.position).sqrMagnitude;
+                    float sqrDistance =
+                        (member.transform.position - pack.transform.position).sqrMagnitude;
 
                     // The slot index counts in-range packs listed before this one, so list order
                     // in playerTargetedPacks fixes each slot.
-                    if (sqrD > sqrScanRadius) continue;
+                    if (sqrDistance > sqrScanRadius) continue;
 
-                    if (p == pack)
+                    if (member == pack)
                     {
                         foundSelf = true;
                     }

@@ -20,19 +20,19 @@ namespace Ennemis
 
         public Transform DetectPlayer()
         {
-            var t = GameManager.Instance.playerController.transform;
+            var player = GameManager.Instance.playerController.transform;
 
             // The range test is strict: a player at exactly detectionDistance is not seen.
-            if (Vector3.Distance(ownerTransform.position, t.position) < data.detectionDistance)
+            if (Vector3.Distance(ownerTransform.position, player.position) < data.detectionDistance)
             {
-                Vector3 dir = (t.position - ownerTransform.position).normalized;
+                Vector3 dir = (player.position - ownerTransform.position).normalized;
                 // The cone is tested on the XZ plane, so height differences cannot push the player
                 // out of it.
-                Vector3 f = new Vector3(ownerTransform.forward.x, 0, ownerTransform.forward.z).normalized;
-                Vector3 d = new Vector3(dir.x, 0, dir.z).normalized;
+                Vector3 flatForward = new Vector3(ownerTransform.forward.x, 0, ownerTransform.forward.z).normalized;
+                Vector3 flatDirection = new Vector3(dir.x, 0, dir.z).normalized;
                 
                 // detectionAngle is the full cone width; 90 means 45° to each side.
-                if (Vector3.Angle(f, d) <= data.detectionAngle / 2f)
+                if (Vector3.Angle(flatForward, flatDirection) <= data.detectionAngle / 2f)
                 {
                     if (data.useRaycastCheck)
                     {
@@ -40,15 +40,15 @@ namespace Ennemis
                         {
                             // The first collider hit must be the player, a child of it, or a
                             // parent of it; anything else in between blocks sight.
-                            if (hit.transform == t || hit.transform.IsChildOf(t) || t.IsChildOf(hit.transform))
+                            if (hit.transform == player || hit.transform.IsChildOf(player) || player.IsChildOf(hit.transform))
                             {
-                                return t;
+                                return player;
                             }
                         }
                     }
                     else
                     {
-                        return t;
+                        return player;
                     }
                 }
             }

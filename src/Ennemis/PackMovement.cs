@@ -107,13 +107,13 @@ namespace Ennemis
             // mesh.
             for (int i = 0; i < 30; i++)
             {
-                Vector3 randomDirection = center + Random.insideUnitSphere * radius;
+                Vector3 randomPoint = center + Random.insideUnitSphere * radius;
                 // Flattening keeps the offset horizontal. Since the sample radius is also radius,
                 // the result can be up to 2 * radius from center.
-                randomDirection.y = center.y;
+                randomPoint.y = center.y;
                 
                 NavMeshHit hit;
-                if (NavMesh.SamplePosition(randomDirection, out hit, radius, NavMesh.AllAreas))
+                if (NavMesh.SamplePosition(randomPoint, out hit, radius, NavMesh.AllAreas))
                 {
                     return hit.position;
                 }
