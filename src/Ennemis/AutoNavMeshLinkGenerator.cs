@@ -195,11 +195,10 @@ namespace Ennemis
 
             // Check for obstacles between points (simple raycast check)
             Vector3 direction = new Vector3(end.x - start.x, 0f, end.z - start.z).normalized;
-            float distance = horizontalDistance;
             
             // The ray runs level, 0.5 units above the higher point, so that it hits neither floor
             // nor the step wall or ledge rim the jump clears.
-            if (Physics.Raycast(new Vector3(start.x, Mathf.Max(start.y, end.y) + 0.5f, start.z), direction, distance, obstacleLayer))
+            if (Physics.Raycast(new Vector3(start.x, Mathf.Max(start.y, end.y) + 0.5f, start.z), direction, horizontalDistance, obstacleLayer))
             {
                 // Something is blocking the path
                 return false;

@@ -338,9 +338,7 @@ namespace Ennemis
             // Vertical velocity needed to reach the target height in the total time
             float finalVerticalVelocity = verticalDistance / totalTime + 0.5f * gravity * totalTime;
             
-            Vector3 result = new Vector3(horizontalVelocity.x, finalVerticalVelocity, horizontalVelocity.z);
-            
-            return result;
+            return new Vector3(horizontalVelocity.x, finalVerticalVelocity, horizontalVelocity.z);
         }
 
         public bool IsJumping()

@@ -303,9 +303,9 @@ namespace NavMeshTools
                             // If nothing is found within 0.3 of a point 0.5 ahead of the start,
                             // the start faces a gap in this direction rather than lying inside the
                             // mesh.
-                            NavMeshHit backHit;
+                            NavMeshHit frontHit;
                             // Vérifier qu'il y a du vide devant le point de départ
-                            if (!NavMesh.SamplePosition(startPoint + direction * 0.5f, out backHit, 0.3f, NavMesh.AllAreas))
+                            if (!NavMesh.SamplePosition(startPoint + direction * 0.5f, out frontHit, 0.3f, NavMesh.AllAreas))
                             {
                                 generatedLinks.Add(new GeneratedLink
                                 {
