@@ -18,7 +18,7 @@ public class qtemanager : MonoBehaviour
 
     private PlayerController playerController;
 
-    private GameObject gteUI;
+    private GameObject qteUI;
 
     private InputAction moveAction;
     private TextMeshProUGUI textUI;
@@ -57,9 +57,9 @@ public class qtemanager : MonoBehaviour
                 playerController.UpdateCameraToTarget(targetArm.position);
             }
 
-            if (gteUI != null && targetArm != null)
+            if (qteUI != null && targetArm != null)
             {
-                gteUI.transform.position = Camera.main.WorldToScreenPoint(targetArm.position);
+                qteUI.transform.position = Camera.main.WorldToScreenPoint(targetArm.position);
             }
 
             QTETimer += Time.deltaTime;
@@ -145,10 +145,10 @@ public class qtemanager : MonoBehaviour
         wasCleanedUp = true;
 
         haveReaction = false;
-        if (gteUI != null)
+        if (qteUI != null)
         {
-            Destroy(gteUI);
-            gteUI = null;
+            Destroy(qteUI);
+            qteUI = null;
         }
         
         OnQTEComplete?.Invoke(success);
@@ -164,9 +164,9 @@ public class qtemanager : MonoBehaviour
             {
                 playerController.StopQTE();
             }
-            if (gteUI != null)
+            if (qteUI != null)
             {
-                Destroy(gteUI);
+                Destroy(qteUI);
             }
         }
     }
@@ -180,20 +180,20 @@ public class qtemanager : MonoBehaviour
         targetArm = armTarget;
         direction = dodgeDirection;
         
-        gteUI = Instantiate(ui);
-        gteUI.SetActive(true);
+        qteUI = Instantiate(ui);
+        qteUI.SetActive(true);
 
-        uiCanvas = gteUI.GetComponent<Canvas>();
+        uiCanvas = qteUI.GetComponent<Canvas>();
         if (uiCanvas != null)
         {
             uiCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
         }
         
         // Needs Camera.main and a non-null armTarget at this point.
-        gteUI.transform.position = Camera.main.WorldToScreenPoint(targetArm.position);
+        qteUI.transform.position = Camera.main.WorldToScreenPoint(targetArm.position);
         
-        textUI = gteUI.GetComponentInChildren<TextMeshProUGUI>();
-        circle = gteUI.GetComponentInChildren<RawImage>();
+        textUI = qteUI.GetComponentInChildren<TextMeshProUGUI>();
+        circle = qteUI.GetComponentInChildren<RawImage>();
 
         if (textUI != null)
         {
